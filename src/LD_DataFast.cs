@@ -1,7 +1,7 @@
 using System;
 using System.Data;
-using ValdaLor.Excepciones;
-using ValdaLor.LogicaDatos;
+using EasySoft.Excepciones;
+using EasySoft.LogicaDatos;
 
 namespace LogicaDatos_PV
 {
