@@ -142,9 +142,7 @@ namespace LogicaDatos_PV
         }
         public DataTable ObtenerEstrDescuentos(string serieFactura)
         {
-            // This table carries the name PV_REIMPR_FORMAPAGO although it reads PV_REIMPR_DSCTOS,
-            // so anything keyed on the table name sees it as payment methods.
-            DataTable dtAbonosInformes = new DataTable("PV_REIMPR_FORMAPAGO");
+            DataTable dtAbonosInformes = new DataTable("PV_REIMPR_DSCTOS");
 
             try
             {

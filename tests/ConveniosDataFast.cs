@@ -178,8 +178,11 @@ namespace LogicaDatos_PV.Pruebas
             Assert.Equal(12.5m, cabecera.Rows[0]["TOTAL"]);
             Assert.Empty(reimprimir.ObtenerEstrCabeceraFact("001-001-2").Rows);
             Assert.Equal(new[] { "P1", "P2" }, Columna(reimprimir.ObtenerEstrDetallesFact("001-001-1"), "CODIGO_PRODUCTO"));
-            Assert.Equal(new[] { "EF" }, Columna(reimprimir.ObtenerEstrFormaPago("001-001-1"), "FORMA_PAGO"));
-            Assert.Equal(new[] { "TERCERA EDAD" }, Columna(reimprimir.ObtenerEstrDescuentos("001-001-1"), "DESCRIPCION"));
+            DataSet impresion = new DataSet();
+            impresion.Tables.Add(reimprimir.ObtenerEstrFormaPago("001-001-1"));
+            impresion.Tables.Add(reimprimir.ObtenerEstrDescuentos("001-001-1"));
+            Assert.Equal(new[] { "EF" }, Columna(impresion.Tables["PV_REIMPR_FORMAPAGO"], "FORMA_PAGO"));
+            Assert.Equal(new[] { "TERCERA EDAD" }, Columna(impresion.Tables["PV_REIMPR_DSCTOS"], "DESCRIPCION"));
             Assert.Equal(new[] { "P2" }, Columna(reimprimir.ObtenerEstrMedicacionFrecuente("001-001-1"), "CODIGO_PRODUCTO"));
         }
 
