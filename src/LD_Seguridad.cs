@@ -433,7 +433,7 @@ namespace LogicaDatos_PV{
                 {
                     where = "where " + where;
                 }
-                ComandoSelect = CrearComando(sql, CommandType.Text);
+                ComandoSelect = CrearComando(sql + " " + where, CommandType.Text);
                 Recuperar(dt);
                 return dt;
             }
@@ -508,7 +508,9 @@ namespace LogicaDatos_PV{
                     dt.Columns.Add("idError");
                     dt.Columns.Add("Error");
 
-                    dt.Rows.Add("-1", "No Existen Datos que Mostrar");
+                    DataRow fila = dt.Rows.Add();
+                    fila["idError"] = "-1";
+                    fila["Error"] = "No Existen Datos que Mostrar";
                     dt.TableName = "dtDatos";
                 }
 
