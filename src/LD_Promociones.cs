@@ -3135,9 +3135,13 @@ namespace LogicaDatos_PV
             try
             {
                 string QUERY = "";
-                QUERY = " SELECT * FROM TBL_PROMOCIONES_GANADORES WITH (NOLOCK)  WHERE ID_PROMOCION=1 AND ESTADOPROCESADO='INICIADO'";
+                QUERY = " SELECT * FROM TBL_PROMOCIONES_GANADORES WITH (NOLOCK)  WHERE ID_PROMOCION=@ID_PROMOCION AND ESTADOPROCESADO='INICIADO'";
 
                 ComandoSelect = this.CrearComando(QUERY, CommandType.Text);
+                IDbDataParameter parametro = ComandoSelect.CreateParameter();
+                parametro.ParameterName = "@ID_PROMOCION";
+                parametro.Value = idPromocion;
+                ComandoSelect.Parameters.Add(parametro);
 
                 Recuperar(dtClientesPromo);
 
