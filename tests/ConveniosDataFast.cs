@@ -57,7 +57,7 @@ namespace LogicaDatos_PV.Pruebas
         [Fact]
         public void J13_GrabaConvenioYBarrasYLosLeePorFiltro()
         {
-            Sql("insert into TBL_PROMOCIONES values (7, 'ACTIVA'), (8, 'INACTIVA');");
+            Sql("insert into TBL_PROMOCIONES (ID_PROMOCION, ESTADO) values (7, 'ACTIVA'), (8, 'INACTIVA');");
             LD_Convenios convenios = new LD_Convenios(App, Bdd);
 
             Assert.Equal("OK", convenios.GrabarConvenio(Convenio(convenios, 5, "IESS")));
