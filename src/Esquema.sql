@@ -155,3 +155,26 @@ CREATE TABLE TBL_PRECIOS_SUCURSALES (COD_ARTICULO VARCHAR(20), SUCURSAL VARCHAR(
 ALTER TABLE tbl_articulos ADD PVP DECIMAL(12,4);
 ALTER TABLE tbl_articulos ADD PPP DECIMAL(12,4);
 CREATE VIEW varticulos_sinprecio AS SELECT * FROM tbl_articulos;
+-- Articles, warehouse transfers and frequent medication work end to end (jobs J2 to J6)
+ALTER TABLE tbl_articulos ADD UNIDAD_POS INT;
+ALTER TABLE tbl_articulos ADD status VARCHAR(10);
+ALTER TABLE tbl_articulos ADD ppp DECIMAL(12,4);
+ALTER TABLE tbl_articulos ADD es_psicotropico VARCHAR(1);
+ALTER TABLE tbl_articulos ADD RESTRINGIDO_INVENTARIO VARCHAR(1);
+CREATE VIEW varticulos_sinprecio AS SELECT * FROM tbl_articulos;
+CREATE TABLE tbl_unidadmedida (idunidadmedida INT, descripcion VARCHAR(60), abreviatura VARCHAR(10), PRIMARY KEY (idunidadmedida));
+CREATE TABLE tbl_articulos_codigosbarra (codigo VARCHAR(20), codigo_barra VARCHAR(30), es_principal VARCHAR(1), estado VARCHAR(10),
+  es_caja VARCHAR(1), PRIMARY KEY (codigo, codigo_barra));
+CREATE TABLE tbl_bodegaproducto (sucursal VARCHAR(3), idbodega VARCHAR(3), codigo VARCHAR(20), PRIMARY KEY (sucursal, idbodega, codigo));
+CREATE TABLE TBL_PRECIOS_SUCURSALES (SUCURSAL VARCHAR(3), COD_ARTICULO VARCHAR(20), PRECIO_ACT DECIMAL(12,4), DSC_APLICADO DECIMAL(5,2),
+  PRIMARY KEY (SUCURSAL, COD_ARTICULO));
+CREATE TABLE pv_articulos_reservados (codigo VARCHAR(20), reservado DECIMAL(12,2), PRIMARY KEY (codigo));
+CREATE TABLE tbl_marca (marca VARCHAR(5), descripcion VARCHAR(60), PRIMARY KEY (marca));
+CREATE TABLE tbl_marcas (segmento VARCHAR(5), descripcion VARCHAR(60), PRIMARY KEY (segmento));
+CREATE TABLE MedicacionFrecuente.dbo.TBL_ARTICULOS (ID_ARTICULOS INT, CODIGO VARCHAR(20), PRIMARY KEY (ID_ARTICULOS));
+CREATE TABLE traspasocab (num_traspaso INT, idbodega VARCHAR(3), idbodegadestino VARCHAR(3), fecha DATETIME, estado VARCHAR(10),
+  usuario VARCHAR(20), PRIMARY KEY (num_traspaso));
+CREATE TABLE traspasodet (num_traspaso INT, codigo_producto VARCHAR(20), cantidad DECIMAL(12,2), PRIMARY KEY (num_traspaso, codigo_producto));
+CREATE TABLE TBL_ARTICULOS_PROMOCIONES (ID_ARTICULOS_PROMOCION INT, CODIGO VARCHAR(20), FECHA_INICIO DATETIME, FECHA_FIN DATETIME,
+  ESTADO VARCHAR(10), PRIMARY KEY (ID_ARTICULOS_PROMOCION));
+CREATE TABLE TBL_PROMOCION_BODEGA (ID_ARTICULOS_PROMOCION INT, ID_BODEGA VARCHAR(3), PRIMARY KEY (ID_ARTICULOS_PROMOCION, ID_BODEGA));
