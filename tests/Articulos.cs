@@ -41,7 +41,7 @@ namespace LogicaDatos_PV.Pruebas
         public void J02_ObtenerArticuloConPrecioDeLaSucursalYExistenciasDelKardex()
         {
             Catalogo();
-            Sql("insert into TBL_PRECIOS_SUCURSALES values ('S01', 'A100', 1.50, 5), ('S02', 'A100', 1.75, 0);" +
+            Sql("insert into TBL_PRECIOS_SUCURSALES (SUCURSAL, COD_ARTICULO, PRECIO_ACT, DSC_APLICADO) values ('S01', 'A100', 1.50, 5), ('S02', 'A100', 1.75, 0);" +
                 "insert into tbl_articulos_codigosbarra values ('A100', '7861', 'S', 'A', 'N'), ('A100', '7862', 'N', 'A', 'S');" +
                 "insert into pv_articulos_reservados values ('A100', 3);" +
                 "insert into tbl_movinvent (idbodega, numerosecuencialmovimiento, codigo_producto, cantidad_total, estado) values " +
@@ -89,7 +89,7 @@ namespace LogicaDatos_PV.Pruebas
             Catalogo();
             Sql("insert into tbl_marcas values ('S1', 'GENERICOS');" +
                 "insert into tbl_marca values ('M1', 'BAYER'), ('M2', 'PFIZER');" +
-                "insert into TBL_PRECIOS_SUCURSALES values ('S01', 'A100', 1.50, 0), ('S02', 'A100', 1.75, 0);" +
+                "insert into TBL_PRECIOS_SUCURSALES (SUCURSAL, COD_ARTICULO, PRECIO_ACT, DSC_APLICADO) values ('S01', 'A100', 1.50, 0), ('S02', 'A100', 1.75, 0);" +
                 "insert into MedicacionFrecuente.dbo.TBL_ARTICULOS values (1, 'A200');");
             LD_Articulos ld = new LD_Articulos(App, Bdd);
 

@@ -156,7 +156,7 @@ namespace LogicaDatos_PV.Pruebas
                 "(3, '2024-01-01 00:00:00', '2024-12-31 00:00:00', 10, '010'), (4, '2024-01-01 00:00:00', '2024-12-31 00:00:00', 10, '020');" +
                 "insert into TBL_PROMOCIONES_PREMIOS values (1, '2024-01-01 00:00:00', '2024-12-31 00:00:00', 10, 'A1', 2);" +
                 "insert into tbl_articulos (codigo, descripcion, PVP, PPP) values ('A1', 'PARACETAMOL', 1.5, 0.9);" +
-                "insert into TBL_PRECIOS_SUCURSALES values ('A1', '01', 1.25), ('A1', '02', 1.4);" +
+                "insert into TBL_PRECIOS_SUCURSALES (COD_ARTICULO, SUCURSAL, PRECIO_ACT) values ('A1', '01', 1.25), ('A1', '02', 1.4);" +
                 "insert into TBL_PROMOCIONES_CLIENTES values (1, 'C', '0102'); insert into TBL_PROMOCIONES_CLASES values (1, 'MED');" +
                 "insert into TBL_PROMOCIONES_LINEAS values (2, 'MED', 'GEN'); insert into TBL_PROMOCIONES_SEGMENTOS values (3, 'S1');" +
                 "insert into TBL_PROMOCIONES_ARTICULOS values (1, 'A1'), (2, 'A2'), (3, 'A3');" +
