@@ -183,7 +183,7 @@ namespace SqlServerSustituto
     public static class TSql
     {
         private static readonly Regex Literal = new Regex("'(?:[^']|'')*'");
-        private static readonly Regex Top = new Regex(@"\bTOP\s*\(?\s*(\d+)\s*\)?(\s+PERCENT)?(\s+WITH\s+TIES)?", RegexOptions.IgnoreCase);
+        private static readonly Regex Top = new Regex(@"\bTOP\s*\(?\s*(\d+)\s*\)?(\s*PERCENT\b)?(\s*WITH\s+TIES\b)?", RegexOptions.IgnoreCase);
 
         public static string Reescribir(string sql, string carpeta)
         {
