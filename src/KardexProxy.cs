@@ -43,10 +43,13 @@ namespace LogicaNegociosRecepcionProxy
             return Leer("TBL_MOVINVENT", "select top 0 * from TBL_MOVINVENT");
         }
 
+        /// <summary>
+        /// El siguiente número de movimiento, único en toda la tabla: LD_Articulos.ObtenerArticulo
+        /// encuentra el último movimiento de cada producto solo por este número.
+        /// </summary>
         public long SacarSecuenciaMovInvent(string compania, string sucursal, string oficina, string idbodega)
         {
-            return Convert.ToInt64(Leer("secuencia", "select isnull(max(numerosecuencialmovimiento), 0) + 1 as siguiente from TBL_MOVINVENT" +
-                " where compania = @p0 and sucursal = @p1 and oficina = @p2 and idbodega = @p3", compania, sucursal, oficina, idbodega).Rows[0][0]);
+            return Convert.ToInt64(Leer("secuencia", "select isnull(max(numerosecuencialmovimiento), 0) + 1 as siguiente from TBL_MOVINVENT").Rows[0][0]);
         }
 
         public long SacarNumMaestroMovInvent(string compania, string sucursal, string oficina, string idbodega, string tipo)

@@ -9,7 +9,7 @@ namespace LogicaDatos_PV.Pruebas
         {
             Sql("insert into PV_CAB_DEVFARMACIAS (IDDEVOLUCIONES, SECUENCIA, TIPO_MOVIMIENTO, FECHA_DEVOLUCION, COD_CAUSA, DESCONTABLE) values" +
                 " (7, 1, 'DEV', '2026-03-10 18:30:00', 'VEN', 'S'), (8, 1, 'DEV', '2026-03-11 09:00:00', 'DAN', 'N');" +
-                "insert into PV_DET_DEVFARMACIAS values (7, 1, 'A1', 2, 1.5), (8, 1, 'A2', 1, 0);" +
+                "insert into PV_DET_DEVFARMACIAS (IDDEVOLUCIONES, SECUENCIA, CODIGO_PRODUCTO, CANTIDAD, VALORDIFERENCIA) values (7, 1, 'A1', 2, 1.5), (8, 1, 'A2', 1, 0);" +
                 "insert into tbl_clases values ('C1', 'ANALGESICOS'); insert into tbl_lineas values ('C1', 'L1', 'ORALES');" +
                 "insert into tbl_articulos (codigo, descripcion, clase, linea) values ('A1', 'PARACETAMOL', 'C1', 'L1');");
         }
