@@ -75,3 +75,17 @@ CREATE TABLE PLAN_OFICINAS (ID_PLAN BIGINT, SUCURSAL VARCHAR(3), OFICINA VARCHAR
   PRIMARY KEY (ID_PLAN, SUCURSAL, OFICINA, IDBODEGA, SUCURSAL_CREACION, OFICINA_CREACION, IDBODEGA_CREACION, ORIGEN));
 CREATE TABLE PLAN_FACTURACION (ID_PLAN BIGINT, FECHA_INICIO DATETIME, FECHA_FIN DATETIME, ESTADO VARCHAR(20), OFICINA VARCHAR(3),
   SUCURSAL VARCHAR(3), IDBODEGA VARCHAR(3), ORIGEN VARCHAR(5), PRIMARY KEY (ID_PLAN, OFICINA));
+
+-- Grabar facturas, notas de crédito, devoluciones de clientes y ajustes de matriz
+CREATE TABLE secuencia (Compania VARCHAR(3), Sucursal VARCHAR(3), Oficina VARCHAR(3), NumeroSerieSucursal VARCHAR(3),
+  NumeroSerieOficina VARCHAR(3), tipo_doc VARCHAR(3), IdBodega VARCHAR(3), Numero_Autorizacion_Doc VARCHAR(40), numero_doc BIGINT,
+  PRIMARY KEY (Compania, Sucursal, Oficina, NumeroSerieSucursal, NumeroSerieOficina, tipo_doc, IdBodega, Numero_Autorizacion_Doc));
+CREATE TABLE tbl_maestrofact (compania VARCHAR(3), sucursal VARCHAR(3), oficina VARCHAR(3), idbodega VARCHAR(3), tipo_documento VARCHAR(3),
+  numero_factura BIGINT, Serie_Factura VARCHAR(40), fecha_factura DATETIME, tipo_idcliente VARCHAR(1), numero_idcliente VARCHAR(13),
+  totalfactura DECIMAL(12,2), estatus VARCHAR(1), comentario VARCHAR(200), PRIMARY KEY (Serie_Factura));
+CREATE TABLE tbl_detallefact (Serie_Factura VARCHAR(40), codigo_producto VARCHAR(20), cantidad DECIMAL(12,2), precio DECIMAL(12,4),
+  PRIMARY KEY (Serie_Factura, codigo_producto));
+CREATE TABLE TBL_PROMOCIONES_GANADORES (IDPROMGANADOR BIGINT, ID_PROMOCION BIGINT, TIPO_IDCLIENTE VARCHAR(1), NUMERO_IDCLIENTE VARCHAR(13),
+  SERIE_FACTURA VARCHAR(40), ESTADOPROCESADO VARCHAR(20), PRIMARY KEY (IDPROMGANADOR));
+CREATE TABLE EasyGestionEmpresarial.dbo.tbl_maestrofact_auxiliar (compania VARCHAR(3), sucursal VARCHAR(3), oficina VARCHAR(3),
+  Serie_Factura VARCHAR(40), fecha_factura DATETIME, totalfactura DECIMAL(12,2), PRIMARY KEY (Serie_Factura));
