@@ -106,7 +106,7 @@ namespace LogicaDatos_PV.Pruebas
 
         private static void DatosDataFast()
         {
-            Sql("insert into Secuencia values ('001', '01', '010', '001', '001', 'FAC', 'B10', 'A1'), ('001', '01', '010', '001', '001', 'NC', 'B10', 'A1')," +
+            Sql("insert into Secuencia (Compania, Sucursal, Oficina, NumeroSerieSucursal, NumeroSerieOficina, tipo_doc, IdBodega, Numero_Autorizacion_Doc) values ('001', '01', '010', '001', '001', 'FAC', 'B10', 'A1'), ('001', '01', '010', '001', '001', 'NC', 'B10', 'A1')," +
                 " ('001', '01', '010', '001', '002', 'FAC', 'B10', 'A1'), ('001', '01', '020', '002', '003', 'FAC', 'B20', 'A1');" +
                 "insert into DF_PARAMETROSCOMPANIA values ('001', '010', 'MID10'), ('001', '020', 'MID20');" +
                 "insert into DF_PARAMETROSCAJA values ('010', '001', 'TID1'), ('010', '002', 'TID2'), ('020', '003', 'TID3');" +
@@ -158,7 +158,7 @@ namespace LogicaDatos_PV.Pruebas
 
         private static void Facturas()
         {
-            Sql("insert into tbl_maestrofact values ('001-001-1', 'A'), ('001-001-2', 'N'), ('001-001-3', 'A');" +
+            Sql("insert into tbl_maestrofact (Serie_Factura, estatus) values ('001-001-1', 'A'), ('001-001-2', 'N'), ('001-001-3', 'A');" +
                 "insert into PV_REIMPR_CABECERA values ('001-001-1', '2024-03-05 10:00:00', 'ANA', 12.5)," +
                 " ('001-001-2', '2024-03-05 18:30:00', 'LUIS', 8), ('001-001-3', '2024-03-05 18:30:01', 'EVA', 3);" +
                 "insert into PV_REIMPR_DETALLES values ('001-001-1', 'P1', 2), ('001-001-1', 'P2', 1), ('001-001-2', 'P1', 4);" +
