@@ -1,0 +1,117 @@
+using System;
+using System.Data;
+using System.Globalization;
+using Xunit;
+
+namespace LogicaDatos_PV.Pruebas
+{
+    public class PuntoVenta : BaseDatos
+    {
+        private static readonly DateTime Ahora = DateTime.Today.AddHours(10);
+        private static readonly string Hoy = Ahora.ToString("yyyy/MM/dd", CultureInfo.InvariantCulture);
+        private readonly LD_PuntoVenta pv = new LD_PuntoVenta(App, Bdd);
+
+        /// <summary>Añade a la tabla una fila con los valores dados como nombre, valor, nombre, valor...</summary>
+        private static DataTable Fila(DataTable tabla, params object[] nombreValor)
+        {
+            DataRow fila = tabla.NewRow();
+            for (int i = 0; i < nombreValor.Length; i += 2) { fila[(string)nombreValor[i]] = nombreValor[i + 1]; }
+            tabla.Rows.Add(fila);
+            return tabla;
+        }
+
+        private DataSet Caja(DataTable apertura, DataTable detalles, DataTable cierre, DataTable detCierre)
+        {
+            DataTable cab = pv.ObtenerEstructura("C", "010", "01", Hoy, "nadie");
+            DataSet ds = new DataSet();
+            ds.Tables.Add(apertura ?? cab.Clone());
+            ds.Tables.Add(detalles ?? pv.ObtenerEstructura("D", "010", "01", Hoy, "nadie"));
+            foreach (DataTable t in new[] { cierre, detCierre, cab.Clone() })
+            {
+                DataTable copia = (t ?? cab).Copy();
+                copia.Namespace = "t" + ds.Tables.Count;
+                ds.Tables.Add(copia);
+            }
+            return ds;
+        }
+
+        private DataTable Cabecera(long id, string tipo, string estado, int caja, decimal valor)
+        {
+            return Fila(pv.ObtenerEstructura("C", "010", "01", Hoy, "nadie"), "IDAPERTURACAJA", id, "SUCURSAL", "01", "OFICINA", "010",
+                "CODCAJAREG", caja, "TIPO", tipo, "ESTADO", estado, "USUARIOCREACION", "ana", "FECHA_APERTURA", Ahora,
+                "FECHAHORAAPERTURA", Ahora, "FECHAHORACERRADA", Ahora.AddHours(8), "VALORAPERTURA", valor);
+        }
+
+        [Fact]
+        public void J17_AbrirCajaAvanceYCierre()
+        {
+            Assert.Equal(1, pv.ObtenerCodigo());
+            DataTable det = Fila(pv.ObtenerEstructura("D", "010", "01", Hoy, "nadie"), "IDAPERTURACAJA", 1L, "IDDENOMINACION", 5,
+                "CANTIDAD", 4, "VALOR", 20m, "SUCURSAL", "01", "OFICINA", "010", "CODCAJAREG", 1, "TIPO", "APERTURA_CAJA", "ESTADO", "ACTIVO", "USUARIOCREACION", "ana");
+            Assert.True(pv.guardarAperturaCaja(Caja(Cabecera(1, "APERTURA_CAJA", "ACTIVO", 1, 20m), det, null, null)));
+            Assert.Equal("CAJA_ABIERTA", pv.esCajaAbierta("010", Hoy, 1, "ana"));
+            Assert.Equal("CAJA_CERRADA", pv.esCajaAbierta("010", Hoy, 2, "ana"));
+            Assert.Equal(2, pv.ObtenerCodigo());
+            Assert.Equal(0m, pv.valEfectivo("010", Hoy, 1, "ana"));
+
+            Assert.True(pv.guardarAperturaCaja(Caja(Cabecera(2, "AVANCE_EFECTIVO", "ACTIVO", 1, 50m), null, null, null)));
+            Assert.True(pv.guardarAperturaCaja(Caja(Cabecera(3, "AVANCE_EFECTIVO", "ACTIVO", 1, 30m), null, null, null)));
+            Assert.True(pv.guardarAperturaCaja(Caja(Cabecera(4, "AVANCE_EFECTIVO", "ACTIVO", 2, 99m), null, null, null)));
+            Assert.Equal(80m, pv.valEfectivo("010", Hoy, 1, "ana"));
+            Assert.Equal(3, pv.ObtenerAvances("010", "01", Hoy, "ana", 1).Rows.Count);
+            DataTable estado = pv.EstadoCaja("010", "01", Hoy, "ana", 1);
+            Assert.Equal(1L, estado.Rows[0]["IDAPERTURACAJA"]);
+            Assert.Equal(20m, pv.ObtenerCabecera(1).Rows[0]["VALORAPERTURA"]);
+            Assert.Equal(4, pv.ObtenerDetallesAvances(1).Rows[0]["CANTIDAD"]);
+            Assert.Single(pv.obtenerTodosDetalles("010", Hoy, 1, "ana", "01").Rows);
+
+            // Cierre: la apertura pasa a conciliada y se graba la cabecera del cierre (cuarta tabla, sus detalles).
+            estado.Rows[0]["ESTADO"] = "CONCILIADO";
+            DataTable detCierre = Fila(det.Clone(), "IDAPERTURACAJA", 5L, "IDDENOMINACION", 5, "CANTIDAD", 3, "ESTADO", "ACTIVO");
+            Assert.True(pv.guardarAperturaCaja(Caja(estado, null, Cabecera(5, "CIERRE_CAJA", "CERRADA", 1, 15m), detCierre)));
+            Assert.Equal("CAJA_CERRADA", pv.esCajaAbierta("010", Hoy, 1, "ana"));
+            Assert.Single(pv.ObtenerEstructura("CCIERRE", "010", "01", Hoy, "ana").Rows);
+            Assert.Equal(3, pv.ObtenerDetallesAvances(5).Rows[0]["CANTIDAD"]);
+            DataTable cierres = pv.ObtenerEstructura("TCIERRES", "010", "01", Hoy, "ana");
+            Assert.Equal(2, cierres.Rows.Count);
+            Assert.Equal("[SELECCIONE UNA OPCIÓN]", cierres.Rows[0]["FECHACAJA"]);
+            Assert.Equal("C-1-" + Hoy + " 18:00:00", cierres.Rows[1]["FECHACAJA"]);
+        }
+
+        [Fact]
+        public void J17_EstructurasBorradoDenominacionesYFalloSinRastro()
+        {
+            Sql("insert into PV_DENOMINACIONES values (5, 'CINCO DOLARES', 5);" +
+                "insert into PV_APERTURACAJA (IDAPERTURACAJA, SUCURSAL, OFICINA, CODCAJAREG, TIPO, ESTADO, USUARIOCREACION, FECHAHORAAPERTURA, FECHAHORACERRADA) values " +
+                "(1, '01', '010', 1, 'APERTURA_CAJA', 'ACTIVO', 'ana', '" + Ahora.ToString("yyyy-MM-dd") + " 08:00:00', null)," +
+                "(2, '01', '010', 2, 'APERTURA_CAJA', 'ACTIVO', 'ana', '" + Ahora.ToString("yyyy-MM-dd") + " 11:00:00', null)," +
+                "(3, '01', '010', 1, 'CIERRE_CAJA', 'CONCILIADO', 'ana', null, '2024-03-01 18:30:00');" +
+                "insert into PV_DETALLES_APERTURA_CAJA (IDAPERTURACAJA, IDDENOMINACION, CANTIDAD, SUCURSAL, OFICINA, USUARIOCREACION, TIPO, ESTADO) values " +
+                "(1, 5, 2, '01', '010', 'ana', 'APERTURA_CAJA', 'ACTIVO'), (3, 5, 1, '01', '010', 'ana', 'CIERRE_CAJA', 'CONCILIADO');" +
+                "insert into PV_DIFERENCIASCAJA values (1, '01', '010', 1, 'ana', '" + Ahora.ToString("yyyy-MM-dd") + " 08:00:00', -2.5), (2, '01', '010', 1, 'ana', '2024-03-01 08:00:00', 1);");
+            Assert.Equal("CINCO DOLARES", pv.ObtenerDenominacion().Rows[0]["DESCRIPCION"]);
+            Assert.Equal(-2.5m, pv.ObtenerEstrDifCajas("01", "010", Hoy, "ana", 1).Rows[0]["VALOR"]);
+            Assert.Single(pv.SacaCajasActivasUsuario("ana", Ahora.ToString("yyyy/MM/dd HH:mm:ss")).Rows);
+            Assert.Equal(2, pv.SacaCajasActivasUsuario("ana ", Ahora.AddHours(2).ToString("yyyy/MM/dd HH:mm:ss")).Rows.Count);
+            Assert.Equal(3L, pv.ObtenerEstructura("TCABCIERRES", "", "", "2024/03/01 18:30:00", "").Rows[0]["IDAPERTURACAJA"]);
+            Assert.Equal(2, pv.ObtenerEstructura("TDETCIERRES", "", "", "", "1, 3").Rows.Count);
+            foreach (string tipo in new[] { "DCIERRE", "DAVANCES", "CCAB", "CDET" })
+            {
+                Assert.Single(pv.ObtenerEstructura(tipo, "010", "01", Hoy, "ana").Rows);
+            }
+
+            DataTable detalles = pv.ObtenerDetallesAvances(1);
+            detalles.Rows[0].Delete();
+            DataSet ds = new DataSet();
+            ds.Tables.Add(detalles);
+            Assert.True(pv.borrarDetallesAperturaCaja(ds));
+            Assert.Empty(pv.ObtenerDetallesAvances(1).Rows);
+
+            // La segunda tabla choca con la clave de un detalle existente: nada de la primera queda grabado.
+            DataTable det = Fila(pv.ObtenerEstructura("D", "010", "01", Hoy, "nadie"), "IDAPERTURACAJA", 3L, "IDDENOMINACION", 5);
+            Assert.False(pv.guardarAperturaCaja(Caja(Cabecera(7, "APERTURA_CAJA", "ACTIVO", 3, 20m), det, null, null)));
+            Assert.Empty(pv.ObtenerCabecera(7).Rows);
+            Assert.Equal("CAJA_CERRADA", pv.esCajaAbierta("010", Hoy, 3, "ana"));
+        }
+    }
+}
