@@ -180,7 +180,7 @@ namespace LogicaDatos_PV
                    + fechaInic + "' AND  CONVERT(varchar,CONVERT(DATETIME, MF.fechaHora_Factura),111)+' '+CONVERT(varchar,CONVERT(DATETIME,MF.fechaHora_Factura),108) <= '"
                    + fechaFin + "' " +
                    " AND MF.Sucursal='" + sucursal + "'  AND MF.Oficina='" + oficina + "'  " +
-                   " AND UserId='" + usuario + "'  GROUP BY T.TARJETA,T.NOMBRE,DC.VALOR,DC.FORMA_PAGO";
+                   " AND UserId='" + usuario + "'  GROUP BY T.TARJETA,T.NOMBRE,DC.FORMA_PAGO";
                 } else
                 {
                     sql = " SELECT T.TARJETA, T.NOMBRE,DC.VALOR,DC.FORMA_PAGO,DC.SERIE_FACTURA,MF.FECHA_FACTURA " +

@@ -113,5 +113,62 @@ namespace LogicaDatos_PV.Pruebas
             Assert.Empty(pv.ObtenerCabecera(7).Rows);
             Assert.Equal("CAJA_CERRADA", pv.esCajaAbierta("010", Hoy, 3, "ana"));
         }
+
+        [Fact]
+        public void J18_ReportesDeVentas()
+        {
+            string h = "'" + Ahora.ToString("yyyy-MM-dd") + " 1", d = Hoy + " 00:00:00", a = Hoy + " 23:59:59";
+            Sql("insert into tbl_maestrofact (Serie_Factura, numero_factura, sucursal, oficina, tipo_documento, fechaHora_Factura, UserId) values " +
+                "('F1', 1, '01', '010', 'F', " + h + "0:00:00', 'ana'), ('F5', 5, '01', '010', 'F', " + h + "1:00:00', 'ana'), ('F2', 2, '01', '010', 'F', " + h + "2:00:00', 'luis')," +
+                "('D1', 6, '01', '010', 'D', " + h + "3:00:00', 'luis'), ('F3', 3, '01', '010', 'F', '2024-01-01 10:00:00', 'ana'), ('F4', 4, '01', '020', 'F', " + h + "0:00:00', 'ana');" +
+                "insert into tbl_desglosecanc values ('F1', '010', '01', 'F', 1, null, 10), ('F1', '010', '01', 'F', 2, 'VI', 25), ('F1', '010', '01', 'F', 3, null, 5)," +
+                "('F5', '010', '01', 'F', 2, 'VI', 10), ('F2', '010', '01', 'F', 2, 'VI', 15), ('F2', '010', '01', 'F', 3, null, 7), ('F3', '010', '01', 'F', 2, 'VI', 99), ('F4', '020', '01', 'F', 2, 'VI', 77);" +
+                "insert into tbl_formapago (forma_pago, descripcion) values (1, 'EFECTIVO'), (2, 'TARJETA'), (3, 'CONVENIO');" +
+                "insert into tbl_tarjetas (forma_pago, tarjeta, nombre) values (2, 'VI', 'VISA');" +
+                "insert into tbl_articulos (codigo, descripcion) values ('P1', 'PIN CLARO '), ('P2', 'ASPIRINA'); insert into pv_prods_pines values ('P1');" +
+                "insert into tbl_detallefact (Serie_Factura, codigo_producto, tipo_documento, cantidad, precio, Total_Iva_Item) values " +
+                "('F1', 'P1', 'F', 2, 1.5, 0.36), ('F1', 'P2', 'F', 1, 3, 0), ('D1', 'P1', 'D', 1, 1.5, 0.18), ('F3', 'P1', 'F', 1, 1.5, 0.18);" +
+                "insert into PV_APERTURACAJA (IDAPERTURACAJA, SUCURSAL, OFICINA, USUARIOCREACION, FECHAHORACERRADA) values (1, '01', '010', 'ana', " + h + "8:00:00'), (2, '01', '010', 'luis', '2024-01-01 18:00:00');" +
+                "insert into PV_FACTURACIONVENTAS values ('01', '010', 1, 'ana', 40), ('01', '010', 2, 'ana', 9);" +
+                "insert into PV_FACTURAS_MEDICOS (ID_MEDICOS, FECHAFACTURA, TIPOMEDICO, TIPO_FACTURA, USUARIOCREACION) values (1, " + h + "0:00:00', 'PSICOTROPICO', 'VENTA', 'ana')," +
+                "(2, " + h + "0:00:00', 'PSICOTROPICO', 'VENTA', 'luis'), (3, " + h + "0:00:00', 'MED. FRECUENTE', 'CANJE', 'ana'), (4, " + h + "0:00:00', 'MED. FRECUENTE', 'VENTA', 'ana')," +
+                "(5, " + h + "0:00:00', 'MED. FRECUENTE', 'CANJE', 'luis'), (6, '2024-01-01 10:00:00', 'PSICOTROPICO', 'VENTA', 'ana');" +
+                "insert into TBL_PROMOCIONES_FACTURAS values (1, 'F1', " + h + "0:00:00', 'ana'), (1, 'F2', " + h + "2:00:00', 'luis'), (1, 'F3', '2024-01-01 10:00:00', 'ana');");
+
+            Assert.Equal(4, pv.ObtenerVentasDiarias(d, a, "01", "010", "ana").Rows.Count);
+            DataTable fp = pv.ObtenerFacturasFPago(d, a, "01", "010", 1, "ana");
+            Assert.Equal(new object[] { "EFECTIVO", "TARJETA", "CONVENIO", "TARJETA" }, Columna(fp, "descripcion"));
+            DataTable tarjetas = pv.ObtenerVentasTarjetas(d, a, "01", "010", 1, "ana");
+            Assert.Equal(35m, Convert.ToDecimal(Uno(tarjetas, "VALOR")));
+            Assert.Equal(3, pv.ObtenerVentasTarjetas(d, a, "01", "010", -1, "").Rows.Count);
+            Assert.Equal(5m, Uno(pv.ObtenerVentasConvSeg(d, a, "01", "010", 1, "ana", "3"), "valor"));
+            Assert.Equal(2, pv.ObtenerVentasConvSeg(d, a, "01", "010", -1, "", "3").Rows.Count);
+            Assert.Equal("ana", Uno(pv.ObtenerCabAvances(d, a, "01", "010"), "USUARIOCREACION"));
+            Assert.Equal(6, pv.ObtenerResumenDiarioVentas(d, a, "01", "010").Rows.Count);
+            Assert.Equal(new[] { 3.36m, -1.68m }, Array.ConvertAll(Columna(pv.ObtenerVentasPines(d, a, "01", "010", "'P1'", ""), "TOTALCARGA"), v => Math.Round(Convert.ToDecimal(v), 2)));
+            Assert.Equal("PIN CLARO", Uno(pv.ObtenerVentasPines(d, a, "01", "010", "'P1'", "ana"), "DESCRIPCION"));
+            Assert.Equal("P1", Uno(pv.ObtenerProdsPines(), 0));
+            Assert.Equal(40m, Uno(pv.obtenerValorFactura("010", 1, "ana", "01"), "TOTAL"));
+            Assert.Equal(new object[] { "[SELECCIONE UNA OPCION]", "ana" }, Columna(pv.obtenerUsuariosOficina(d, a), "usuario"));
+            Assert.Single(pv.ObtenerFacturasPsicotropicos(d, a, "1", "PSICOTROPICO", "ana").Rows);
+            Assert.Equal(2, pv.ObtenerFacturasPsicotropicos(d, a, "1", "PSICOTROPICO", "").Rows.Count);
+            Assert.Equal(3L, Uno(pv.ObtenerFacturasPsicotropicos(d, a, "1", "MED. FRECUENTE", "ana"), "ID_MEDICOS"));
+            Assert.Equal(2, pv.ObtenerFacturasPsicotropicos(d, a, "1", "MED. FRECUENTE", "").Rows.Count);
+            Assert.Equal("F1", Uno(pv.ObtenerFacturasPromociones(d, a, "1", "ana"), "SERIE_FACTURA"));
+            Assert.Equal(2, pv.ObtenerFacturasPromociones(d, a, "1", "").Rows.Count);
+        }
+
+        private static object Uno(DataTable tabla, object columna)
+        {
+            Assert.Single(tabla.Rows);
+            return columna is string ? tabla.Rows[0][(string)columna] : tabla.Rows[0][(int)columna];
+        }
+
+        private static object[] Columna(DataTable tabla, string columna)
+        {
+            object[] valores = new object[tabla.Rows.Count];
+            for (int i = 0; i < valores.Length; i++) { valores[i] = tabla.Rows[i][columna]; }
+            return valores;
+        }
     }
 }
