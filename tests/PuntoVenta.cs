@@ -158,6 +158,16 @@ namespace LogicaDatos_PV.Pruebas
             Assert.Equal(2, pv.ObtenerFacturasPromociones(d, a, "1", "").Rows.Count);
         }
 
+        /// <summary>Las filas de la consulta, una por línea, sus columnas separadas por un espacio.</summary>
+        private static string Leer(string sql)
+        {
+            EasySoft.LogicaDatos.ADGenerico ad = new EasySoft.LogicaDatos.ADGenerico(App, Bdd);
+            ad.ComandoSelect = ad.CrearComando(sql);
+            DataTable tabla = new DataTable();
+            ad.Recuperar(tabla);
+            return string.Join("\n", Array.ConvertAll(tabla.Select(), f => string.Join(" ", f.ItemArray)));
+        }
+
         private static object Uno(DataTable tabla, object columna)
         {
             Assert.Single(tabla.Rows);
@@ -169,6 +179,39 @@ namespace LogicaDatos_PV.Pruebas
             object[] valores = new object[tabla.Rows.Count];
             for (int i = 0; i < valores.Length; i++) { valores[i] = tabla.Rows[i][columna]; }
             return valores;
+        }
+
+        [Fact]
+        public void J19_FormasDePagoYBarrasDeConvenios()
+        {
+            Sql("insert into tbl_formapago (forma_pago, descripcion, abreviatura) values (1, 'EFECTIVO', 'EF'), (2, 'TARJETA', 'TAR'), (3, 'CREDITO', 'CTA');" +
+                "insert into tbl_tarjetas (forma_pago, tarjeta, nombre) values (2, 'VI', 'VISA');" +
+                "insert into CONVENIO_FAC (ID_CONVENIO, FORMA_PAGO, ID_CONV_BARRA, ES_INDEFINIDO, FECHA_INICIO_CONVENIO, FECHA_FIN_CONVENIO) values " +
+                "(1, '3', 10, 'S', null, null), (2, '3', 11, 'N', '2020-01-01', '2020-12-31'), (3, '3', 13, 'N', '2020-01-01', '" + Ahora.ToString("yyyy-MM-dd") + " 00:00:00');" +
+                "insert into CONVENIO_FORMAPAGO values (1, '3'), (2, '3'); insert into CONVENIO_OFICINA values (1, '010'), (2, '020');" +
+                "insert into CONVENIO_FAC_COD_BARRA (ID_CONV_BARRA, COD_BARRA, ESTADO) values (10, 'B10', 'ACTIVO'), (11, 'B11', 'ACTIVO'), (13, 'B13', 'ACTIVO'), (14, 'B14', 'ACTIVO'), (15, 'B15', 'INACTIVO');" +
+                "insert into CONVENIOS_COD_BARRA_OFICINAS (ID_CONV_BARRA, SUCURSAL, OFICINA) values (10, '01', '010'), (11, '01', '010'), (13, '01', '010'), (14, '01', '010'), (15, '01', '010'), (13, '02', '020');");
+            Assert.Equal(1, Uno(pv.ObtenerFormasPago("010"), "ID_CONVENIO"));
+            Assert.Equal("010", Uno(pv.ObtenerFormasPago("c.ID_CONVENIO = 1", "010"), "oficina"));
+            Assert.Equal(DBNull.Value, Uno(pv.ObtenerFormasPago("c.ID_CONVENIO = 1", "020"), "oficina"));
+            Assert.Equal(5, pv.ObtenerFormasPago("", "").Rows.Count);
+            Assert.Equal(new object[] { "B10", "B13" }, Columna(pv.ObtenerBarrasDesc("010", "01"), "cod_barra"));
+            Assert.Equal(new object[] { "B10", "B13", "B14" }, Columna(pv.ObtenerBarrasDescSinCon("010", "01"), "cod_barra"));
+            Assert.Equal("VISA", Uno(pv.ObtenerFPagoSinConvenios("fp.forma_pago = 2"), "nombre"));
+        }
+
+        [Fact]
+        public void J20_DepositosEnUnaTransaccion()
+        {
+            DataSet ds = new DataSet();
+            ds.Tables.Add(Fila(pv.ObtenerEstrDepositos(), "IDDEPOSITO", 1L, "OFICINA", "010", "VALOR", 120m));
+            ds.Tables.Add("TBL_CAB"); ds.Tables.Add("TBL_DET");
+            ds.Tables.Add(Fila(new DataTable("EasyPagos.dbo.C_MOVIMIENTOS") { Columns = { { "ID_MOVIMIENTO", typeof(long) } } }, "ID_MOVIMIENTO", 7L));
+            Assert.True(pv.guardarDepositos(ds));
+            Assert.Equal("1 120 7", Leer("select d.IDDEPOSITO, d.VALOR, m.ID_MOVIMIENTO from PV_DEPOSITOSCAJA d, EasyPagos.dbo.C_MOVIMIENTOS m"));
+            ds.Tables[0].Rows[0]["IDDEPOSITO"] = 2L;
+            Assert.False(pv.guardarDepositos(ds));
+            Assert.Equal("1", Leer("select count(*) from PV_DEPOSITOSCAJA"));
         }
     }
 }
