@@ -96,7 +96,9 @@ namespace SqlServerSustituto
 
         protected override DbTransaction BeginDbTransaction(IsolationLevel isolationLevel)
         {
-            return new SustitutoTransaccion(this, Interna.BeginTransaction());
+            // Deferred (BEGIN): SQLite then locks only the databases the transaction writes, as SQL Server locks only
+            // what it touches; BEGIN IMMEDIATE would lock every attached database against the caller's other connections.
+            return new SustitutoTransaccion(this, Interna.BeginTransaction(IsolationLevel.ReadCommitted));
         }
 
         protected override DbCommand CreateDbCommand()

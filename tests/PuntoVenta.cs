@@ -213,5 +213,76 @@ namespace LogicaDatos_PV.Pruebas
             Assert.False(pv.guardarDepositos(ds));
             Assert.Equal("1", Leer("select count(*) from PV_DEPOSITOSCAJA"));
         }
+
+        [Fact]
+        public void J21_MargenesReimpresionYLimitesDeAvances()
+        {
+            string dia = "'" + Ahora.ToString("yyyy-MM-dd") + " 00:00:00'";
+            Sql("insert into PV_OFICINA_MARGENDIFERENCIAS values ('01', '010', 5), ('02', '020', 3), ('01', '011', 1);" +
+                "insert into PV_IMPRIMIROFICINAS values ('01', '010'), ('02', '020'), ('01', '011');" +
+                "insert into PV_MINAVANCESVALORES values (1, '2020-01-01', " + dia + ", 'ACTIVO', 100), (2, '2020-01-01', '2020-12-31', 'ACTIVO', 50), (3, '2020-01-01', '2020-12-31', 'CADUCADO', 9);" +
+                "insert into PV_MINAVANCESDETALLES values (1, '01', '010'), (2, '01', '010'), (1, '02', '020');");
+            Assert.Equal(5m, Uno(pv.ObtenerMargenPorFarmacia("01", "010"), "MARGEN"));
+            Assert.Equal(2, pv.ObtenerMargenPorFarmacia("", "'010', '020'").Rows.Count);
+            Assert.Equal("011", Uno(pv.ObtenerReimprFacts("01", "011"), "OFICINA"));
+            Assert.Equal(2, pv.ObtenerReimprFacts("", "'010', '011'").Rows.Count);
+            Assert.Equal(100m, Uno(pv.obtenerAvancesOficina("010", "01", Hoy), "VALOR"));
+            Assert.Equal(2, Uno(pv.obtenerAvancesCaducados(Hoy), "IDMINAVANCES"));
+        }
+
+        [Fact]
+        public void J22_FacturasSecuenciasMedicosYRecetas()
+        {
+            string dia = "'" + Ahora.ToString("yyyy-MM-dd") + " 09:00:00'";
+            Sql("insert into numfacturas values (100); insert into tbl_clientes values ('C', '1700', 'JUAN', null);" +
+                "insert into tbl_maestrofact (Serie_Factura, numero_factura, tipo_documento, oficina, sucursal, numero_idcliente, estatus, numero_devolucion) values " +
+                "('F1', 1, 'F', '010', '01', '1700', 'A', null), ('F2', 2, 'F', '010', '01', '1700', 'A', null), ('D1', 3, 'D', '010', '01', '1700', 'A', 1), ('D2', 4, 'D', '010', '01', '1700', 'X', 2);" +
+                "insert into tbl_articulos (codigo, descripcion, valor_POS) values ('P1', 'PIN', 10); insert into tbl_detallefact (Serie_Factura, codigo_producto, cantidad, precio) values ('F1', 'P1', 25, 1);" +
+                "insert into Secuencia (Compania, Sucursal, Oficina, NumeroSerieOficina, tipo_doc, Numero_Autorizacion_Doc, Caducidad_Autorizacion_Doc, ESTADO_AUTORIZACION) values " +
+                "('001', '01', '010', '002', 'F', 'A1', '2099-01-01', 'Activa'), ('001', '01', '010', '002', 'F', 'A0', '2020-01-01', 'Activa'), ('001', '01', '010', '002', 'F', 'A2', '2099-01-01', 'Inactiva');" +
+                "insert into PV_FACTURAS_MEDICOS (ID_MEDICOS) values (4); insert into PV_CABECERA_SALDOS values ('R1', '1700', " + dia + "), ('R2', '1700', '2020-01-01');" +
+                "insert into PV_SALDOS_RECETA values ('R1', '1700', 'P1', 'PIN', 1, 0), ('R1', '1700', 'P2', 'ASPIRINA', 0, 0), ('R2', '1700', 'P1', 'PIN', 1, 0);");
+            Assert.Equal(100L, Uno(pv.obtenerNumeroFactura(), 0));
+            DataTable facturas = pv.ObtenerFacturas("mf.tipo_documento = 'F'");
+            Assert.Equal(new object[] { "D1", "SI" }, Columna(facturas, "ANULAR"));
+            Assert.Equal("JUAN", facturas.Rows[1]["nombre_razon"]);
+            DataTable detalle = pv.ObtenerDetalleFacturas("serie_factura = 'F1'");
+            Assert.Equal("2 5", detalle.Rows[0]["entero"] + " " + detalle.Rows[0]["fraccion"]);
+            Assert.Equal("PIN", Uno(pv.ObtenerArticulos("'P1', 'P9'"), "descripcion"));
+            Assert.Equal("A1", Uno(pv.ObtenerSecuencialFarm("001", "01", "010", "002", Hoy + " 10:00:00", "F"), "Numero_Autorizacion_Doc"));
+            Assert.Equal(5L, Convert.ToInt64(Uno(pv.ObtenerCODMedicos(), 0)));
+            Assert.True(pv.ObtenerEstrMedicos().Columns.Contains("TIPOMEDICO"));
+            Assert.Equal("1700", Uno(pv.ObtenerCabReceta("SERIE_RECETA = 'R1'"), "NUMERO_IDCLIENTE"));
+            Assert.Equal(2, pv.ObtenerDetReceta("SERIE_RECETA = 'R1'").Rows.Count);
+            Assert.Equal("R1 P1", string.Join(" ", Uno(pv.ObtenerArticulosReceta("700", Hoy, Hoy, "PI"), 0), Uno(pv.ObtenerArticulosReceta("700", Hoy, Hoy, "PI"), 1)));
+        }
+
+        [Fact]
+        public void J23_DescuentosDeCajaConMovimientosBancarios()
+        {
+            Sql("insert into PLAN_DESCUENTOCAB values (5, '01', '010', 'DC', 1), (9, '01', '010', 'XX', 1), (20, '01', '020', 'DC', 1);");
+            Assert.Equal(6L, Convert.ToInt64(Uno(pv.ObtenerMaxCabeceraDcto("01", "010"), "NUM_DSCTO")));
+            DataTable oficinas = Fila(new DataTable("CONVENIOS_COD_BARRA_OFICINASAUX") { Columns = { { "ID_CONV_BARRA", typeof(int) }, "SUCURSAL", "OFICINA" } },
+                "ID_CONV_BARRA", 13, "SUCURSAL", "01", "OFICINA", "010");
+            Assert.Equal("OK", pv.guardarDescuentosCaja(Descuento(6, oficinas)));
+            DataTable movimientos = Fila(new DataTable("C_MOVIMIENTOS") { Columns = { { "ID_MOVIMIENTO", typeof(long) }, { "VALOR", typeof(decimal) } } }, "ID_MOVIMIENTO", 1L, "VALOR", 50m);
+            Assert.Equal("OK", pv.guardarDescuentosCaja(Descuento(7, movimientos)));
+            Assert.Equal("5 6 7 9 20|13 010|1 50", Leer("select group_concat(ID_PLAN, ' ') from PLAN_DESCUENTOCAB") + "|" +
+                Leer("select ID_CONV_BARRA, OFICINA from CONVENIOS_COD_BARRA_OFICINAS") + "|" + Leer("select ID_MOVIMIENTO, VALOR from EasyPagos.dbo.C_MOVIMIENTOS"));
+
+            Assert.NotEqual("OK", pv.guardarDescuentosCaja(Descuento(8, movimientos)));
+            Assert.NotEqual("OK", pv.guardarDescuentosCaja(Descuento(5, Fila(movimientos.Clone(), "ID_MOVIMIENTO", 2L))));
+            Assert.Equal("5 6 7 9 20|1", Leer("select group_concat(ID_PLAN, ' ') from PLAN_DESCUENTOCAB") + "|" + Leer("select count(*) from EasyPagos.dbo.C_MOVIMIENTOS"));
+        }
+
+        private static DataSet Descuento(long id, DataTable tercera)
+        {
+            DataSet ds = new DataSet();
+            ds.Tables.Add(Fila(new DataTable("PLAN_DESCUENTOCAB") { Columns = { { "ID_PLAN", typeof(long) }, "SUCURSAL", "OFICINA", "TIPO" } },
+                "ID_PLAN", id, "SUCURSAL", "01", "OFICINA", "010", "TIPO", "DC"));
+            ds.Tables.Add("REGALOS");
+            ds.Tables.Add(tercera.Copy());
+            return ds;
+        }
     }
 }
