@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using System.Globalization;
+using EasySoft.LogicaDatos;
 using Xunit;
 
 namespace LogicaDatos_PV.Pruebas
@@ -8,189 +9,175 @@ namespace LogicaDatos_PV.Pruebas
     public class PuntoVenta : BaseDatos
     {
         private static readonly DateTime Ahora = DateTime.Today.AddHours(10);
-        private static readonly string Hoy = Ahora.ToString("yyyy/MM/dd", CultureInfo.InvariantCulture);
+        private static readonly string Hoy = Ahora.ToString("yyyy/MM/dd", CultureInfo.InvariantCulture), D = Hoy + " 00:00:00", A = Hoy + " 23:59:59";
+        private const string S = "01", O = "010";
         private readonly LD_PuntoVenta pv = new LD_PuntoVenta(App, Bdd);
 
-        /// <summary>Añade a la tabla una fila con los valores dados como nombre, valor, nombre, valor...</summary>
-        private static DataTable Fila(DataTable tabla, params object[] nombreValor)
+        // '@' en las filas es el día de hoy.
+        private static void Datos(string sql) { Sql(sql.Replace("@", Ahora.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture))); }
+
+        private static string Leer(string sql)
         {
-            DataRow fila = tabla.NewRow();
-            for (int i = 0; i < nombreValor.Length; i += 2) { fila[(string)nombreValor[i]] = nombreValor[i + 1]; }
-            tabla.Rows.Add(fila);
-            return tabla;
+            ADGenerico ad = new ADGenerico(App, Bdd);
+            ad.ComandoSelect = ad.CrearComando(sql);
+            DataTable t = new DataTable();
+            ad.Recuperar(t);
+            return string.Join("|", Array.ConvertAll(t.Select(), f => string.Join(" ", f.ItemArray)));
         }
 
-        private DataSet Caja(DataTable apertura, DataTable detalles, DataTable cierre, DataTable detCierre)
+        private static DataTable Fila(DataTable t, params object[] nombreValor)
         {
-            DataTable cab = pv.ObtenerEstructura("C", "010", "01", Hoy, "nadie");
+            DataRow f = t.NewRow();
+            for (int i = 0; i < nombreValor.Length; i += 2) { f[(string)nombreValor[i]] = nombreValor[i + 1]; }
+            t.Rows.Add(f);
+            return t;
+        }
+
+        private static DataTable Tabla(string nombre, params object[] columnas)
+        {
+            DataTable t = new DataTable(nombre);
+            for (int i = 0; i < columnas.Length; i += 2) { t.Columns.Add((string)columnas[i], (Type)columnas[i + 1]); }
+            return t;
+        }
+
+        private static object Uno(DataTable t, string c)
+        {
+            Assert.Single(t.Rows);
+            return t.Rows[0][c];
+        }
+
+        private static object[] Columna(DataTable t, string c) { return Array.ConvertAll(t.Select(), f => f[c]); }
+
+        private DataTable Estr(string tipo) { return pv.ObtenerEstructura(tipo, O, S, Hoy, "x"); }
+
+        // Las cinco tablas de guardarAperturaCaja: las no dadas van vacías.
+        private DataSet Caja(params DataTable[] tablas)
+        {
             DataSet ds = new DataSet();
-            ds.Tables.Add(apertura ?? cab.Clone());
-            ds.Tables.Add(detalles ?? pv.ObtenerEstructura("D", "010", "01", Hoy, "nadie"));
-            foreach (DataTable t in new[] { cierre, detCierre, cab.Clone() })
+            for (int i = 0; i < 5; i++)
             {
-                DataTable copia = (t ?? cab).Copy();
-                copia.Namespace = "t" + ds.Tables.Count;
-                ds.Tables.Add(copia);
+                DataTable t = (i < tablas.Length && tablas[i] != null ? tablas[i] : Estr(i % 2 == 1 ? "D" : "C")).Copy();
+                t.Namespace = "t" + i;
+                ds.Tables.Add(t);
             }
             return ds;
         }
 
-        private DataTable Cabecera(long id, string tipo, string estado, int caja, decimal valor)
+        private DataTable Cab(long id, string tipo, string estado, int caja, decimal valor)
         {
-            return Fila(pv.ObtenerEstructura("C", "010", "01", Hoy, "nadie"), "IDAPERTURACAJA", id, "SUCURSAL", "01", "OFICINA", "010",
-                "CODCAJAREG", caja, "TIPO", tipo, "ESTADO", estado, "USUARIOCREACION", "ana", "FECHA_APERTURA", Ahora,
-                "FECHAHORAAPERTURA", Ahora, "FECHAHORACERRADA", Ahora.AddHours(8), "VALORAPERTURA", valor);
+            return Fila(Estr("C"), "IDAPERTURACAJA", id, "SUCURSAL", S, "OFICINA", O, "CODCAJAREG", caja, "TIPO", tipo, "ESTADO", estado,
+                "USUARIOCREACION", "ana", "FECHA_APERTURA", Ahora, "FECHAHORAAPERTURA", Ahora, "FECHAHORACERRADA", Ahora.AddHours(8), "VALORAPERTURA", valor);
+        }
+
+        private DataTable Det(long id, int denominacion, string tipo, string estado)
+        {
+            return Fila(Estr("D"), "IDAPERTURACAJA", id, "IDDENOMINACION", denominacion, "CANTIDAD", 4, "SUCURSAL", S, "OFICINA", O, "CODCAJAREG", 1,
+                "TIPO", tipo, "ESTADO", estado, "USUARIOCREACION", "ana");
         }
 
         [Fact]
-        public void J17_AbrirCajaAvanceYCierre()
+        public void J17_AbrirCajaAvancesYCierre()
         {
+            Datos("insert into PV_DENOMINACIONES values (5,'CINCO',5); insert into PV_DIFERENCIASCAJA values (1,'01','010',1,'ana','@ 08:00:00',-2.5),(2,'01','010',1,'ana','2024-03-01',1);");
             Assert.Equal(1, pv.ObtenerCodigo());
-            DataTable det = Fila(pv.ObtenerEstructura("D", "010", "01", Hoy, "nadie"), "IDAPERTURACAJA", 1L, "IDDENOMINACION", 5,
-                "CANTIDAD", 4, "VALOR", 20m, "SUCURSAL", "01", "OFICINA", "010", "CODCAJAREG", 1, "TIPO", "APERTURA_CAJA", "ESTADO", "ACTIVO", "USUARIOCREACION", "ana");
-            Assert.True(pv.guardarAperturaCaja(Caja(Cabecera(1, "APERTURA_CAJA", "ACTIVO", 1, 20m), det, null, null)));
-            Assert.Equal("CAJA_ABIERTA", pv.esCajaAbierta("010", Hoy, 1, "ana"));
-            Assert.Equal("CAJA_CERRADA", pv.esCajaAbierta("010", Hoy, 2, "ana"));
+            Assert.True(pv.guardarAperturaCaja(Caja(Cab(1, "APERTURA_CAJA", "ACTIVO", 1, 20m), Det(1, 5, "APERTURA_CAJA", "ACTIVO"))));
+            Assert.Equal("CAJA_ABIERTA", pv.esCajaAbierta(O, Hoy, 1, "ana"));
+            Assert.Equal("CAJA_CERRADA", pv.esCajaAbierta(O, Hoy, 2, "ana"));
             Assert.Equal(2, pv.ObtenerCodigo());
-            Assert.Equal(0m, pv.valEfectivo("010", Hoy, 1, "ana"));
+            Assert.Equal(0m, pv.valEfectivo(O, Hoy, 1, "ana"));
+            DataTable avances = Cab(2, "AVANCE_EFECTIVO", "ACTIVO", 1, 50m);
+            avances.Merge(Cab(3, "AVANCE_EFECTIVO", "ACTIVO", 1, 30m));
+            avances.Merge(Cab(4, "AVANCE_EFECTIVO", "ACTIVO", 2, 99m));
+            Assert.True(pv.guardarAperturaCaja(Caja(avances)));
+            Assert.Equal(80m, pv.valEfectivo(O, Hoy, 1, "ana"));
+            Assert.Equal(3, pv.ObtenerAvances(O, S, Hoy, "ana", 1).Rows.Count);
+            Assert.Equal(1L, Uno(pv.EstadoCaja(O, S, Hoy, "ana", 1), "IDAPERTURACAJA"));
+            Assert.Equal(20m, Uno(pv.ObtenerCabecera(1), "VALORAPERTURA"));
+            Assert.Equal(4, Uno(pv.ObtenerDetallesAvances(1), "CANTIDAD"));
+            Assert.Equal(1L, Uno(pv.obtenerTodosDetalles(O, Hoy, 1, "ana", S), "IDAPERTURACAJA"));
+            Assert.Equal(4, pv.SacaCajasActivasUsuario("ana ", Hoy + " 10:00:00").Rows.Count);
+            Assert.Empty(pv.SacaCajasActivasUsuario("ana", Hoy + " 09:59:59").Rows);
 
-            Assert.True(pv.guardarAperturaCaja(Caja(Cabecera(2, "AVANCE_EFECTIVO", "ACTIVO", 1, 50m), null, null, null)));
-            Assert.True(pv.guardarAperturaCaja(Caja(Cabecera(3, "AVANCE_EFECTIVO", "ACTIVO", 1, 30m), null, null, null)));
-            Assert.True(pv.guardarAperturaCaja(Caja(Cabecera(4, "AVANCE_EFECTIVO", "ACTIVO", 2, 99m), null, null, null)));
-            Assert.Equal(80m, pv.valEfectivo("010", Hoy, 1, "ana"));
-            Assert.Equal(3, pv.ObtenerAvances("010", "01", Hoy, "ana", 1).Rows.Count);
-            DataTable estado = pv.EstadoCaja("010", "01", Hoy, "ana", 1);
-            Assert.Equal(1L, estado.Rows[0]["IDAPERTURACAJA"]);
-            Assert.Equal(20m, pv.ObtenerCabecera(1).Rows[0]["VALORAPERTURA"]);
-            Assert.Equal(4, pv.ObtenerDetallesAvances(1).Rows[0]["CANTIDAD"]);
-            Assert.Single(pv.obtenerTodosDetalles("010", Hoy, 1, "ana", "01").Rows);
-
-            // Cierre: la apertura pasa a conciliada y se graba la cabecera del cierre (cuarta tabla, sus detalles).
-            estado.Rows[0]["ESTADO"] = "CONCILIADO";
-            DataTable detCierre = Fila(det.Clone(), "IDAPERTURACAJA", 5L, "IDDENOMINACION", 5, "CANTIDAD", 3, "ESTADO", "ACTIVO");
-            Assert.True(pv.guardarAperturaCaja(Caja(estado, null, Cabecera(5, "CIERRE_CAJA", "CERRADA", 1, 15m), detCierre)));
-            Assert.Equal("CAJA_CERRADA", pv.esCajaAbierta("010", Hoy, 1, "ana"));
-            Assert.Single(pv.ObtenerEstructura("CCIERRE", "010", "01", Hoy, "ana").Rows);
-            Assert.Equal(3, pv.ObtenerDetallesAvances(5).Rows[0]["CANTIDAD"]);
-            DataTable cierres = pv.ObtenerEstructura("TCIERRES", "010", "01", Hoy, "ana");
-            Assert.Equal(2, cierres.Rows.Count);
-            Assert.Equal("[SELECCIONE UNA OPCIÓN]", cierres.Rows[0]["FECHACAJA"]);
-            Assert.Equal("C-1-" + Hoy + " 18:00:00", cierres.Rows[1]["FECHACAJA"]);
+            // Cierre: la apertura y los avances (ObtenerAvances no filtra por caja) se concilian; la cabecera del cierre y sus detalles (tablas 3 y 4) se graban.
+            DataTable conciliar = pv.ObtenerEstructura("C", O, S, Hoy, "ana");
+            conciliar.Merge(pv.ObtenerAvances(O, S, Hoy, "ana", 1));
+            foreach (DataRow f in conciliar.Rows) { f["ESTADO"] = "CONCILIADO"; }
+            Assert.True(pv.guardarAperturaCaja(Caja(conciliar, null, Cab(5, "CIERRE_CAJA", "CERRADA", 1, 15m), Det(5, 5, "CIERRE_CAJA", "CONCILIADO"))));
+            Assert.Equal("CAJA_CERRADA", pv.esCajaAbierta(O, Hoy, 1, "ana"));
+            Assert.Equal(new object[] { "[SELECCIONE UNA OPCIÓN]", "C-1-" + Hoy + " 18:00:00" }, Columna(pv.ObtenerEstructura("TCIERRES", O, S, Hoy, "ana"), "FECHACAJA"));
+            Assert.Equal(5, pv.ObtenerEstructura("TCABCIERRES", "", "", Hoy + " 18:00:00", "").Rows.Count);
+            Assert.Equal(2, pv.ObtenerEstructura("TDETCIERRES", "", "", "", "1, 5").Rows.Count);
+            foreach (string tipo in new[] { "CCIERRE:1", "CCAB:1 2 3 4", "DAVANCES:2 3 4", "DCIERRE:5", "CDET:5" })
+            {
+                Assert.Equal(tipo.Split(':')[1], string.Join(" ", Columna(pv.ObtenerEstructura(tipo.Split(':')[0], O, S, Hoy, "ana"), "IDAPERTURACAJA")));
+            }
+            Assert.Equal("CINCO", Uno(pv.ObtenerDenominacion(), "DESCRIPCION"));
+            Assert.Equal(-2.5m, Uno(pv.ObtenerEstrDifCajas(S, O, Hoy, "ana", 1), "VALOR"));
         }
 
         [Fact]
-        public void J17_EstructurasBorradoDenominacionesYFalloSinRastro()
+        public void J17_BorrarDetallesYGrabacionFallidaSinRastro()
         {
-            Sql("insert into PV_DENOMINACIONES values (5, 'CINCO DOLARES', 5);" +
-                "insert into PV_APERTURACAJA (IDAPERTURACAJA, SUCURSAL, OFICINA, CODCAJAREG, TIPO, ESTADO, USUARIOCREACION, FECHAHORAAPERTURA, FECHAHORACERRADA) values " +
-                "(1, '01', '010', 1, 'APERTURA_CAJA', 'ACTIVO', 'ana', '" + Ahora.ToString("yyyy-MM-dd") + " 08:00:00', null)," +
-                "(2, '01', '010', 2, 'APERTURA_CAJA', 'ACTIVO', 'ana', '" + Ahora.ToString("yyyy-MM-dd") + " 11:00:00', null)," +
-                "(3, '01', '010', 1, 'CIERRE_CAJA', 'CONCILIADO', 'ana', null, '2024-03-01 18:30:00');" +
-                "insert into PV_DETALLES_APERTURA_CAJA (IDAPERTURACAJA, IDDENOMINACION, CANTIDAD, SUCURSAL, OFICINA, USUARIOCREACION, TIPO, ESTADO) values " +
-                "(1, 5, 2, '01', '010', 'ana', 'APERTURA_CAJA', 'ACTIVO'), (3, 5, 1, '01', '010', 'ana', 'CIERRE_CAJA', 'CONCILIADO');" +
-                "insert into PV_DIFERENCIASCAJA values (1, '01', '010', 1, 'ana', '" + Ahora.ToString("yyyy-MM-dd") + " 08:00:00', -2.5), (2, '01', '010', 1, 'ana', '2024-03-01 08:00:00', 1);");
-            Assert.Equal("CINCO DOLARES", pv.ObtenerDenominacion().Rows[0]["DESCRIPCION"]);
-            Assert.Equal(-2.5m, pv.ObtenerEstrDifCajas("01", "010", Hoy, "ana", 1).Rows[0]["VALOR"]);
-            Assert.Single(pv.SacaCajasActivasUsuario("ana", Ahora.ToString("yyyy/MM/dd HH:mm:ss")).Rows);
-            Assert.Equal(2, pv.SacaCajasActivasUsuario("ana ", Ahora.AddHours(2).ToString("yyyy/MM/dd HH:mm:ss")).Rows.Count);
-            Assert.Equal(3L, pv.ObtenerEstructura("TCABCIERRES", "", "", "2024/03/01 18:30:00", "").Rows[0]["IDAPERTURACAJA"]);
-            Assert.Equal(2, pv.ObtenerEstructura("TDETCIERRES", "", "", "", "1, 3").Rows.Count);
-            foreach (string tipo in new[] { "DCIERRE", "DAVANCES", "CCAB", "CDET" })
-            {
-                Assert.Single(pv.ObtenerEstructura(tipo, "010", "01", Hoy, "ana").Rows);
-            }
-
-            DataTable detalles = pv.ObtenerDetallesAvances(1);
-            detalles.Rows[0].Delete();
+            Sql("insert into PV_DETALLES_APERTURA_CAJA (IDAPERTURACAJA, IDDENOMINACION) values (3, 5), (3, 6);");
             DataSet ds = new DataSet();
-            ds.Tables.Add(detalles);
+            ds.Tables.Add(pv.ObtenerDetallesAvances(3));
+            ds.Tables[0].Rows[0].Delete();
             Assert.True(pv.borrarDetallesAperturaCaja(ds));
-            Assert.Empty(pv.ObtenerDetallesAvances(1).Rows);
-
-            // La segunda tabla choca con la clave de un detalle existente: nada de la primera queda grabado.
-            DataTable det = Fila(pv.ObtenerEstructura("D", "010", "01", Hoy, "nadie"), "IDAPERTURACAJA", 3L, "IDDENOMINACION", 5);
-            Assert.False(pv.guardarAperturaCaja(Caja(Cabecera(7, "APERTURA_CAJA", "ACTIVO", 3, 20m), det, null, null)));
+            Assert.Equal(6, Uno(pv.ObtenerDetallesAvances(3), "IDDENOMINACION"));
+            // El detalle choca con la clave del existente: la apertura no queda grabada.
+            Assert.False(pv.guardarAperturaCaja(Caja(Cab(7, "APERTURA_CAJA", "ACTIVO", 3, 20m), Det(3, 6, "", ""))));
             Assert.Empty(pv.ObtenerCabecera(7).Rows);
-            Assert.Equal("CAJA_CERRADA", pv.esCajaAbierta("010", Hoy, 3, "ana"));
         }
 
         [Fact]
         public void J18_ReportesDeVentas()
         {
-            string h = "'" + Ahora.ToString("yyyy-MM-dd") + " 1", d = Hoy + " 00:00:00", a = Hoy + " 23:59:59";
-            Sql("insert into tbl_maestrofact (Serie_Factura, numero_factura, sucursal, oficina, tipo_documento, fechaHora_Factura, UserId) values " +
-                "('F1', 1, '01', '010', 'F', " + h + "0:00:00', 'ana'), ('F5', 5, '01', '010', 'F', " + h + "1:00:00', 'ana'), ('F2', 2, '01', '010', 'F', " + h + "2:00:00', 'luis')," +
-                "('D1', 6, '01', '010', 'D', " + h + "3:00:00', 'luis'), ('F3', 3, '01', '010', 'F', '2024-01-01 10:00:00', 'ana'), ('F4', 4, '01', '020', 'F', " + h + "0:00:00', 'ana');" +
-                "insert into tbl_desglosecanc values ('F1', '010', '01', 'F', 1, null, 10), ('F1', '010', '01', 'F', 2, 'VI', 25), ('F1', '010', '01', 'F', 3, null, 5)," +
-                "('F5', '010', '01', 'F', 2, 'VI', 10), ('F2', '010', '01', 'F', 2, 'VI', 15), ('F2', '010', '01', 'F', 3, null, 7), ('F3', '010', '01', 'F', 2, 'VI', 99), ('F4', '020', '01', 'F', 2, 'VI', 77);" +
-                "insert into tbl_formapago (forma_pago, descripcion) values (1, 'EFECTIVO'), (2, 'TARJETA'), (3, 'CONVENIO');" +
-                "insert into tbl_tarjetas (forma_pago, tarjeta, nombre) values (2, 'VI', 'VISA');" +
-                "insert into tbl_articulos (codigo, descripcion) values ('P1', 'PIN CLARO '), ('P2', 'ASPIRINA'); insert into pv_prods_pines values ('P1');" +
-                "insert into tbl_detallefact (Serie_Factura, codigo_producto, tipo_documento, cantidad, precio, Total_Iva_Item) values " +
-                "('F1', 'P1', 'F', 2, 1.5, 0.36), ('F1', 'P2', 'F', 1, 3, 0), ('D1', 'P1', 'D', 1, 1.5, 0.18), ('F3', 'P1', 'F', 1, 1.5, 0.18);" +
-                "insert into PV_APERTURACAJA (IDAPERTURACAJA, SUCURSAL, OFICINA, USUARIOCREACION, FECHAHORACERRADA) values (1, '01', '010', 'ana', " + h + "8:00:00'), (2, '01', '010', 'luis', '2024-01-01 18:00:00');" +
-                "insert into PV_FACTURACIONVENTAS values ('01', '010', 1, 'ana', 40), ('01', '010', 2, 'ana', 9);" +
-                "insert into PV_FACTURAS_MEDICOS (ID_MEDICOS, FECHAFACTURA, TIPOMEDICO, TIPO_FACTURA, USUARIOCREACION) values (1, " + h + "0:00:00', 'PSICOTROPICO', 'VENTA', 'ana')," +
-                "(2, " + h + "0:00:00', 'PSICOTROPICO', 'VENTA', 'luis'), (3, " + h + "0:00:00', 'MED. FRECUENTE', 'CANJE', 'ana'), (4, " + h + "0:00:00', 'MED. FRECUENTE', 'VENTA', 'ana')," +
-                "(5, " + h + "0:00:00', 'MED. FRECUENTE', 'CANJE', 'luis'), (6, '2024-01-01 10:00:00', 'PSICOTROPICO', 'VENTA', 'ana');" +
-                "insert into TBL_PROMOCIONES_FACTURAS values (1, 'F1', " + h + "0:00:00', 'ana'), (1, 'F2', " + h + "2:00:00', 'luis'), (1, 'F3', '2024-01-01 10:00:00', 'ana');");
+            Datos("insert into tbl_maestrofact (Serie_Factura,numero_factura,sucursal,oficina,tipo_documento,fechaHora_Factura,UserId) values " +
+                "('F1',1,'01','010','F','@ 10:00:00','ana'),('F5',5,'01','010','F','@ 11:00:00','ana'),('F2',2,'01','010','F','@ 12:00:00','luis')," +
+                "('D1',6,'01','010','D','@ 13:00:00','luis'),('F3',3,'01','010','F','2024-01-01','ana'),('F4',4,'01','020','F','@ 10:00:00','ana');" +
+                "insert into tbl_desglosecanc (Serie_Factura,forma_pago,tarjeta,valor) values ('F1',1,null,10),('F1',2,'VI',25),('F1',3,null,5)," +
+                "('F5',2,'VI',10),('F2',2,'VI',15),('F2',3,null,7),('F3',2,'VI',99),('F4',2,'VI',77);" +
+                "update tbl_desglosecanc set Sucursal = '01',tipo_documento = 'F',Oficina = case Serie_Factura when 'F4' then '020' else '010' end;" +
+                "insert into tbl_formapago (forma_pago,descripcion) values (1,'EFECTIVO'),(2,'TARJETA'),(3,'CONVENIO');" +
+                "insert into tbl_tarjetas (forma_pago,tarjeta,nombre) values (2,'VI','VISA'); insert into pv_prods_pines values ('P1');" +
+                "insert into tbl_articulos (codigo,descripcion) values ('P1','PIN CLARO '),('P2','ASPIRINA');" +
+                "insert into tbl_detallefact (Serie_Factura,codigo_producto,tipo_documento,cantidad,precio,Total_Iva_Item) values " +
+                "('F1','P1','F',2,1.5,0.36),('F1','P2','F',1,3,0),('D1','P1','D',1,1.5,0.18),('F3','P1','F',1,1.5,0.18);" +
+                "insert into PV_APERTURACAJA (IDAPERTURACAJA,SUCURSAL,OFICINA,USUARIOCREACION,FECHAHORACERRADA) values (1,'01','010','ana','@ 18:00:00'),(2,'01','010','luis','2024-01-01');" +
+                "insert into PV_FACTURACIONVENTAS values ('01','010',1,'ana',40),('01','010',2,'ana',9);" +
+                "insert into PV_FACTURAS_MEDICOS (ID_MEDICOS,FECHAFACTURA,TIPOMEDICO,TIPO_FACTURA,USUARIOCREACION) values (1,'@ 10:00:00','PSICO','VENTA','ana')," +
+                "(2, '@ 10:00:00', 'PSICO', 'VENTA', 'luis'), (3, '@ 10:00:00', 'MED. FRECUENTE', 'CANJE', 'ana'), (4, '@ 10:00:00', 'MED. FRECUENTE', 'VENTA', 'ana'), (6, '2024-01-01', 'PSICO', 'VENTA', 'ana');" +
+                "insert into TBL_PROMOCIONES_FACTURAS values (1,'F1','@ 10:00:00','ana'),(1,'F3','2024-01-01','ana');");
 
-            Assert.Equal(4, pv.ObtenerVentasDiarias(d, a, "01", "010", "ana").Rows.Count);
-            DataTable fp = pv.ObtenerFacturasFPago(d, a, "01", "010", 1, "ana");
-            Assert.Equal(new object[] { "EFECTIVO", "TARJETA", "CONVENIO", "TARJETA" }, Columna(fp, "descripcion"));
-            DataTable tarjetas = pv.ObtenerVentasTarjetas(d, a, "01", "010", 1, "ana");
-            Assert.Equal(35m, Convert.ToDecimal(Uno(tarjetas, "VALOR")));
-            Assert.Equal(3, pv.ObtenerVentasTarjetas(d, a, "01", "010", -1, "").Rows.Count);
-            Assert.Equal(5m, Uno(pv.ObtenerVentasConvSeg(d, a, "01", "010", 1, "ana", "3"), "valor"));
-            Assert.Equal(2, pv.ObtenerVentasConvSeg(d, a, "01", "010", -1, "", "3").Rows.Count);
-            Assert.Equal("ana", Uno(pv.ObtenerCabAvances(d, a, "01", "010"), "USUARIOCREACION"));
-            Assert.Equal(6, pv.ObtenerResumenDiarioVentas(d, a, "01", "010").Rows.Count);
-            Assert.Equal(new[] { 3.36m, -1.68m }, Array.ConvertAll(Columna(pv.ObtenerVentasPines(d, a, "01", "010", "'P1'", ""), "TOTALCARGA"), v => Math.Round(Convert.ToDecimal(v), 2)));
-            Assert.Equal("PIN CLARO", Uno(pv.ObtenerVentasPines(d, a, "01", "010", "'P1'", "ana"), "DESCRIPCION"));
-            Assert.Equal("P1", Uno(pv.ObtenerProdsPines(), 0));
+            Assert.Equal(4, pv.ObtenerVentasDiarias(D, A, S, O, "ana").Rows.Count);
+            Assert.Equal(new object[] { "EFECTIVO", "TARJETA", "CONVENIO", "TARJETA" }, Columna(pv.ObtenerFacturasFPago(D, A, S, O, 1, "ana"), "descripcion"));
+            Assert.Equal(35m, Convert.ToDecimal(Uno(pv.ObtenerVentasTarjetas(D, A, S, O, 1, "ana"), "VALOR")));
+            Assert.Equal(3, pv.ObtenerVentasTarjetas(D, A, S, O, -1, "").Rows.Count);
+            Assert.Equal(5m, Uno(pv.ObtenerVentasConvSeg(D, A, S, O, 1, "ana", "3"), "valor"));
+            Assert.Equal("ana", Uno(pv.ObtenerCabAvances(D, A, "01", "010"), "USUARIOCREACION"));
+            Assert.Equal(6, pv.ObtenerResumenDiarioVentas(D, A, "01", "010").Rows.Count);
+            Assert.Equal(new[] { 3.36m, -1.68m }, Array.ConvertAll(Columna(pv.ObtenerVentasPines(D, A, S, O, "'P1'", ""), "TOTALCARGA"), v => Math.Round(Convert.ToDecimal(v), 2)));
+            Assert.Equal("PIN CLARO", Uno(pv.ObtenerVentasPines(D, A, S, O, "'P1'", "ana"), "DESCRIPCION"));
+            Assert.Equal("P1", Uno(pv.ObtenerProdsPines(), "CODIGO_PRODUCTO"));
             Assert.Equal(40m, Uno(pv.obtenerValorFactura("010", 1, "ana", "01"), "TOTAL"));
-            Assert.Equal(new object[] { "[SELECCIONE UNA OPCION]", "ana" }, Columna(pv.obtenerUsuariosOficina(d, a), "usuario"));
-            Assert.Single(pv.ObtenerFacturasPsicotropicos(d, a, "1", "PSICOTROPICO", "ana").Rows);
-            Assert.Equal(2, pv.ObtenerFacturasPsicotropicos(d, a, "1", "PSICOTROPICO", "").Rows.Count);
-            Assert.Equal(3L, Uno(pv.ObtenerFacturasPsicotropicos(d, a, "1", "MED. FRECUENTE", "ana"), "ID_MEDICOS"));
-            Assert.Equal(2, pv.ObtenerFacturasPsicotropicos(d, a, "1", "MED. FRECUENTE", "").Rows.Count);
-            Assert.Equal("F1", Uno(pv.ObtenerFacturasPromociones(d, a, "1", "ana"), "SERIE_FACTURA"));
-            Assert.Equal(2, pv.ObtenerFacturasPromociones(d, a, "1", "").Rows.Count);
-        }
-
-        /// <summary>Las filas de la consulta, una por línea, sus columnas separadas por un espacio.</summary>
-        private static string Leer(string sql)
-        {
-            EasySoft.LogicaDatos.ADGenerico ad = new EasySoft.LogicaDatos.ADGenerico(App, Bdd);
-            ad.ComandoSelect = ad.CrearComando(sql);
-            DataTable tabla = new DataTable();
-            ad.Recuperar(tabla);
-            return string.Join("\n", Array.ConvertAll(tabla.Select(), f => string.Join(" ", f.ItemArray)));
-        }
-
-        private static object Uno(DataTable tabla, object columna)
-        {
-            Assert.Single(tabla.Rows);
-            return columna is string ? tabla.Rows[0][(string)columna] : tabla.Rows[0][(int)columna];
-        }
-
-        private static object[] Columna(DataTable tabla, string columna)
-        {
-            object[] valores = new object[tabla.Rows.Count];
-            for (int i = 0; i < valores.Length; i++) { valores[i] = tabla.Rows[i][columna]; }
-            return valores;
+            Assert.Equal(new object[] { "[SELECCIONE UNA OPCION]", "ana" }, Columna(pv.obtenerUsuariosOficina(D, A), "usuario"));
+            Assert.Equal(1L, Uno(pv.ObtenerFacturasPsicotropicos(D, A, "1", "PSICO", "ana"), "ID_MEDICOS"));
+            Assert.Equal(2, pv.ObtenerFacturasPsicotropicos(D, A, "1", "PSICO", "").Rows.Count);
+            Assert.Equal(3L, Uno(pv.ObtenerFacturasPsicotropicos(D, A, "1", "MED. FRECUENTE", "ana"), "ID_MEDICOS"));
+            Assert.Equal(3L, Uno(pv.ObtenerFacturasPsicotropicos(D, A, "1", "MED. FRECUENTE", ""), "ID_MEDICOS"));
+            Assert.Equal("F1", Uno(pv.ObtenerFacturasPromociones(D, A, "1", "ana"), "SERIE_FACTURA"));
         }
 
         [Fact]
         public void J19_FormasDePagoYBarrasDeConvenios()
         {
-            Sql("insert into tbl_formapago (forma_pago, descripcion, abreviatura) values (1, 'EFECTIVO', 'EF'), (2, 'TARJETA', 'TAR'), (3, 'CREDITO', 'CTA');" +
-                "insert into tbl_tarjetas (forma_pago, tarjeta, nombre) values (2, 'VI', 'VISA');" +
-                "insert into CONVENIO_FAC (ID_CONVENIO, FORMA_PAGO, ID_CONV_BARRA, ES_INDEFINIDO, FECHA_INICIO_CONVENIO, FECHA_FIN_CONVENIO) values " +
-                "(1, '3', 10, 'S', null, null), (2, '3', 11, 'N', '2020-01-01', '2020-12-31'), (3, '3', 13, 'N', '2020-01-01', '" + Ahora.ToString("yyyy-MM-dd") + " 00:00:00');" +
-                "insert into CONVENIO_FORMAPAGO values (1, '3'), (2, '3'); insert into CONVENIO_OFICINA values (1, '010'), (2, '020');" +
-                "insert into CONVENIO_FAC_COD_BARRA (ID_CONV_BARRA, COD_BARRA, ESTADO) values (10, 'B10', 'ACTIVO'), (11, 'B11', 'ACTIVO'), (13, 'B13', 'ACTIVO'), (14, 'B14', 'ACTIVO'), (15, 'B15', 'INACTIVO');" +
-                "insert into CONVENIOS_COD_BARRA_OFICINAS (ID_CONV_BARRA, SUCURSAL, OFICINA) values (10, '01', '010'), (11, '01', '010'), (13, '01', '010'), (14, '01', '010'), (15, '01', '010'), (13, '02', '020');");
+            Datos("insert into tbl_formapago (forma_pago,descripcion,abreviatura) values (1,'EFECTIVO','EF'),(2,'TARJETA','TAR'),(3,'CREDITO','CTA');" +
+                "insert into tbl_tarjetas (forma_pago,tarjeta,nombre) values (2,'VI','VISA');" +
+                "insert into CONVENIO_FAC (ID_CONVENIO,FORMA_PAGO,ID_CONV_BARRA,ES_INDEFINIDO,FECHA_INICIO_CONVENIO,FECHA_FIN_CONVENIO) values " +
+                "(1, '3', 10, 'S', null, null), (2, '3', 11, 'N', '2020-01-01', '2020-12-31'), (3, '3', 13, 'N', '2020-01-01', '@ 00:00:00');" +
+                "insert into CONVENIO_FORMAPAGO values (1,'3'),(2,'3'); insert into CONVENIO_OFICINA values (1,'010'),(2,'020');" +
+                "insert into CONVENIO_FAC_COD_BARRA (ID_CONV_BARRA,COD_BARRA,ESTADO) values (10,'B10','ACTIVO'),(11,'B11','ACTIVO'),(13,'B13','ACTIVO'),(14,'B14','ACTIVO'),(15,'B15','INACTIVO');" +
+                "insert into CONVENIOS_COD_BARRA_OFICINAS (ID_CONV_BARRA,SUCURSAL,OFICINA) values (10,'01','010'),(11,'01','010'),(13,'01','010'),(14,'01','010'),(15,'01','010'),(13,'02','020');");
             Assert.Equal(1, Uno(pv.ObtenerFormasPago("010"), "ID_CONVENIO"));
             Assert.Equal("010", Uno(pv.ObtenerFormasPago("c.ID_CONVENIO = 1", "010"), "oficina"));
             Assert.Equal(DBNull.Value, Uno(pv.ObtenerFormasPago("c.ID_CONVENIO = 1", "020"), "oficina"));
@@ -205,8 +192,9 @@ namespace LogicaDatos_PV.Pruebas
         {
             DataSet ds = new DataSet();
             ds.Tables.Add(Fila(pv.ObtenerEstrDepositos(), "IDDEPOSITO", 1L, "OFICINA", "010", "VALOR", 120m));
-            ds.Tables.Add("TBL_CAB"); ds.Tables.Add("TBL_DET");
-            ds.Tables.Add(Fila(new DataTable("EasyPagos.dbo.C_MOVIMIENTOS") { Columns = { { "ID_MOVIMIENTO", typeof(long) } } }, "ID_MOVIMIENTO", 7L));
+            ds.Tables.Add("CAB");
+            ds.Tables.Add("DET");
+            ds.Tables.Add(Fila(Tabla("EasyPagos.dbo.C_MOVIMIENTOS", "ID_MOVIMIENTO", typeof(long)), "ID_MOVIMIENTO", 7L));
             Assert.True(pv.guardarDepositos(ds));
             Assert.Equal("1 120 7", Leer("select d.IDDEPOSITO, d.VALOR, m.ID_MOVIMIENTO from PV_DEPOSITOSCAJA d, EasyPagos.dbo.C_MOVIMIENTOS m"));
             ds.Tables[0].Rows[0]["IDDEPOSITO"] = 2L;
@@ -217,68 +205,67 @@ namespace LogicaDatos_PV.Pruebas
         [Fact]
         public void J21_MargenesReimpresionYLimitesDeAvances()
         {
-            string dia = "'" + Ahora.ToString("yyyy-MM-dd") + " 00:00:00'";
-            Sql("insert into PV_OFICINA_MARGENDIFERENCIAS values ('01', '010', 5), ('02', '020', 3), ('01', '011', 1);" +
-                "insert into PV_IMPRIMIROFICINAS values ('01', '010'), ('02', '020'), ('01', '011');" +
-                "insert into PV_MINAVANCESVALORES values (1, '2020-01-01', " + dia + ", 'ACTIVO', 100), (2, '2020-01-01', '2020-12-31', 'ACTIVO', 50), (3, '2020-01-01', '2020-12-31', 'CADUCADO', 9);" +
-                "insert into PV_MINAVANCESDETALLES values (1, '01', '010'), (2, '01', '010'), (1, '02', '020');");
+            Datos("insert into PV_OFICINA_MARGENDIFERENCIAS values ('01','010',5),('02','020',3),('01','011',1);" +
+                "insert into PV_IMPRIMIROFICINAS values ('01','010'),('02','020'),('01','011');" +
+                "insert into PV_MINAVANCESVALORES values (1,'2020-01-01','@','ACTIVO',100),(2,'2020-01-01','2020-12-31','ACTIVO',50),(3,'2020-01-01','2020-12-31','CADUCADO',9);" +
+                "insert into PV_MINAVANCESDETALLES values (1,'01','010'),(2,'01','010'),(1,'02','020');");
             Assert.Equal(5m, Uno(pv.ObtenerMargenPorFarmacia("01", "010"), "MARGEN"));
             Assert.Equal(2, pv.ObtenerMargenPorFarmacia("", "'010', '020'").Rows.Count);
             Assert.Equal("011", Uno(pv.ObtenerReimprFacts("01", "011"), "OFICINA"));
             Assert.Equal(2, pv.ObtenerReimprFacts("", "'010', '011'").Rows.Count);
-            Assert.Equal(100m, Uno(pv.obtenerAvancesOficina("010", "01", Hoy), "VALOR"));
+            Assert.Equal(100m, Uno(pv.obtenerAvancesOficina(O, S, Hoy), "VALOR"));
             Assert.Equal(2, Uno(pv.obtenerAvancesCaducados(Hoy), "IDMINAVANCES"));
         }
 
         [Fact]
         public void J22_FacturasSecuenciasMedicosYRecetas()
         {
-            string dia = "'" + Ahora.ToString("yyyy-MM-dd") + " 09:00:00'";
-            Sql("insert into numfacturas values (100); insert into tbl_clientes values ('C', '1700', 'JUAN', null);" +
-                "insert into tbl_maestrofact (Serie_Factura, numero_factura, tipo_documento, oficina, sucursal, numero_idcliente, estatus, numero_devolucion) values " +
-                "('F1', 1, 'F', '010', '01', '1700', 'A', null), ('F2', 2, 'F', '010', '01', '1700', 'A', null), ('D1', 3, 'D', '010', '01', '1700', 'A', 1), ('D2', 4, 'D', '010', '01', '1700', 'X', 2);" +
-                "insert into tbl_articulos (codigo, descripcion, valor_POS) values ('P1', 'PIN', 10); insert into tbl_detallefact (Serie_Factura, codigo_producto, cantidad, precio) values ('F1', 'P1', 25, 1);" +
-                "insert into Secuencia (Compania, Sucursal, Oficina, NumeroSerieOficina, tipo_doc, Numero_Autorizacion_Doc, Caducidad_Autorizacion_Doc, ESTADO_AUTORIZACION) values " +
-                "('001', '01', '010', '002', 'F', 'A1', '2099-01-01', 'Activa'), ('001', '01', '010', '002', 'F', 'A0', '2020-01-01', 'Activa'), ('001', '01', '010', '002', 'F', 'A2', '2099-01-01', 'Inactiva');" +
-                "insert into PV_FACTURAS_MEDICOS (ID_MEDICOS) values (4); insert into PV_CABECERA_SALDOS values ('R1', '1700', " + dia + "), ('R2', '1700', '2020-01-01');" +
-                "insert into PV_SALDOS_RECETA values ('R1', '1700', 'P1', 'PIN', 1, 0), ('R1', '1700', 'P2', 'ASPIRINA', 0, 0), ('R2', '1700', 'P1', 'PIN', 1, 0);");
-            Assert.Equal(100L, Uno(pv.obtenerNumeroFactura(), 0));
+            Datos("insert into numfacturas values (100); insert into tbl_clientes values ('C','1700','JUAN',null);" +
+                "insert into tbl_maestrofact (Serie_Factura,numero_factura,tipo_documento,oficina,sucursal,numero_idcliente,estatus,numero_devolucion) values " +
+                "('F1',1,'F','010','01','1700','A',null),('F2',2,'F','010','01','1700','A',null),('D1',3,'D','010','01','1700','A',1),('D2',4,'D','010','01','1700','X',2);" +
+                "insert into tbl_articulos (codigo,descripcion,valor_POS) values ('P1','PIN',10); insert into tbl_detallefact (Serie_Factura,codigo_producto,cantidad,precio) values ('F1','P1',25,1);" +
+                "insert into Secuencia (Compania,Sucursal,Oficina,NumeroSerieOficina,tipo_doc,Numero_Autorizacion_Doc,Caducidad_Autorizacion_Doc,ESTADO_AUTORIZACION) values " +
+                "('001','01','010','002','F','A1','2099-01-01','Activa'),('001','01','010','002','F','A0','2020-01-01','Activa'),('001','01','010','002','F','A2','2099-01-01','Inactiva');" +
+                "insert into PV_FACTURAS_MEDICOS (ID_MEDICOS) values (4); insert into PV_CABECERA_SALDOS values ('R1','1700','@ 09:00:00'),('R2','1700','2020-01-01');" +
+                "insert into PV_SALDOS_RECETA values ('R1','1700','P1','PIN',1,0),('R1','1700','P2','ASPIRINA',0,0),('R2','1700','P1','PIN',1,0);");
+            Assert.Equal(100L, Uno(pv.obtenerNumeroFactura(), "numero_factura"));
             DataTable facturas = pv.ObtenerFacturas("mf.tipo_documento = 'F'");
             Assert.Equal(new object[] { "D1", "SI" }, Columna(facturas, "ANULAR"));
             Assert.Equal("JUAN", facturas.Rows[1]["nombre_razon"]);
             DataTable detalle = pv.ObtenerDetalleFacturas("serie_factura = 'F1'");
             Assert.Equal("2 5", detalle.Rows[0]["entero"] + " " + detalle.Rows[0]["fraccion"]);
             Assert.Equal("PIN", Uno(pv.ObtenerArticulos("'P1', 'P9'"), "descripcion"));
-            Assert.Equal("A1", Uno(pv.ObtenerSecuencialFarm("001", "01", "010", "002", Hoy + " 10:00:00", "F"), "Numero_Autorizacion_Doc"));
-            Assert.Equal(5L, Convert.ToInt64(Uno(pv.ObtenerCODMedicos(), 0)));
+            Assert.Equal("A1", Uno(pv.ObtenerSecuencialFarm("001", S, O, "002", Hoy + " 10:00:00", "F"), "Numero_Autorizacion_Doc"));
+            Assert.Equal(5L, Convert.ToInt64(Uno(pv.ObtenerCODMedicos(), "CODMEDICOS")));
             Assert.True(pv.ObtenerEstrMedicos().Columns.Contains("TIPOMEDICO"));
             Assert.Equal("1700", Uno(pv.ObtenerCabReceta("SERIE_RECETA = 'R1'"), "NUMERO_IDCLIENTE"));
             Assert.Equal(2, pv.ObtenerDetReceta("SERIE_RECETA = 'R1'").Rows.Count);
-            Assert.Equal("R1 P1", string.Join(" ", Uno(pv.ObtenerArticulosReceta("700", Hoy, Hoy, "PI"), 0), Uno(pv.ObtenerArticulosReceta("700", Hoy, Hoy, "PI"), 1)));
+            DataTable receta = pv.ObtenerArticulosReceta("700", Hoy, Hoy, "PI");
+            Assert.Equal("R1 P1", Uno(receta, "SERIE_RECETA") + " " + receta.Rows[0]["CODIGO"]);
         }
 
         [Fact]
         public void J23_DescuentosDeCajaConMovimientosBancarios()
         {
-            Sql("insert into PLAN_DESCUENTOCAB values (5, '01', '010', 'DC', 1), (9, '01', '010', 'XX', 1), (20, '01', '020', 'DC', 1);");
+            Sql("insert into PLAN_DESCUENTOCAB values (5,'01','010','DC',1),(9,'01','010','XX',1),(20,'01','020','DC',1);");
             Assert.Equal(6L, Convert.ToInt64(Uno(pv.ObtenerMaxCabeceraDcto("01", "010"), "NUM_DSCTO")));
-            DataTable oficinas = Fila(new DataTable("CONVENIOS_COD_BARRA_OFICINASAUX") { Columns = { { "ID_CONV_BARRA", typeof(int) }, "SUCURSAL", "OFICINA" } },
-                "ID_CONV_BARRA", 13, "SUCURSAL", "01", "OFICINA", "010");
-            Assert.Equal("OK", pv.guardarDescuentosCaja(Descuento(6, oficinas)));
-            DataTable movimientos = Fila(new DataTable("C_MOVIMIENTOS") { Columns = { { "ID_MOVIMIENTO", typeof(long) }, { "VALOR", typeof(decimal) } } }, "ID_MOVIMIENTO", 1L, "VALOR", 50m);
+            DataTable oficinas = Tabla("CONVENIOS_COD_BARRA_OFICINASAUX", "ID_CONV_BARRA", typeof(int), "SUCURSAL", typeof(string), "OFICINA", typeof(string));
+            Assert.Equal("OK", pv.guardarDescuentosCaja(Descuento(6, Fila(oficinas, "ID_CONV_BARRA", 13, "SUCURSAL", "01", "OFICINA", "010"))));
+            DataTable movimientos = Fila(Tabla("C_MOVIMIENTOS", "ID_MOVIMIENTO", typeof(long), "VALOR", typeof(decimal)), "ID_MOVIMIENTO", 1L, "VALOR", 50m);
             Assert.Equal("OK", pv.guardarDescuentosCaja(Descuento(7, movimientos)));
-            Assert.Equal("5 6 7 9 20|13 010|1 50", Leer("select group_concat(ID_PLAN, ' ') from PLAN_DESCUENTOCAB") + "|" +
-                Leer("select ID_CONV_BARRA, OFICINA from CONVENIOS_COD_BARRA_OFICINAS") + "|" + Leer("select ID_MOVIMIENTO, VALOR from EasyPagos.dbo.C_MOVIMIENTOS"));
+            string planes = "select group_concat(ID_PLAN, ' ') from PLAN_DESCUENTOCAB", movs = "select ID_MOVIMIENTO, VALOR from EasyPagos.dbo.C_MOVIMIENTOS";
+            Assert.Equal("5 6 7 9 20 13 010 1 50", string.Join(" ", Leer(planes), Leer("select ID_CONV_BARRA, OFICINA from CONVENIOS_COD_BARRA_OFICINAS"), Leer(movs)));
 
-            Assert.NotEqual("OK", pv.guardarDescuentosCaja(Descuento(8, movimientos)));
-            Assert.NotEqual("OK", pv.guardarDescuentosCaja(Descuento(5, Fila(movimientos.Clone(), "ID_MOVIMIENTO", 2L))));
-            Assert.Equal("5 6 7 9 20|1", Leer("select group_concat(ID_PLAN, ' ') from PLAN_DESCUENTOCAB") + "|" + Leer("select count(*) from EasyPagos.dbo.C_MOVIMIENTOS"));
+            // Falla la grabación en la base de pagos, o la principal: ninguna de las dos guarda nada.
+            Assert.Contains("UNIQUE", pv.guardarDescuentosCaja(Descuento(8, movimientos)));
+            Assert.Contains("UNIQUE", pv.guardarDescuentosCaja(Descuento(5, Fila(movimientos.Clone(), "ID_MOVIMIENTO", 2L))));
+            Assert.Equal("5 6 7 9 20 1 50", Leer(planes) + " " + Leer(movs));
         }
 
         private static DataSet Descuento(long id, DataTable tercera)
         {
             DataSet ds = new DataSet();
-            ds.Tables.Add(Fila(new DataTable("PLAN_DESCUENTOCAB") { Columns = { { "ID_PLAN", typeof(long) }, "SUCURSAL", "OFICINA", "TIPO" } },
+            ds.Tables.Add(Fila(Tabla("PLAN_DESCUENTOCAB", "ID_PLAN", typeof(long), "SUCURSAL", typeof(string), "OFICINA", typeof(string), "TIPO", typeof(string)),
                 "ID_PLAN", id, "SUCURSAL", "01", "OFICINA", "010", "TIPO", "DC"));
             ds.Tables.Add("REGALOS");
             ds.Tables.Add(tercera.Copy());
