@@ -27,9 +27,8 @@ namespace LogicaDatos_PV.Pruebas
 
         private static DataTable Fila(DataTable t, params object[] nombreValor)
         {
-            DataRow f = t.NewRow();
+            DataRow f = t.Rows.Add();
             for (int i = 0; i < nombreValor.Length; i += 2) { f[(string)nombreValor[i]] = nombreValor[i + 1]; }
-            t.Rows.Add(f);
             return t;
         }
 
@@ -40,17 +39,15 @@ namespace LogicaDatos_PV.Pruebas
             return t;
         }
 
-        private static object Uno(DataTable t, string c)
-        {
-            Assert.Single(t.Rows);
-            return t.Rows[0][c];
-        }
+        private static object Uno(DataTable t, string c) { Assert.Single(t.Rows); return t.Rows[0][c]; }
+
+        private static string Ver(params object[] v) { return string.Join(" ", Array.ConvertAll(v, x => x is object[] ? string.Join(" ", (object[])x) : Convert.ToString(x, CultureInfo.InvariantCulture))); }
 
         private static object[] Columna(DataTable t, string c) { return Array.ConvertAll(t.Select(), f => f[c]); }
 
         private DataTable Estr(string tipo) { return pv.ObtenerEstructura(tipo, O, S, Hoy, "x"); }
 
-        // Las cinco tablas de guardarAperturaCaja: las no dadas van vacías.
+        // Las cinco tablas de guardarAperturaCaja (vacías las no dadas).
         private DataSet Caja(params DataTable[] tablas)
         {
             DataSet ds = new DataSet();
@@ -137,34 +134,31 @@ namespace LogicaDatos_PV.Pruebas
                 "('D1',6,'01','010','D','@ 13:00:00','luis'),('F3',3,'01','010','F','2024-01-01','ana'),('F4',4,'01','020','F','@ 10:00:00','ana');" +
                 "insert into tbl_desglosecanc (Serie_Factura,forma_pago,tarjeta,valor) values ('F1',1,null,10),('F1',2,'VI',25),('F1',3,null,5)," +
                 "('F5',2,'VI',10),('F2',2,'VI',15),('F2',3,null,7),('F3',2,'VI',99),('F4',2,'VI',77);" +
-                "update tbl_desglosecanc set Sucursal = '01',tipo_documento = 'F',Oficina = case Serie_Factura when 'F4' then '020' else '010' end;" +
+                "update tbl_desglosecanc set Sucursal='01',tipo_documento='F',Oficina=case Serie_Factura when 'F4' then '020' else '010' end;" +
                 "insert into tbl_formapago (forma_pago,descripcion) values (1,'EFECTIVO'),(2,'TARJETA'),(3,'CONVENIO');" +
                 "insert into tbl_tarjetas (forma_pago,tarjeta,nombre) values (2,'VI','VISA'); insert into pv_prods_pines values ('P1');" +
-                "insert into tbl_articulos (codigo,descripcion) values ('P1','PIN CLARO '),('P2','ASPIRINA');" +
+                "insert into tbl_articulos (codigo,descripcion) values ('P1','PIN '),('P2','ASPIRINA');" +
                 "insert into tbl_detallefact (Serie_Factura,codigo_producto,tipo_documento,cantidad,precio,Total_Iva_Item) values " +
                 "('F1','P1','F',2,1.5,0.36),('F1','P2','F',1,3,0),('D1','P1','D',1,1.5,0.18),('F3','P1','F',1,1.5,0.18);" +
                 "insert into PV_APERTURACAJA (IDAPERTURACAJA,SUCURSAL,OFICINA,USUARIOCREACION,FECHAHORACERRADA) values (1,'01','010','ana','@ 18:00:00'),(2,'01','010','luis','2024-01-01');" +
                 "insert into PV_FACTURACIONVENTAS values ('01','010',1,'ana',40),('01','010',2,'ana',9);" +
-                "insert into PV_FACTURAS_MEDICOS (ID_MEDICOS,FECHAFACTURA,TIPOMEDICO,TIPO_FACTURA,USUARIOCREACION) values (1,'@ 10:00:00','PSICO','VENTA','ana')," +
-                "(2, '@ 10:00:00', 'PSICO', 'VENTA', 'luis'), (3, '@ 10:00:00', 'MED. FRECUENTE', 'CANJE', 'ana'), (4, '@ 10:00:00', 'MED. FRECUENTE', 'VENTA', 'ana'), (6, '2024-01-01', 'PSICO', 'VENTA', 'ana');" +
+                "insert into PV_FACTURAS_MEDICOS values (1,null,'@ 10:00:00','PSICO','VENTA','ana'),(2,null,'@ 10:00:00','PSICO','VENTA','luis')," +
+                "(3,null,'@ 10:00:00','MED. FRECUENTE','CANJE','ana'),(4,null,'@ 10:00:00','MED. FRECUENTE','VENTA','ana');" +
                 "insert into TBL_PROMOCIONES_FACTURAS values (1,'F1','@ 10:00:00','ana'),(1,'F3','2024-01-01','ana');");
-
             Assert.Equal(4, pv.ObtenerVentasDiarias(D, A, S, O, "ana").Rows.Count);
-            Assert.Equal(new object[] { "EFECTIVO", "TARJETA", "CONVENIO", "TARJETA" }, Columna(pv.ObtenerFacturasFPago(D, A, S, O, 1, "ana"), "descripcion"));
+            Assert.Equal("EFECTIVO TARJETA CONVENIO TARJETA", Ver(Columna(pv.ObtenerFacturasFPago(D, A, S, O, 1, "ana"), "descripcion")));
             Assert.Equal(35m, Convert.ToDecimal(Uno(pv.ObtenerVentasTarjetas(D, A, S, O, 1, "ana"), "VALOR")));
-            Assert.Equal(3, pv.ObtenerVentasTarjetas(D, A, S, O, -1, "").Rows.Count);
+            Assert.Equal("F1 F5 F2", Ver(Columna(pv.ObtenerVentasTarjetas(D, A, S, O, -1, ""), "SERIE_FACTURA")));
             Assert.Equal(5m, Uno(pv.ObtenerVentasConvSeg(D, A, S, O, 1, "ana", "3"), "valor"));
-            Assert.Equal("ana", Uno(pv.ObtenerCabAvances(D, A, "01", "010"), "USUARIOCREACION"));
-            Assert.Equal(6, pv.ObtenerResumenDiarioVentas(D, A, "01", "010").Rows.Count);
-            Assert.Equal(new[] { 3.36m, -1.68m }, Array.ConvertAll(Columna(pv.ObtenerVentasPines(D, A, S, O, "'P1'", ""), "TOTALCARGA"), v => Math.Round(Convert.ToDecimal(v), 2)));
-            Assert.Equal("PIN CLARO", Uno(pv.ObtenerVentasPines(D, A, S, O, "'P1'", "ana"), "DESCRIPCION"));
-            Assert.Equal("P1", Uno(pv.ObtenerProdsPines(), "CODIGO_PRODUCTO"));
-            Assert.Equal(40m, Uno(pv.obtenerValorFactura("010", 1, "ana", "01"), "TOTAL"));
-            Assert.Equal(new object[] { "[SELECCIONE UNA OPCION]", "ana" }, Columna(pv.obtenerUsuariosOficina(D, A), "usuario"));
-            Assert.Equal(1L, Uno(pv.ObtenerFacturasPsicotropicos(D, A, "1", "PSICO", "ana"), "ID_MEDICOS"));
-            Assert.Equal(2, pv.ObtenerFacturasPsicotropicos(D, A, "1", "PSICO", "").Rows.Count);
-            Assert.Equal(3L, Uno(pv.ObtenerFacturasPsicotropicos(D, A, "1", "MED. FRECUENTE", "ana"), "ID_MEDICOS"));
-            Assert.Equal(3L, Uno(pv.ObtenerFacturasPsicotropicos(D, A, "1", "MED. FRECUENTE", ""), "ID_MEDICOS"));
+            Assert.Equal("ana", Uno(pv.ObtenerCabAvances(D, A, S, O), "USUARIOCREACION"));
+            Assert.Equal(6, pv.ObtenerResumenDiarioVentas(D, A, S, O).Rows.Count);
+            DataTable pines = pv.ObtenerVentasPines(D, A, S, O, "'P1'", "");
+            Assert.Equal(new[] { 3.36m, -1.68m }, Array.ConvertAll(Columna(pines, "TOTALCARGA"), v => Math.Round(Convert.ToDecimal(v), 2)));
+            Assert.Equal("PIN", Uno(pv.ObtenerVentasPines(D, A, S, O, "'P1'", "ana"), "DESCRIPCION"));
+            Assert.Equal("P1 40", Ver(Uno(pv.ObtenerProdsPines(), "CODIGO_PRODUCTO"), Uno(pv.obtenerValorFactura(O, 1, "ana", S), "TOTAL")));
+            Assert.Equal("[SELECCIONE UNA OPCION] ana", Ver(Columna(pv.obtenerUsuariosOficina(D, A), "usuario")));
+            Assert.Equal("1 1 2 3 3", Ver(Columna(pv.ObtenerFacturasPsicotropicos(D, A, "1", "PSICO", "ana"), "ID_MEDICOS"), Columna(pv.ObtenerFacturasPsicotropicos(D, A, "1", "PSICO", ""), "ID_MEDICOS"),
+                Columna(pv.ObtenerFacturasPsicotropicos(D, A, "1", "MED. FRECUENTE", "ana"), "ID_MEDICOS"), Columna(pv.ObtenerFacturasPsicotropicos(D, A, "1", "MED. FRECUENTE", ""), "ID_MEDICOS")));
             Assert.Equal("F1", Uno(pv.ObtenerFacturasPromociones(D, A, "1", "ana"), "SERIE_FACTURA"));
         }
 
@@ -174,16 +168,15 @@ namespace LogicaDatos_PV.Pruebas
             Datos("insert into tbl_formapago (forma_pago,descripcion,abreviatura) values (1,'EFECTIVO','EF'),(2,'TARJETA','TAR'),(3,'CREDITO','CTA');" +
                 "insert into tbl_tarjetas (forma_pago,tarjeta,nombre) values (2,'VI','VISA');" +
                 "insert into CONVENIO_FAC (ID_CONVENIO,FORMA_PAGO,ID_CONV_BARRA,ES_INDEFINIDO,FECHA_INICIO_CONVENIO,FECHA_FIN_CONVENIO) values " +
-                "(1, '3', 10, 'S', null, null), (2, '3', 11, 'N', '2020-01-01', '2020-12-31'), (3, '3', 13, 'N', '2020-01-01', '@ 00:00:00');" +
+                "(1,'3',10,'S',null,null),(2,'3',11,'N','2020-01-01','2020-12-31'),(3,'3',13,'N','2020-01-01','@ 00:00:00');" +
                 "insert into CONVENIO_FORMAPAGO values (1,'3'),(2,'3'); insert into CONVENIO_OFICINA values (1,'010'),(2,'020');" +
                 "insert into CONVENIO_FAC_COD_BARRA (ID_CONV_BARRA,COD_BARRA,ESTADO) values (10,'B10','ACTIVO'),(11,'B11','ACTIVO'),(13,'B13','ACTIVO'),(14,'B14','ACTIVO'),(15,'B15','INACTIVO');" +
                 "insert into CONVENIOS_COD_BARRA_OFICINAS (ID_CONV_BARRA,SUCURSAL,OFICINA) values (10,'01','010'),(11,'01','010'),(13,'01','010'),(14,'01','010'),(15,'01','010'),(13,'02','020');");
-            Assert.Equal(1, Uno(pv.ObtenerFormasPago("010"), "ID_CONVENIO"));
-            Assert.Equal("010", Uno(pv.ObtenerFormasPago("c.ID_CONVENIO = 1", "010"), "oficina"));
-            Assert.Equal(DBNull.Value, Uno(pv.ObtenerFormasPago("c.ID_CONVENIO = 1", "020"), "oficina"));
+            Assert.Equal(1, Uno(pv.ObtenerFormasPago(O), "ID_CONVENIO"));
+            Assert.Equal("010 ", Ver(Uno(pv.ObtenerFormasPago("c.ID_CONVENIO = 1", O), "oficina"), Uno(pv.ObtenerFormasPago("c.ID_CONVENIO = 1", "020"), "oficina")));
             Assert.Equal(5, pv.ObtenerFormasPago("", "").Rows.Count);
-            Assert.Equal(new object[] { "B10", "B13" }, Columna(pv.ObtenerBarrasDesc("010", "01"), "cod_barra"));
-            Assert.Equal(new object[] { "B10", "B13", "B14" }, Columna(pv.ObtenerBarrasDescSinCon("010", "01"), "cod_barra"));
+            Assert.Equal("B10 B13", Ver(Columna(pv.ObtenerBarrasDesc(O, S), "cod_barra")));
+            Assert.Equal("B10 B13 B14", Ver(Columna(pv.ObtenerBarrasDescSinCon(O, S), "cod_barra")));
             Assert.Equal("VISA", Uno(pv.ObtenerFPagoSinConvenios("fp.forma_pago = 2"), "nombre"));
         }
 
@@ -191,7 +184,7 @@ namespace LogicaDatos_PV.Pruebas
         public void J20_DepositosEnUnaTransaccion()
         {
             DataSet ds = new DataSet();
-            ds.Tables.Add(Fila(pv.ObtenerEstrDepositos(), "IDDEPOSITO", 1L, "OFICINA", "010", "VALOR", 120m));
+            ds.Tables.Add(Fila(pv.ObtenerEstrDepositos(), "IDDEPOSITO", 1L, "OFICINA", O, "VALOR", 120m));
             ds.Tables.Add("CAB");
             ds.Tables.Add("DET");
             ds.Tables.Add(Fila(Tabla("EasyPagos.dbo.C_MOVIMIENTOS", "ID_MOVIMIENTO", typeof(long)), "ID_MOVIMIENTO", 7L));
@@ -205,16 +198,12 @@ namespace LogicaDatos_PV.Pruebas
         [Fact]
         public void J21_MargenesReimpresionYLimitesDeAvances()
         {
-            Datos("insert into PV_OFICINA_MARGENDIFERENCIAS values ('01','010',5),('02','020',3),('01','011',1);" +
-                "insert into PV_IMPRIMIROFICINAS values ('01','010'),('02','020'),('01','011');" +
+            Datos("insert into PV_OFICINA_MARGENDIFERENCIAS values ('01','010',5),('02','020',3),('01','011',1); insert into PV_IMPRIMIROFICINAS values ('01','010'),('02','020'),('01','011');" +
                 "insert into PV_MINAVANCESVALORES values (1,'2020-01-01','@','ACTIVO',100),(2,'2020-01-01','2020-12-31','ACTIVO',50),(3,'2020-01-01','2020-12-31','CADUCADO',9);" +
                 "insert into PV_MINAVANCESDETALLES values (1,'01','010'),(2,'01','010'),(1,'02','020');");
-            Assert.Equal(5m, Uno(pv.ObtenerMargenPorFarmacia("01", "010"), "MARGEN"));
-            Assert.Equal(2, pv.ObtenerMargenPorFarmacia("", "'010', '020'").Rows.Count);
-            Assert.Equal("011", Uno(pv.ObtenerReimprFacts("01", "011"), "OFICINA"));
-            Assert.Equal(2, pv.ObtenerReimprFacts("", "'010', '011'").Rows.Count);
-            Assert.Equal(100m, Uno(pv.obtenerAvancesOficina(O, S, Hoy), "VALOR"));
-            Assert.Equal(2, Uno(pv.obtenerAvancesCaducados(Hoy), "IDMINAVANCES"));
+            Assert.Equal("5 010 020 011 010 011", Ver(Uno(pv.ObtenerMargenPorFarmacia(S, O), "MARGEN"), Columna(pv.ObtenerMargenPorFarmacia("", "'010','020'"), "OFICINA"),
+                Uno(pv.ObtenerReimprFacts(S, "011"), "OFICINA"), Columna(pv.ObtenerReimprFacts("", "'010','011'"), "OFICINA")));
+            Assert.Equal("100 2", Ver(Uno(pv.obtenerAvancesOficina(O, S, Hoy), "VALOR"), Uno(pv.obtenerAvancesCaducados(Hoy), "IDMINAVANCES")));
         }
 
         [Fact]
@@ -224,49 +213,43 @@ namespace LogicaDatos_PV.Pruebas
                 "insert into tbl_maestrofact (Serie_Factura,numero_factura,tipo_documento,oficina,sucursal,numero_idcliente,estatus,numero_devolucion) values " +
                 "('F1',1,'F','010','01','1700','A',null),('F2',2,'F','010','01','1700','A',null),('D1',3,'D','010','01','1700','A',1),('D2',4,'D','010','01','1700','X',2);" +
                 "insert into tbl_articulos (codigo,descripcion,valor_POS) values ('P1','PIN',10); insert into tbl_detallefact (Serie_Factura,codigo_producto,cantidad,precio) values ('F1','P1',25,1);" +
-                "insert into Secuencia (Compania,Sucursal,Oficina,NumeroSerieOficina,tipo_doc,Numero_Autorizacion_Doc,Caducidad_Autorizacion_Doc,ESTADO_AUTORIZACION) values " +
-                "('001','01','010','002','F','A1','2099-01-01','Activa'),('001','01','010','002','F','A0','2020-01-01','Activa'),('001','01','010','002','F','A2','2099-01-01','Inactiva');" +
-                "insert into PV_FACTURAS_MEDICOS (ID_MEDICOS) values (4); insert into PV_CABECERA_SALDOS values ('R1','1700','@ 09:00:00'),('R2','1700','2020-01-01');" +
+                "insert into Secuencia values ('001','01','010',null,'002','F',null,'A1','2099-01-01','Activa'),('001','01','010',null,'002','F',null,'A0','2020-01-01','Activa')," +
+                "('001','01','010',null,'002','F',null,'A2','2099-01-01','Inactiva'); insert into PV_FACTURAS_MEDICOS (ID_MEDICOS) values (4);" +
+                "insert into PV_CABECERA_SALDOS values ('R1','1700','@ 09:00:00'),('R2','1700','2020-01-01');" +
                 "insert into PV_SALDOS_RECETA values ('R1','1700','P1','PIN',1,0),('R1','1700','P2','ASPIRINA',0,0),('R2','1700','P1','PIN',1,0);");
-            Assert.Equal(100L, Uno(pv.obtenerNumeroFactura(), "numero_factura"));
             DataTable facturas = pv.ObtenerFacturas("mf.tipo_documento = 'F'");
-            Assert.Equal(new object[] { "D1", "SI" }, Columna(facturas, "ANULAR"));
-            Assert.Equal("JUAN", facturas.Rows[1]["nombre_razon"]);
+            Assert.Equal("D1 SI JUAN JUAN", Ver(Columna(facturas, "ANULAR"), Columna(facturas, "nombre_razon")));
             DataTable detalle = pv.ObtenerDetalleFacturas("serie_factura = 'F1'");
-            Assert.Equal("2 5", detalle.Rows[0]["entero"] + " " + detalle.Rows[0]["fraccion"]);
-            Assert.Equal("PIN", Uno(pv.ObtenerArticulos("'P1', 'P9'"), "descripcion"));
+            Assert.Equal("100 2 5 PIN", Ver(Uno(pv.obtenerNumeroFactura(), "numero_factura"), Uno(detalle, "entero"), detalle.Rows[0]["fraccion"], Uno(pv.ObtenerArticulos("'P1','P9'"), "descripcion")));
             Assert.Equal("A1", Uno(pv.ObtenerSecuencialFarm("001", S, O, "002", Hoy + " 10:00:00", "F"), "Numero_Autorizacion_Doc"));
-            Assert.Equal(5L, Convert.ToInt64(Uno(pv.ObtenerCODMedicos(), "CODMEDICOS")));
-            Assert.True(pv.ObtenerEstrMedicos().Columns.Contains("TIPOMEDICO"));
-            Assert.Equal("1700", Uno(pv.ObtenerCabReceta("SERIE_RECETA = 'R1'"), "NUMERO_IDCLIENTE"));
-            Assert.Equal(2, pv.ObtenerDetReceta("SERIE_RECETA = 'R1'").Rows.Count);
+            Assert.Equal("5 True", Ver(Uno(pv.ObtenerCODMedicos(), "CODMEDICOS"), pv.ObtenerEstrMedicos().Columns.Contains("TIPOMEDICO")));
+            Assert.Equal("1700 2", Ver(Uno(pv.ObtenerCabReceta("SERIE_RECETA = 'R1'"), "NUMERO_IDCLIENTE"), pv.ObtenerDetReceta("SERIE_RECETA = 'R1'").Rows.Count));
             DataTable receta = pv.ObtenerArticulosReceta("700", Hoy, Hoy, "PI");
-            Assert.Equal("R1 P1", Uno(receta, "SERIE_RECETA") + " " + receta.Rows[0]["CODIGO"]);
+            Assert.Equal("R1 P1", Ver(Uno(receta, "SERIE_RECETA"), receta.Rows[0]["CODIGO"]));
         }
 
         [Fact]
         public void J23_DescuentosDeCajaConMovimientosBancarios()
         {
             Sql("insert into PLAN_DESCUENTOCAB values (5,'01','010','DC',1),(9,'01','010','XX',1),(20,'01','020','DC',1);");
-            Assert.Equal(6L, Convert.ToInt64(Uno(pv.ObtenerMaxCabeceraDcto("01", "010"), "NUM_DSCTO")));
+            Assert.Equal("6", Ver(Uno(pv.ObtenerMaxCabeceraDcto(S, O), "NUM_DSCTO")));
             DataTable oficinas = Tabla("CONVENIOS_COD_BARRA_OFICINASAUX", "ID_CONV_BARRA", typeof(int), "SUCURSAL", typeof(string), "OFICINA", typeof(string));
-            Assert.Equal("OK", pv.guardarDescuentosCaja(Descuento(6, Fila(oficinas, "ID_CONV_BARRA", 13, "SUCURSAL", "01", "OFICINA", "010"))));
+            Assert.Equal("OK", pv.guardarDescuentosCaja(Descuento(6, Fila(oficinas, "ID_CONV_BARRA", 13, "SUCURSAL", S, "OFICINA", O))));
             DataTable movimientos = Fila(Tabla("C_MOVIMIENTOS", "ID_MOVIMIENTO", typeof(long), "VALOR", typeof(decimal)), "ID_MOVIMIENTO", 1L, "VALOR", 50m);
             Assert.Equal("OK", pv.guardarDescuentosCaja(Descuento(7, movimientos)));
             string planes = "select group_concat(ID_PLAN, ' ') from PLAN_DESCUENTOCAB", movs = "select ID_MOVIMIENTO, VALOR from EasyPagos.dbo.C_MOVIMIENTOS";
-            Assert.Equal("5 6 7 9 20 13 010 1 50", string.Join(" ", Leer(planes), Leer("select ID_CONV_BARRA, OFICINA from CONVENIOS_COD_BARRA_OFICINAS"), Leer(movs)));
-
+            Assert.Equal("5 6 7 9 20 13 010 1 50", Ver(Leer(planes), Leer("select ID_CONV_BARRA, OFICINA from CONVENIOS_COD_BARRA_OFICINAS"), Leer(movs)));
             // Falla la grabación en la base de pagos, o la principal: ninguna de las dos guarda nada.
             Assert.Contains("UNIQUE", pv.guardarDescuentosCaja(Descuento(8, movimientos)));
             Assert.Contains("UNIQUE", pv.guardarDescuentosCaja(Descuento(5, Fila(movimientos.Clone(), "ID_MOVIMIENTO", 2L))));
-            Assert.Equal("5 6 7 9 20 1 50", Leer(planes) + " " + Leer(movs));
+            Assert.Equal("5 6 7 9 20 1 50", Ver(Leer(planes), Leer(movs)));
         }
 
         private static DataSet Descuento(long id, DataTable tercera)
         {
             DataSet ds = new DataSet();
             ds.Tables.Add(Fila(Tabla("PLAN_DESCUENTOCAB", "ID_PLAN", typeof(long), "SUCURSAL", typeof(string), "OFICINA", typeof(string), "TIPO", typeof(string)),
-                "ID_PLAN", id, "SUCURSAL", "01", "OFICINA", "010", "TIPO", "DC"));
+                "ID_PLAN", id, "SUCURSAL", S, "OFICINA", O, "TIPO", "DC"));
             ds.Tables.Add("REGALOS");
             ds.Tables.Add(tercera.Copy());
             return ds;
