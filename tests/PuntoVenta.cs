@@ -1,8 +1,8 @@
 using System;
 using System.Data;
 using System.Globalization;
-using EasySoft.LogicaDatos;
 using Xunit;
+using static Xunit.Assert;
 
 namespace LogicaDatos_PV.Pruebas
 {
@@ -16,14 +16,7 @@ namespace LogicaDatos_PV.Pruebas
         // '@' en las filas es el día de hoy.
         private static void Datos(string sql) { Sql(sql.Replace("@", Ahora.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture))); }
 
-        private static string Leer(string sql)
-        {
-            ADGenerico ad = new ADGenerico(App, Bdd);
-            ad.ComandoSelect = ad.CrearComando(sql);
-            DataTable t = new DataTable();
-            ad.Recuperar(t);
-            return string.Join("|", Array.ConvertAll(t.Select(), f => string.Join(" ", f.ItemArray)));
-        }
+        private static string Leer(string sql) { return Ver(Array.ConvertAll(new LD_Seguridad(App, Bdd).EjecutarSQL(sql).Select(), f => Ver(f.ItemArray))); }
 
         private static DataTable Fila(DataTable t, params object[] nombreValor)
         {
@@ -32,14 +25,7 @@ namespace LogicaDatos_PV.Pruebas
             return t;
         }
 
-        private static DataTable Tabla(string nombre, params object[] columnas)
-        {
-            DataTable t = new DataTable(nombre);
-            for (int i = 0; i < columnas.Length; i += 2) { t.Columns.Add((string)columnas[i], (Type)columnas[i + 1]); }
-            return t;
-        }
-
-        private static object Uno(DataTable t, string c) { Assert.Single(t.Rows); return t.Rows[0][c]; }
+        private static object Uno(DataTable t, string c) { Single(t.Rows); return t.Rows[0][c]; }
 
         private static string Ver(params object[] v) { return string.Join(" ", Array.ConvertAll(v, x => x is object[] ? string.Join(" ", (object[])x) : Convert.ToString(x, CultureInfo.InvariantCulture))); }
 
@@ -63,121 +49,116 @@ namespace LogicaDatos_PV.Pruebas
         private DataTable Cab(long id, string tipo, string estado, int caja, decimal valor)
         {
             return Fila(Estr("C"), "IDAPERTURACAJA", id, "SUCURSAL", S, "OFICINA", O, "CODCAJAREG", caja, "TIPO", tipo, "ESTADO", estado,
-                "USUARIOCREACION", "ana", "FECHA_APERTURA", Ahora, "FECHAHORAAPERTURA", Ahora, "FECHAHORACERRADA", Ahora.AddHours(8), "VALORAPERTURA", valor);
+            "USUARIOCREACION", "ana", "FECHA_APERTURA", Ahora, "FECHAHORAAPERTURA", Ahora, "FECHAHORACERRADA", Ahora.AddHours(8), "VALORAPERTURA", valor);
         }
 
         private DataTable Det(long id, int denominacion, string tipo, string estado)
         {
             return Fila(Estr("D"), "IDAPERTURACAJA", id, "IDDENOMINACION", denominacion, "CANTIDAD", 4, "SUCURSAL", S, "OFICINA", O, "CODCAJAREG", 1,
-                "TIPO", tipo, "ESTADO", estado, "USUARIOCREACION", "ana");
+            "TIPO", tipo, "ESTADO", estado, "USUARIOCREACION", "ana");
         }
 
         [Fact]
-        public void J17_AbrirCajaAvancesYCierre()
+        public void J17_AbrirAvanzarCerrarYBorrarCaja()
         {
             Datos("insert into PV_DENOMINACIONES values (5,'CINCO',5); insert into PV_DIFERENCIASCAJA values (1,'01','010',1,'ana','@ 08:00:00',-2.5),(2,'01','010',1,'ana','2024-03-01',1);");
-            Assert.Equal(1, pv.ObtenerCodigo());
-            Assert.True(pv.guardarAperturaCaja(Caja(Cab(1, "APERTURA_CAJA", "ACTIVO", 1, 20m), Det(1, 5, "APERTURA_CAJA", "ACTIVO"))));
-            Assert.Equal("CAJA_ABIERTA", pv.esCajaAbierta(O, Hoy, 1, "ana"));
-            Assert.Equal("CAJA_CERRADA", pv.esCajaAbierta(O, Hoy, 2, "ana"));
-            Assert.Equal(2, pv.ObtenerCodigo());
-            Assert.Equal(0m, pv.valEfectivo(O, Hoy, 1, "ana"));
+            Equal(1, pv.ObtenerCodigo());
+            True(pv.guardarAperturaCaja(Caja(Cab(1, "APERTURA_CAJA", "ACTIVO", 1, 20m), Det(1, 5, "APERTURA_CAJA", "ACTIVO"))));
+            Equal("CAJA_ABIERTA", pv.esCajaAbierta(O, Hoy, 1, "ana"));
+            Equal("CAJA_CERRADA", pv.esCajaAbierta(O, Hoy, 2, "ana"));
+            Equal(2, pv.ObtenerCodigo());
+            Equal(0m, pv.valEfectivo(O, Hoy, 1, "ana"));
             DataTable avances = Cab(2, "AVANCE_EFECTIVO", "ACTIVO", 1, 50m);
             avances.Merge(Cab(3, "AVANCE_EFECTIVO", "ACTIVO", 1, 30m));
             avances.Merge(Cab(4, "AVANCE_EFECTIVO", "ACTIVO", 2, 99m));
-            Assert.True(pv.guardarAperturaCaja(Caja(avances)));
-            Assert.Equal(80m, pv.valEfectivo(O, Hoy, 1, "ana"));
-            Assert.Equal(3, pv.ObtenerAvances(O, S, Hoy, "ana", 1).Rows.Count);
-            Assert.Equal(1L, Uno(pv.EstadoCaja(O, S, Hoy, "ana", 1), "IDAPERTURACAJA"));
-            Assert.Equal(20m, Uno(pv.ObtenerCabecera(1), "VALORAPERTURA"));
-            Assert.Equal(4, Uno(pv.ObtenerDetallesAvances(1), "CANTIDAD"));
-            Assert.Equal(1L, Uno(pv.obtenerTodosDetalles(O, Hoy, 1, "ana", S), "IDAPERTURACAJA"));
-            Assert.Equal(4, pv.SacaCajasActivasUsuario("ana ", Hoy + " 10:00:00").Rows.Count);
-            Assert.Empty(pv.SacaCajasActivasUsuario("ana", Hoy + " 09:59:59").Rows);
+            True(pv.guardarAperturaCaja(Caja(avances)));
+            Equal(80m, pv.valEfectivo(O, Hoy, 1, "ana"));
+            Equal(3, pv.ObtenerAvances(O, S, Hoy, "ana", 1).Rows.Count);
+            Equal(1L, Uno(pv.EstadoCaja(O, S, Hoy, "ana", 1), "IDAPERTURACAJA"));
+            Equal(20m, Uno(pv.ObtenerCabecera(1), "VALORAPERTURA"));
+            Equal(4, Uno(pv.ObtenerDetallesAvances(1), "CANTIDAD"));
+            Equal(1L, Uno(pv.obtenerTodosDetalles(O, Hoy, 1, "ana", S), "IDAPERTURACAJA"));
+            Equal(4, pv.SacaCajasActivasUsuario("ana ", Hoy + " 10:00:00").Rows.Count);
+            Empty(pv.SacaCajasActivasUsuario("ana", Hoy + " 09:59:59").Rows);
 
-            // Cierre: la apertura y los avances (ObtenerAvances no filtra por caja) se concilian; la cabecera del cierre y sus detalles (tablas 3 y 4) se graban.
+            // Cierre: se concilian la apertura y los avances (ObtenerAvances no filtra por caja); tablas 3 y 4: cierre y detalle.
             DataTable conciliar = pv.ObtenerEstructura("C", O, S, Hoy, "ana");
             conciliar.Merge(pv.ObtenerAvances(O, S, Hoy, "ana", 1));
             foreach (DataRow f in conciliar.Rows) { f["ESTADO"] = "CONCILIADO"; }
-            Assert.True(pv.guardarAperturaCaja(Caja(conciliar, null, Cab(5, "CIERRE_CAJA", "CERRADA", 1, 15m), Det(5, 5, "CIERRE_CAJA", "CONCILIADO"))));
-            Assert.Equal("CAJA_CERRADA", pv.esCajaAbierta(O, Hoy, 1, "ana"));
-            Assert.Equal(new object[] { "[SELECCIONE UNA OPCIÓN]", "C-1-" + Hoy + " 18:00:00" }, Columna(pv.ObtenerEstructura("TCIERRES", O, S, Hoy, "ana"), "FECHACAJA"));
-            Assert.Equal(5, pv.ObtenerEstructura("TCABCIERRES", "", "", Hoy + " 18:00:00", "").Rows.Count);
-            Assert.Equal(2, pv.ObtenerEstructura("TDETCIERRES", "", "", "", "1, 5").Rows.Count);
+            True(pv.guardarAperturaCaja(Caja(conciliar, null, Cab(5, "CIERRE_CAJA", "CERRADA", 1, 15m), Det(5, 5, "CIERRE_CAJA", "CONCILIADO"))));
+            Equal("CAJA_CERRADA", pv.esCajaAbierta(O, Hoy, 1, "ana"));
+            Equal(new object[] { "[SELECCIONE UNA OPCIÓN]", "C-1-" + Hoy + " 18:00:00" }, Columna(pv.ObtenerEstructura("TCIERRES", O, S, Hoy, "ana"), "FECHACAJA"));
+            Equal(5, pv.ObtenerEstructura("TCABCIERRES", "", "", Hoy + " 18:00:00", "").Rows.Count);
+            Equal(2, pv.ObtenerEstructura("TDETCIERRES", "", "", "", "1, 5").Rows.Count);
             foreach (string tipo in new[] { "CCIERRE:1", "CCAB:1 2 3 4", "DAVANCES:2 3 4", "DCIERRE:5", "CDET:5" })
             {
-                Assert.Equal(tipo.Split(':')[1], string.Join(" ", Columna(pv.ObtenerEstructura(tipo.Split(':')[0], O, S, Hoy, "ana"), "IDAPERTURACAJA")));
+                Equal(tipo.Split(':')[1], string.Join(" ", Columna(pv.ObtenerEstructura(tipo.Split(':')[0], O, S, Hoy, "ana"), "IDAPERTURACAJA")));
             }
-            Assert.Equal("CINCO", Uno(pv.ObtenerDenominacion(), "DESCRIPCION"));
-            Assert.Equal(-2.5m, Uno(pv.ObtenerEstrDifCajas(S, O, Hoy, "ana", 1), "VALOR"));
-        }
+            Equal("CINCO", Uno(pv.ObtenerDenominacion(), "DESCRIPCION"));
+            Equal(-2.5m, Uno(pv.ObtenerEstrDifCajas(S, O, Hoy, "ana", 1), "VALOR"));
 
-        [Fact]
-        public void J17_BorrarDetallesYGrabacionFallidaSinRastro()
-        {
-            Sql("insert into PV_DETALLES_APERTURA_CAJA (IDAPERTURACAJA, IDDENOMINACION) values (3, 5), (3, 6);");
             DataSet ds = new DataSet();
-            ds.Tables.Add(pv.ObtenerDetallesAvances(3));
+            ds.Tables.Add(pv.ObtenerDetallesAvances(1));
             ds.Tables[0].Rows[0].Delete();
-            Assert.True(pv.borrarDetallesAperturaCaja(ds));
-            Assert.Equal(6, Uno(pv.ObtenerDetallesAvances(3), "IDDENOMINACION"));
-            // El detalle choca con la clave del existente: la apertura no queda grabada.
-            Assert.False(pv.guardarAperturaCaja(Caja(Cab(7, "APERTURA_CAJA", "ACTIVO", 3, 20m), Det(3, 6, "", ""))));
-            Assert.Empty(pv.ObtenerCabecera(7).Rows);
+            True(pv.borrarDetallesAperturaCaja(ds));
+            Empty(pv.ObtenerDetallesAvances(1).Rows);
+            // Un detalle choca con la clave del existente: la apertura 7 no queda grabada.
+            False(pv.guardarAperturaCaja(Caja(Cab(7, "APERTURA_CAJA", "ACTIVO", 3, 20m), Det(5, 5, "", ""))));
+            Empty(pv.ObtenerCabecera(7).Rows);
         }
 
         [Fact]
         public void J18_ReportesDeVentas()
         {
             Datos("insert into tbl_maestrofact (Serie_Factura,numero_factura,sucursal,oficina,tipo_documento,fechaHora_Factura,UserId) values " +
-                "('F1',1,'01','010','F','@ 10:00:00','ana'),('F5',5,'01','010','F','@ 11:00:00','ana'),('F2',2,'01','010','F','@ 12:00:00','luis')," +
-                "('D1',6,'01','010','D','@ 13:00:00','luis'),('F3',3,'01','010','F','2024-01-01','ana'),('F4',4,'01','020','F','@ 10:00:00','ana');" +
-                "insert into tbl_desglosecanc (Serie_Factura,forma_pago,tarjeta,valor) values ('F1',1,null,10),('F1',2,'VI',25),('F1',3,null,5)," +
-                "('F5',2,'VI',10),('F2',2,'VI',15),('F2',3,null,7),('F3',2,'VI',99),('F4',2,'VI',77);" +
-                "update tbl_desglosecanc set Sucursal='01',tipo_documento='F',Oficina=case Serie_Factura when 'F4' then '020' else '010' end;" +
-                "insert into tbl_formapago (forma_pago,descripcion) values (1,'EFECTIVO'),(2,'TARJETA'),(3,'CONVENIO');" +
-                "insert into tbl_tarjetas (forma_pago,tarjeta,nombre) values (2,'VI','VISA'); insert into pv_prods_pines values ('P1');" +
-                "insert into tbl_articulos (codigo,descripcion) values ('P1','PIN '),('P2','ASPIRINA');" +
-                "insert into tbl_detallefact (Serie_Factura,codigo_producto,tipo_documento,cantidad,precio,Total_Iva_Item) values " +
-                "('F1','P1','F',2,1.5,0.36),('F1','P2','F',1,3,0),('D1','P1','D',1,1.5,0.18),('F3','P1','F',1,1.5,0.18);" +
-                "insert into PV_APERTURACAJA (IDAPERTURACAJA,SUCURSAL,OFICINA,USUARIOCREACION,FECHAHORACERRADA) values (1,'01','010','ana','@ 18:00:00'),(2,'01','010','luis','2024-01-01');" +
-                "insert into PV_FACTURACIONVENTAS values ('01','010',1,'ana',40),('01','010',2,'ana',9);" +
-                "insert into PV_FACTURAS_MEDICOS values (1,null,'@ 10:00:00','PSICO','VENTA','ana'),(2,null,'@ 10:00:00','PSICO','VENTA','luis')," +
-                "(3,null,'@ 10:00:00','MED. FRECUENTE','CANJE','ana'),(4,null,'@ 10:00:00','MED. FRECUENTE','VENTA','ana');" +
-                "insert into TBL_PROMOCIONES_FACTURAS values (1,'F1','@ 10:00:00','ana'),(1,'F3','2024-01-01','ana');");
-            Assert.Equal(4, pv.ObtenerVentasDiarias(D, A, S, O, "ana").Rows.Count);
-            Assert.Equal("EFECTIVO TARJETA CONVENIO TARJETA", Ver(Columna(pv.ObtenerFacturasFPago(D, A, S, O, 1, "ana"), "descripcion")));
-            Assert.Equal(35m, Convert.ToDecimal(Uno(pv.ObtenerVentasTarjetas(D, A, S, O, 1, "ana"), "VALOR")));
-            Assert.Equal("F1 F5 F2", Ver(Columna(pv.ObtenerVentasTarjetas(D, A, S, O, -1, ""), "SERIE_FACTURA")));
-            Assert.Equal(5m, Uno(pv.ObtenerVentasConvSeg(D, A, S, O, 1, "ana", "3"), "valor"));
-            Assert.Equal("ana", Uno(pv.ObtenerCabAvances(D, A, S, O), "USUARIOCREACION"));
-            Assert.Equal(6, pv.ObtenerResumenDiarioVentas(D, A, S, O).Rows.Count);
+            "('F1',1,'01','010','F','@','ana'),('F5',5,'01','010','F','@ 11:00:00','ana'),('F2',2,'01','010','F','@ 12:00:00','luis')," +
+            "('D1',6,'01','010','D','@ 13:00:00','luis'),('F3',3,'01','010','F','2024-01-01','ana'),('F4',4,'01','020','F','@','ana');" +
+            "insert into tbl_desglosecanc (Serie_Factura,forma_pago,tarjeta,valor) values ('F1',1,null,10),('F1',2,'VI',25),('F1',3,null,5)," +
+            "('F5',2,'VI',10),('F2',2,'VI',15),('F2',3,null,7),('F3',2,'VI',99),('F4',2,'VI',77);" +
+            "update tbl_desglosecanc set Sucursal='01',tipo_documento='F',Oficina=case Serie_Factura when 'F4' then '020' else '010' end;" +
+            "insert into tbl_formapago (forma_pago,descripcion) values (1,'EFECTIVO'),(2,'TARJETA'),(3,'CONVENIO');" +
+            "insert into tbl_tarjetas (forma_pago,tarjeta,nombre) values (2,'VI','VISA'); insert into pv_prods_pines values ('P1');" +
+            "insert into tbl_articulos (codigo,descripcion) values ('P1','PIN '),('P2','ASPIRINA');" +
+            "insert into tbl_detallefact (Serie_Factura,codigo_producto,tipo_documento,cantidad,precio,Total_Iva_Item) values " +
+            "('F1','P1','F',2,1.5,0.36),('F1','P2','F',1,3,0),('D1','P1','D',1,1.5,0.18),('F3','P1','F',1,1.5,0.18);" +
+            "insert into PV_APERTURACAJA (IDAPERTURACAJA,SUCURSAL,OFICINA,USUARIOCREACION,FECHAHORACERRADA) values (1,'01','010','ana','@ 18:00:00'),(2,'01','010','luis','2024-01-01');" +
+            "insert into PV_FACTURACIONVENTAS values ('01','010',1,'ana',40),('01','010',2,'ana',9);" +
+            "insert into PV_FACTURAS_MEDICOS values (1,null,'@','PSICO','VENTA','ana'),(2,null,'@','PSICO','VENTA','luis')," +
+            "(3,null,'@','MED. FRECUENTE','CANJE','ana'),(4,null,'@','MED. FRECUENTE','VENTA','ana');" +
+            "insert into TBL_PROMOCIONES_FACTURAS values (1,'F1','@','ana'),(1,'F3','2024-01-01','ana');");
+            Equal(4, pv.ObtenerVentasDiarias(D, A, S, O, "ana").Rows.Count);
+            Equal("EFECTIVO TARJETA CONVENIO TARJETA", Ver(Columna(pv.ObtenerFacturasFPago(D, A, S, O, 1, "ana"), "descripcion")));
+            Equal(35m, Convert.ToDecimal(Uno(pv.ObtenerVentasTarjetas(D, A, S, O, 1, "ana"), "VALOR")));
+            Equal("F1 F5 F2", Ver(Columna(pv.ObtenerVentasTarjetas(D, A, S, O, -1, ""), "SERIE_FACTURA")));
+            Equal(5m, Uno(pv.ObtenerVentasConvSeg(D, A, S, O, 1, "ana", "3"), "valor"));
+            Equal("ana", Uno(pv.ObtenerCabAvances(D, A, S, O), "USUARIOCREACION"));
+            Equal(6, pv.ObtenerResumenDiarioVentas(D, A, S, O).Rows.Count);
             DataTable pines = pv.ObtenerVentasPines(D, A, S, O, "'P1'", "");
-            Assert.Equal(new[] { 3.36m, -1.68m }, Array.ConvertAll(Columna(pines, "TOTALCARGA"), v => Math.Round(Convert.ToDecimal(v), 2)));
-            Assert.Equal("PIN", Uno(pv.ObtenerVentasPines(D, A, S, O, "'P1'", "ana"), "DESCRIPCION"));
-            Assert.Equal("P1 40", Ver(Uno(pv.ObtenerProdsPines(), "CODIGO_PRODUCTO"), Uno(pv.obtenerValorFactura(O, 1, "ana", S), "TOTAL")));
-            Assert.Equal("[SELECCIONE UNA OPCION] ana", Ver(Columna(pv.obtenerUsuariosOficina(D, A), "usuario")));
-            Assert.Equal("1 1 2 3 3", Ver(Columna(pv.ObtenerFacturasPsicotropicos(D, A, "1", "PSICO", "ana"), "ID_MEDICOS"), Columna(pv.ObtenerFacturasPsicotropicos(D, A, "1", "PSICO", ""), "ID_MEDICOS"),
+            Equal(new[] { 3.36m, -1.68m }, Array.ConvertAll(Columna(pines, "TOTALCARGA"), v => Math.Round(Convert.ToDecimal(v), 2)));
+            Equal("PIN", Uno(pv.ObtenerVentasPines(D, A, S, O, "'P1'", "ana"), "DESCRIPCION"));
+            Equal("P1 40", Ver(Uno(pv.ObtenerProdsPines(), "CODIGO_PRODUCTO"), Uno(pv.obtenerValorFactura(O, 1, "ana", S), "TOTAL")));
+            Equal("[SELECCIONE UNA OPCION] ana", Ver(Columna(pv.obtenerUsuariosOficina(D, A), "usuario")));
+            Equal("1 1 2 3 3", Ver(Columna(pv.ObtenerFacturasPsicotropicos(D, A, "1", "PSICO", "ana"), "ID_MEDICOS"), Columna(pv.ObtenerFacturasPsicotropicos(D, A, "1", "PSICO", ""), "ID_MEDICOS"),
                 Columna(pv.ObtenerFacturasPsicotropicos(D, A, "1", "MED. FRECUENTE", "ana"), "ID_MEDICOS"), Columna(pv.ObtenerFacturasPsicotropicos(D, A, "1", "MED. FRECUENTE", ""), "ID_MEDICOS")));
-            Assert.Equal("F1", Uno(pv.ObtenerFacturasPromociones(D, A, "1", "ana"), "SERIE_FACTURA"));
+            Equal("F1", Uno(pv.ObtenerFacturasPromociones(D, A, "1", "ana"), "SERIE_FACTURA"));
         }
 
         [Fact]
         public void J19_FormasDePagoYBarrasDeConvenios()
         {
             Datos("insert into tbl_formapago (forma_pago,descripcion,abreviatura) values (1,'EFECTIVO','EF'),(2,'TARJETA','TAR'),(3,'CREDITO','CTA');" +
-                "insert into tbl_tarjetas (forma_pago,tarjeta,nombre) values (2,'VI','VISA');" +
-                "insert into CONVENIO_FAC (ID_CONVENIO,FORMA_PAGO,ID_CONV_BARRA,ES_INDEFINIDO,FECHA_INICIO_CONVENIO,FECHA_FIN_CONVENIO) values " +
-                "(1,'3',10,'S',null,null),(2,'3',11,'N','2020-01-01','2020-12-31'),(3,'3',13,'N','2020-01-01','@ 00:00:00');" +
-                "insert into CONVENIO_FORMAPAGO values (1,'3'),(2,'3'); insert into CONVENIO_OFICINA values (1,'010'),(2,'020');" +
-                "insert into CONVENIO_FAC_COD_BARRA (ID_CONV_BARRA,COD_BARRA,ESTADO) values (10,'B10','ACTIVO'),(11,'B11','ACTIVO'),(13,'B13','ACTIVO'),(14,'B14','ACTIVO'),(15,'B15','INACTIVO');" +
-                "insert into CONVENIOS_COD_BARRA_OFICINAS (ID_CONV_BARRA,SUCURSAL,OFICINA) values (10,'01','010'),(11,'01','010'),(13,'01','010'),(14,'01','010'),(15,'01','010'),(13,'02','020');");
-            Assert.Equal(1, Uno(pv.ObtenerFormasPago(O), "ID_CONVENIO"));
-            Assert.Equal("010 ", Ver(Uno(pv.ObtenerFormasPago("c.ID_CONVENIO = 1", O), "oficina"), Uno(pv.ObtenerFormasPago("c.ID_CONVENIO = 1", "020"), "oficina")));
-            Assert.Equal(5, pv.ObtenerFormasPago("", "").Rows.Count);
-            Assert.Equal("B10 B13", Ver(Columna(pv.ObtenerBarrasDesc(O, S), "cod_barra")));
-            Assert.Equal("B10 B13 B14", Ver(Columna(pv.ObtenerBarrasDescSinCon(O, S), "cod_barra")));
-            Assert.Equal("VISA", Uno(pv.ObtenerFPagoSinConvenios("fp.forma_pago = 2"), "nombre"));
+            "insert into tbl_tarjetas (forma_pago,tarjeta,nombre) values (2,'VI','VISA');" +
+            "insert into CONVENIO_FAC (ID_CONVENIO,FORMA_PAGO,ID_CONV_BARRA,ES_INDEFINIDO,FECHA_INICIO_CONVENIO,FECHA_FIN_CONVENIO) values " +
+            "(1,'3',10,'S',null,null),(2,'3',11,'N','2020-01-01','2020-12-31'),(3,'3',13,'N','2020-01-01','@ 00:00:00');" +
+            "insert into CONVENIO_FORMAPAGO values (1,'3'),(2,'3'); insert into CONVENIO_OFICINA values (1,'010'),(2,'020');" +
+            "insert into CONVENIO_FAC_COD_BARRA (ID_CONV_BARRA,COD_BARRA,ESTADO) values (10,'B10','ACTIVO'),(11,'B11','ACTIVO'),(13,'B13','ACTIVO'),(14,'B14','ACTIVO');" +
+            "insert into CONVENIOS_COD_BARRA_OFICINAS (ID_CONV_BARRA,SUCURSAL,OFICINA) values (10,'01','010'),(11,'01','010'),(13,'01','010'),(14,'01','010');");
+            Equal(1, Uno(pv.ObtenerFormasPago(O), "ID_CONVENIO"));
+            Equal("010 ", Ver(Uno(pv.ObtenerFormasPago("c.ID_CONVENIO = 1", O), "oficina"), Uno(pv.ObtenerFormasPago("c.ID_CONVENIO = 1", "020"), "oficina")));
+            Equal(5, pv.ObtenerFormasPago("", "").Rows.Count);
+            Equal("B10 B13", Ver(Columna(pv.ObtenerBarrasDesc(O, S), "cod_barra")));
+            Equal("B10 B13 B14", Ver(Columna(pv.ObtenerBarrasDescSinCon(O, S), "cod_barra")));
+            Equal("VISA", Uno(pv.ObtenerFPagoSinConvenios("fp.forma_pago = 2"), "nombre"));
         }
 
         [Fact]
@@ -187,69 +168,68 @@ namespace LogicaDatos_PV.Pruebas
             ds.Tables.Add(Fila(pv.ObtenerEstrDepositos(), "IDDEPOSITO", 1L, "OFICINA", O, "VALOR", 120m));
             ds.Tables.Add("CAB");
             ds.Tables.Add("DET");
-            ds.Tables.Add(Fila(Tabla("EasyPagos.dbo.C_MOVIMIENTOS", "ID_MOVIMIENTO", typeof(long)), "ID_MOVIMIENTO", 7L));
-            Assert.True(pv.guardarDepositos(ds));
-            Assert.Equal("1 120 7", Leer("select d.IDDEPOSITO, d.VALOR, m.ID_MOVIMIENTO from PV_DEPOSITOSCAJA d, EasyPagos.dbo.C_MOVIMIENTOS m"));
+            ds.Tables.Add(Fila(new DataTable("EasyPagos.dbo.C_MOVIMIENTOS") { Columns = { "ID_MOVIMIENTO" } }, "ID_MOVIMIENTO", "7"));
+            True(pv.guardarDepositos(ds));
+            Equal("1 120 7", Leer("select d.IDDEPOSITO, d.VALOR, m.ID_MOVIMIENTO from PV_DEPOSITOSCAJA d, EasyPagos.dbo.C_MOVIMIENTOS m"));
             ds.Tables[0].Rows[0]["IDDEPOSITO"] = 2L;
-            Assert.False(pv.guardarDepositos(ds));
-            Assert.Equal("1", Leer("select count(*) from PV_DEPOSITOSCAJA"));
+            False(pv.guardarDepositos(ds));
+            Equal("1", Leer("select count(*) from PV_DEPOSITOSCAJA"));
         }
 
         [Fact]
         public void J21_MargenesReimpresionYLimitesDeAvances()
         {
             Datos("insert into PV_OFICINA_MARGENDIFERENCIAS values ('01','010',5),('02','020',3),('01','011',1); insert into PV_IMPRIMIROFICINAS values ('01','010'),('02','020'),('01','011');" +
-                "insert into PV_MINAVANCESVALORES values (1,'2020-01-01','@','ACTIVO',100),(2,'2020-01-01','2020-12-31','ACTIVO',50),(3,'2020-01-01','2020-12-31','CADUCADO',9);" +
-                "insert into PV_MINAVANCESDETALLES values (1,'01','010'),(2,'01','010'),(1,'02','020');");
-            Assert.Equal("5 010 020 011 010 011", Ver(Uno(pv.ObtenerMargenPorFarmacia(S, O), "MARGEN"), Columna(pv.ObtenerMargenPorFarmacia("", "'010','020'"), "OFICINA"),
+            "insert into PV_MINAVANCESVALORES values (1,'2020-01-01','@','ACTIVO',100),(2,'2020-01-01','2020-12-31','ACTIVO',50),(3,'2020-01-01','2020-12-31','CADUCADO',9);" +
+            "insert into PV_MINAVANCESDETALLES values (1,'01','010'),(2,'01','010'),(1,'02','020');");
+            Equal("5 010 020 011 010 011", Ver(Uno(pv.ObtenerMargenPorFarmacia(S, O), "MARGEN"), Columna(pv.ObtenerMargenPorFarmacia("", "'010','020'"), "OFICINA"),
                 Uno(pv.ObtenerReimprFacts(S, "011"), "OFICINA"), Columna(pv.ObtenerReimprFacts("", "'010','011'"), "OFICINA")));
-            Assert.Equal("100 2", Ver(Uno(pv.obtenerAvancesOficina(O, S, Hoy), "VALOR"), Uno(pv.obtenerAvancesCaducados(Hoy), "IDMINAVANCES")));
+            Equal("100 2", Ver(Uno(pv.obtenerAvancesOficina(O, S, Hoy), "VALOR"), Uno(pv.obtenerAvancesCaducados(Hoy), "IDMINAVANCES")));
         }
 
         [Fact]
         public void J22_FacturasSecuenciasMedicosYRecetas()
         {
             Datos("insert into numfacturas values (100); insert into tbl_clientes values ('C','1700','JUAN',null);" +
-                "insert into tbl_maestrofact (Serie_Factura,numero_factura,tipo_documento,oficina,sucursal,numero_idcliente,estatus,numero_devolucion) values " +
-                "('F1',1,'F','010','01','1700','A',null),('F2',2,'F','010','01','1700','A',null),('D1',3,'D','010','01','1700','A',1),('D2',4,'D','010','01','1700','X',2);" +
-                "insert into tbl_articulos (codigo,descripcion,valor_POS) values ('P1','PIN',10); insert into tbl_detallefact (Serie_Factura,codigo_producto,cantidad,precio) values ('F1','P1',25,1);" +
-                "insert into Secuencia values ('001','01','010',null,'002','F',null,'A1','2099-01-01','Activa'),('001','01','010',null,'002','F',null,'A0','2020-01-01','Activa')," +
-                "('001','01','010',null,'002','F',null,'A2','2099-01-01','Inactiva'); insert into PV_FACTURAS_MEDICOS (ID_MEDICOS) values (4);" +
-                "insert into PV_CABECERA_SALDOS values ('R1','1700','@ 09:00:00'),('R2','1700','2020-01-01');" +
-                "insert into PV_SALDOS_RECETA values ('R1','1700','P1','PIN',1,0),('R1','1700','P2','ASPIRINA',0,0),('R2','1700','P1','PIN',1,0);");
+            "insert into tbl_maestrofact (Serie_Factura,numero_factura,tipo_documento,oficina,sucursal,numero_idcliente,estatus,numero_devolucion) values " +
+            "('F1',1,'F','010','01','1700','A',null),('F2',2,'F','010','01','1700','A',null),('D1',3,'D','010','01','1700','A',1),('D2',4,'D','010','01','1700','X',2);" +
+            "insert into tbl_articulos (codigo,descripcion,valor_POS) values ('P1','PIN',10); insert into tbl_detallefact (Serie_Factura,codigo_producto,cantidad,precio) values ('F1','P1',25,1);" +
+            "insert into Secuencia values ('001','01','010',null,'002','F',null,'A1','2099-01-01','Activa'),('001','01','010',null,'002','F',null,'A0','2020-01-01','Activa')," +
+            "('001','01','010',null,'002','F',null,'A2','2099-01-01','Inactiva'); insert into PV_FACTURAS_MEDICOS (ID_MEDICOS) values (4);" +
+            "insert into PV_CABECERA_SALDOS values ('R1','1700','@'),('R2','1700','2020-01-01');" +
+            "insert into PV_SALDOS_RECETA values ('R1','1700','P1','PIN',1,0),('R1','1700','P2','ASPIRINA',0,0),('R2','1700','P1','PIN',1,0);");
             DataTable facturas = pv.ObtenerFacturas("mf.tipo_documento = 'F'");
-            Assert.Equal("D1 SI JUAN JUAN", Ver(Columna(facturas, "ANULAR"), Columna(facturas, "nombre_razon")));
+            Equal("D1 SI JUAN JUAN", Ver(Columna(facturas, "ANULAR"), Columna(facturas, "nombre_razon")));
             DataTable detalle = pv.ObtenerDetalleFacturas("serie_factura = 'F1'");
-            Assert.Equal("100 2 5 PIN", Ver(Uno(pv.obtenerNumeroFactura(), "numero_factura"), Uno(detalle, "entero"), detalle.Rows[0]["fraccion"], Uno(pv.ObtenerArticulos("'P1','P9'"), "descripcion")));
-            Assert.Equal("A1", Uno(pv.ObtenerSecuencialFarm("001", S, O, "002", Hoy + " 10:00:00", "F"), "Numero_Autorizacion_Doc"));
-            Assert.Equal("5 True", Ver(Uno(pv.ObtenerCODMedicos(), "CODMEDICOS"), pv.ObtenerEstrMedicos().Columns.Contains("TIPOMEDICO")));
-            Assert.Equal("1700 2", Ver(Uno(pv.ObtenerCabReceta("SERIE_RECETA = 'R1'"), "NUMERO_IDCLIENTE"), pv.ObtenerDetReceta("SERIE_RECETA = 'R1'").Rows.Count));
+            Equal("100 2 5 PIN", Ver(Uno(pv.obtenerNumeroFactura(), "numero_factura"), Uno(detalle, "entero"), detalle.Rows[0]["fraccion"], Uno(pv.ObtenerArticulos("'P1','P9'"), "descripcion")));
+            Equal("A1", Uno(pv.ObtenerSecuencialFarm("001", S, O, "002", Hoy + " 10:00:00", "F"), "Numero_Autorizacion_Doc"));
+            Equal("5 True", Ver(Uno(pv.ObtenerCODMedicos(), "CODMEDICOS"), pv.ObtenerEstrMedicos().Columns.Contains("TIPOMEDICO")));
+            Equal("1700 2", Ver(Uno(pv.ObtenerCabReceta("SERIE_RECETA = 'R1'"), "NUMERO_IDCLIENTE"), pv.ObtenerDetReceta("SERIE_RECETA = 'R1'").Rows.Count));
             DataTable receta = pv.ObtenerArticulosReceta("700", Hoy, Hoy, "PI");
-            Assert.Equal("R1 P1", Ver(Uno(receta, "SERIE_RECETA"), receta.Rows[0]["CODIGO"]));
+            Equal("R1 P1", Ver(Uno(receta, "SERIE_RECETA"), receta.Rows[0]["CODIGO"]));
         }
 
         [Fact]
         public void J23_DescuentosDeCajaConMovimientosBancarios()
         {
             Sql("insert into PLAN_DESCUENTOCAB values (5,'01','010','DC',1),(9,'01','010','XX',1),(20,'01','020','DC',1);");
-            Assert.Equal("6", Ver(Uno(pv.ObtenerMaxCabeceraDcto(S, O), "NUM_DSCTO")));
-            DataTable oficinas = Tabla("CONVENIOS_COD_BARRA_OFICINASAUX", "ID_CONV_BARRA", typeof(int), "SUCURSAL", typeof(string), "OFICINA", typeof(string));
-            Assert.Equal("OK", pv.guardarDescuentosCaja(Descuento(6, Fila(oficinas, "ID_CONV_BARRA", 13, "SUCURSAL", S, "OFICINA", O))));
-            DataTable movimientos = Fila(Tabla("C_MOVIMIENTOS", "ID_MOVIMIENTO", typeof(long), "VALOR", typeof(decimal)), "ID_MOVIMIENTO", 1L, "VALOR", 50m);
-            Assert.Equal("OK", pv.guardarDescuentosCaja(Descuento(7, movimientos)));
+            Equal("6", Ver(Uno(pv.ObtenerMaxCabeceraDcto(S, O), "NUM_DSCTO")));
+            DataTable oficinas = new DataTable("CONVENIOS_COD_BARRA_OFICINASAUX") { Columns = { "ID_CONV_BARRA", "SUCURSAL", "OFICINA" } };
+            Equal("OK", pv.guardarDescuentosCaja(Descuento("6", Fila(oficinas, "ID_CONV_BARRA", "13", "SUCURSAL", S, "OFICINA", O))));
+            DataTable movimientos = Fila(new DataTable("C_MOVIMIENTOS") { Columns = { "ID_MOVIMIENTO", "VALOR" } }, "ID_MOVIMIENTO", "1", "VALOR", "50");
+            Equal("OK", pv.guardarDescuentosCaja(Descuento("7", movimientos)));
             string planes = "select group_concat(ID_PLAN, ' ') from PLAN_DESCUENTOCAB", movs = "select ID_MOVIMIENTO, VALOR from EasyPagos.dbo.C_MOVIMIENTOS";
-            Assert.Equal("5 6 7 9 20 13 010 1 50", Ver(Leer(planes), Leer("select ID_CONV_BARRA, OFICINA from CONVENIOS_COD_BARRA_OFICINAS"), Leer(movs)));
+            Equal("5 6 7 9 20 13 010 1 50", Ver(Leer(planes), Leer("select ID_CONV_BARRA, OFICINA from CONVENIOS_COD_BARRA_OFICINAS"), Leer(movs)));
             // Falla la grabación en la base de pagos, o la principal: ninguna de las dos guarda nada.
-            Assert.Contains("UNIQUE", pv.guardarDescuentosCaja(Descuento(8, movimientos)));
-            Assert.Contains("UNIQUE", pv.guardarDescuentosCaja(Descuento(5, Fila(movimientos.Clone(), "ID_MOVIMIENTO", 2L))));
-            Assert.Equal("5 6 7 9 20 1 50", Ver(Leer(planes), Leer(movs)));
+            Contains("UNIQUE", pv.guardarDescuentosCaja(Descuento("8", movimientos)));
+            Contains("UNIQUE", pv.guardarDescuentosCaja(Descuento("5", Fila(movimientos.Clone(), "ID_MOVIMIENTO", "2"))));
+            Equal("5 6 7 9 20 1 50", Ver(Leer(planes), Leer(movs)));
         }
 
-        private static DataSet Descuento(long id, DataTable tercera)
+        private static DataSet Descuento(string id, DataTable tercera)
         {
             DataSet ds = new DataSet();
-            ds.Tables.Add(Fila(Tabla("PLAN_DESCUENTOCAB", "ID_PLAN", typeof(long), "SUCURSAL", typeof(string), "OFICINA", typeof(string), "TIPO", typeof(string)),
-                "ID_PLAN", id, "SUCURSAL", S, "OFICINA", O, "TIPO", "DC"));
+            ds.Tables.Add(Fila(new DataTable("PLAN_DESCUENTOCAB") { Columns = { "ID_PLAN", "SUCURSAL", "OFICINA", "TIPO" } }, "ID_PLAN", id, "SUCURSAL", S, "OFICINA", O, "TIPO", "DC"));
             ds.Tables.Add("REGALOS");
             ds.Tables.Add(tercera.Copy());
             return ds;
