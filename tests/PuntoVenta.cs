@@ -18,12 +18,7 @@ namespace LogicaDatos_PV.Pruebas
 
         private static string Leer(string sql) { return Ver(Array.ConvertAll(new LD_Seguridad(App, Bdd).EjecutarSQL(sql).Select(), f => Ver(f.ItemArray))); }
 
-        private static DataTable Fila(DataTable t, params object[] nombreValor)
-        {
-            DataRow f = t.Rows.Add();
-            for (int i = 0; i < nombreValor.Length; i += 2) { f[(string)nombreValor[i]] = nombreValor[i + 1]; }
-            return t;
-        }
+        private static DataTable Fila(DataTable t, params object[] valores) { t.Rows.Add(valores); return t; }
 
         private static object Uno(DataTable t, string c) { Single(t.Rows); return t.Rows[0][c]; }
 
@@ -48,14 +43,12 @@ namespace LogicaDatos_PV.Pruebas
 
         private DataTable Cab(long id, string tipo, string estado, int caja, decimal valor)
         {
-            return Fila(Estr("C"), "IDAPERTURACAJA", id, "SUCURSAL", S, "OFICINA", O, "CODCAJAREG", caja, "TIPO", tipo, "ESTADO", estado,
-            "USUARIOCREACION", "ana", "FECHA_APERTURA", Ahora, "FECHAHORAAPERTURA", Ahora, "FECHAHORACERRADA", Ahora.AddHours(8), "VALORAPERTURA", valor);
+            return Fila(Estr("C"), id, S, O, caja, tipo, estado, "ana", Ahora, Ahora, Ahora.AddHours(8), valor);
         }
 
         private DataTable Det(long id, int denominacion, string tipo, string estado)
         {
-            return Fila(Estr("D"), "IDAPERTURACAJA", id, "IDDENOMINACION", denominacion, "CANTIDAD", 4, "SUCURSAL", S, "OFICINA", O, "CODCAJAREG", 1,
-            "TIPO", tipo, "ESTADO", estado, "USUARIOCREACION", "ana");
+            return Fila(Estr("D"), id, denominacion, 4, null, S, O, 1, tipo, estado, "ana");
         }
 
         [Fact]
@@ -87,7 +80,7 @@ namespace LogicaDatos_PV.Pruebas
             foreach (DataRow f in conciliar.Rows) { f["ESTADO"] = "CONCILIADO"; }
             True(pv.guardarAperturaCaja(Caja(conciliar, null, Cab(5, "CIERRE_CAJA", "CERRADA", 1, 15m), Det(5, 5, "CIERRE_CAJA", "CONCILIADO"))));
             Equal("CAJA_CERRADA", pv.esCajaAbierta(O, Hoy, 1, "ana"));
-            Equal(new object[] { "[SELECCIONE UNA OPCIÓN]", "C-1-" + Hoy + " 18:00:00" }, Columna(pv.ObtenerEstructura("TCIERRES", O, S, Hoy, "ana"), "FECHACAJA"));
+            Equal("[SELECCIONE UNA OPCIÓN] C-1-" + Hoy + " 18:00:00", Ver(Columna(pv.ObtenerEstructura("TCIERRES", O, S, Hoy, "ana"), "FECHACAJA")));
             Equal(5, pv.ObtenerEstructura("TCABCIERRES", "", "", Hoy + " 18:00:00", "").Rows.Count);
             Equal(2, pv.ObtenerEstructura("TDETCIERRES", "", "", "", "1, 5").Rows.Count);
             foreach (string tipo in new[] { "CCIERRE:1", "CCAB:1 2 3 4", "DAVANCES:2 3 4", "DCIERRE:5", "CDET:5" })
@@ -165,10 +158,10 @@ namespace LogicaDatos_PV.Pruebas
         public void J20_DepositosEnUnaTransaccion()
         {
             DataSet ds = new DataSet();
-            ds.Tables.Add(Fila(pv.ObtenerEstrDepositos(), "IDDEPOSITO", 1L, "OFICINA", O, "VALOR", 120m));
+            ds.Tables.Add(Fila(pv.ObtenerEstrDepositos(), 1L, S, O, "ana", Ahora, 120m));
             ds.Tables.Add("CAB");
             ds.Tables.Add("DET");
-            ds.Tables.Add(Fila(new DataTable("EasyPagos.dbo.C_MOVIMIENTOS") { Columns = { "ID_MOVIMIENTO" } }, "ID_MOVIMIENTO", "7"));
+            ds.Tables.Add(Fila(new DataTable("EasyPagos.dbo.C_MOVIMIENTOS") { Columns = { "ID_MOVIMIENTO" } }, "7"));
             True(pv.guardarDepositos(ds));
             Equal("1 120 7", Leer("select d.IDDEPOSITO, d.VALOR, m.ID_MOVIMIENTO from PV_DEPOSITOSCAJA d, EasyPagos.dbo.C_MOVIMIENTOS m"));
             ds.Tables[0].Rows[0]["IDDEPOSITO"] = 2L;
@@ -215,21 +208,21 @@ namespace LogicaDatos_PV.Pruebas
             Sql("insert into PLAN_DESCUENTOCAB values (5,'01','010','DC',1),(9,'01','010','XX',1),(20,'01','020','DC',1);");
             Equal("6", Ver(Uno(pv.ObtenerMaxCabeceraDcto(S, O), "NUM_DSCTO")));
             DataTable oficinas = new DataTable("CONVENIOS_COD_BARRA_OFICINASAUX") { Columns = { "ID_CONV_BARRA", "SUCURSAL", "OFICINA" } };
-            Equal("OK", pv.guardarDescuentosCaja(Descuento("6", Fila(oficinas, "ID_CONV_BARRA", "13", "SUCURSAL", S, "OFICINA", O))));
-            DataTable movimientos = Fila(new DataTable("C_MOVIMIENTOS") { Columns = { "ID_MOVIMIENTO", "VALOR" } }, "ID_MOVIMIENTO", "1", "VALOR", "50");
+            Equal("OK", pv.guardarDescuentosCaja(Descuento("6", Fila(oficinas, "13", S, O))));
+            DataTable movimientos = Fila(new DataTable("C_MOVIMIENTOS") { Columns = { "ID_MOVIMIENTO", "VALOR" } }, "1", "50");
             Equal("OK", pv.guardarDescuentosCaja(Descuento("7", movimientos)));
             string planes = "select group_concat(ID_PLAN, ' ') from PLAN_DESCUENTOCAB", movs = "select ID_MOVIMIENTO, VALOR from EasyPagos.dbo.C_MOVIMIENTOS";
             Equal("5 6 7 9 20 13 010 1 50", Ver(Leer(planes), Leer("select ID_CONV_BARRA, OFICINA from CONVENIOS_COD_BARRA_OFICINAS"), Leer(movs)));
             // Falla la grabación en la base de pagos, o la principal: ninguna de las dos guarda nada.
             Contains("UNIQUE", pv.guardarDescuentosCaja(Descuento("8", movimientos)));
-            Contains("UNIQUE", pv.guardarDescuentosCaja(Descuento("5", Fila(movimientos.Clone(), "ID_MOVIMIENTO", "2"))));
+            Contains("UNIQUE", pv.guardarDescuentosCaja(Descuento("5", Fila(movimientos.Clone(), "2", "1"))));
             Equal("5 6 7 9 20 1 50", Ver(Leer(planes), Leer(movs)));
         }
 
         private static DataSet Descuento(string id, DataTable tercera)
         {
             DataSet ds = new DataSet();
-            ds.Tables.Add(Fila(new DataTable("PLAN_DESCUENTOCAB") { Columns = { "ID_PLAN", "SUCURSAL", "OFICINA", "TIPO" } }, "ID_PLAN", id, "SUCURSAL", S, "OFICINA", O, "TIPO", "DC"));
+            ds.Tables.Add(Fila(new DataTable("PLAN_DESCUENTOCAB") { Columns = { "ID_PLAN", "SUCURSAL", "OFICINA", "TIPO" } }, id, S, O, "DC"));
             ds.Tables.Add("REGALOS");
             ds.Tables.Add(tercera.Copy());
             return ds;
