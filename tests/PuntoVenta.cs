@@ -10,7 +10,7 @@ namespace LogicaDatos_PV.Pruebas
     {
         private static readonly DateTime Ahora = DateTime.Today.AddHours(10);
         private static readonly string Hoy = Ahora.ToString("yyyy/MM/dd", CultureInfo.InvariantCulture), D = Hoy + " 00:00:00", A = Hoy + " 23:59:59";
-        private const string S = "01", O = "010";
+        private const string S = "01", O = "010", U = "ana";
         private readonly LD_PuntoVenta pv = new LD_PuntoVenta(App, Bdd);
 
         // '@' en las filas es el día de hoy.
@@ -34,7 +34,7 @@ namespace LogicaDatos_PV.Pruebas
             DataSet ds = new DataSet();
             for (int i = 0; i < 5; i++)
             {
-                DataTable t = (i < tablas.Length && tablas[i] != null ? tablas[i] : Estr(i % 2 == 1 ? "D" : "C")).Copy();
+                var t = (i < tablas.Length && tablas[i] != null ? tablas[i] : Estr(i % 2 == 1 ? "D" : "C")).Copy();
                 t.Namespace = "t" + i;
                 ds.Tables.Add(t);
             }
@@ -43,12 +43,12 @@ namespace LogicaDatos_PV.Pruebas
 
         private DataTable Cab(long id, string tipo, string estado, int caja, decimal valor)
         {
-            return Fila(Estr("C"), id, S, O, caja, tipo, estado, "ana", Ahora, Ahora, Ahora.AddHours(8), valor);
+            return Fila(Estr("C"), id, S, O, caja, tipo, estado, U, Ahora, Ahora, Ahora.AddHours(8), valor);
         }
 
         private DataTable Det(long id, int denominacion, string tipo, string estado)
         {
-            return Fila(Estr("D"), id, denominacion, 4, null, S, O, 1, tipo, estado, "ana");
+            return Fila(Estr("D"), id, denominacion, 4, null, S, O, 1, tipo, estado, U);
         }
 
         [Fact]
@@ -57,45 +57,45 @@ namespace LogicaDatos_PV.Pruebas
             Datos("insert into PV_DENOMINACIONES values (5,'CINCO',5); insert into PV_DIFERENCIASCAJA values (1,'01','010',1,'ana','@ 08:00:00',-2.5),(2,'01','010',1,'ana','2024-03-01',1);");
             Equal(1, pv.ObtenerCodigo());
             True(pv.guardarAperturaCaja(Caja(Cab(1, "APERTURA_CAJA", "ACTIVO", 1, 20m), Det(1, 5, "APERTURA_CAJA", "ACTIVO"))));
-            Equal("CAJA_ABIERTA", pv.esCajaAbierta(O, Hoy, 1, "ana"));
-            Equal("CAJA_CERRADA", pv.esCajaAbierta(O, Hoy, 2, "ana"));
+            Equal("CAJA_ABIERTA", pv.esCajaAbierta(O, Hoy, 1, U));
+            Equal("CAJA_CERRADA", pv.esCajaAbierta(O, Hoy, 2, U));
             Equal(2, pv.ObtenerCodigo());
-            Equal(0m, pv.valEfectivo(O, Hoy, 1, "ana"));
-            DataTable avances = Cab(2, "AVANCE_EFECTIVO", "ACTIVO", 1, 50m);
+            Equal(0m, pv.valEfectivo(O, Hoy, 1, U));
+            var avances = Cab(2, "AVANCE_EFECTIVO", "ACTIVO", 1, 50m);
             avances.Merge(Cab(3, "AVANCE_EFECTIVO", "ACTIVO", 1, 30m));
             avances.Merge(Cab(4, "AVANCE_EFECTIVO", "ACTIVO", 2, 99m));
             True(pv.guardarAperturaCaja(Caja(avances)));
-            Equal(80m, pv.valEfectivo(O, Hoy, 1, "ana"));
-            Equal(3, pv.ObtenerAvances(O, S, Hoy, "ana", 1).Rows.Count);
-            Equal(1L, Uno(pv.EstadoCaja(O, S, Hoy, "ana", 1), "IDAPERTURACAJA"));
+            Equal(80m, pv.valEfectivo(O, Hoy, 1, U));
+            Equal(3, pv.ObtenerAvances(O, S, Hoy, U, 1).Rows.Count);
+            Equal(1L, Uno(pv.EstadoCaja(O, S, Hoy, U, 1), "IDAPERTURACAJA"));
             Equal(20m, Uno(pv.ObtenerCabecera(1), "VALORAPERTURA"));
             Equal(4, Uno(pv.ObtenerDetallesAvances(1), "CANTIDAD"));
-            Equal(1L, Uno(pv.obtenerTodosDetalles(O, Hoy, 1, "ana", S), "IDAPERTURACAJA"));
+            Equal(1L, Uno(pv.obtenerTodosDetalles(O, Hoy, 1, U, S), "IDAPERTURACAJA"));
             Equal(4, pv.SacaCajasActivasUsuario("ana ", Hoy + " 10:00:00").Rows.Count);
-            Empty(pv.SacaCajasActivasUsuario("ana", Hoy + " 09:59:59").Rows);
+            Empty(pv.SacaCajasActivasUsuario(U, Hoy + " 09:59:59").Rows);
 
-            // Cierre: se concilian la apertura y los avances (ObtenerAvances no filtra por caja); tablas 3 y 4: cierre y detalle.
-            DataTable conciliar = pv.ObtenerEstructura("C", O, S, Hoy, "ana");
-            conciliar.Merge(pv.ObtenerAvances(O, S, Hoy, "ana", 1));
+            // Cierre: apertura y avances conciliados (ObtenerAvances no filtra por caja); tablas 3 y 4: cierre.
+            var conciliar = pv.ObtenerEstructura("C", O, S, Hoy, U);
+            conciliar.Merge(pv.ObtenerAvances(O, S, Hoy, U, 1));
             foreach (DataRow f in conciliar.Rows) { f["ESTADO"] = "CONCILIADO"; }
             True(pv.guardarAperturaCaja(Caja(conciliar, null, Cab(5, "CIERRE_CAJA", "CERRADA", 1, 15m), Det(5, 5, "CIERRE_CAJA", "CONCILIADO"))));
-            Equal("CAJA_CERRADA", pv.esCajaAbierta(O, Hoy, 1, "ana"));
-            Equal("[SELECCIONE UNA OPCIÓN] C-1-" + Hoy + " 18:00:00", Ver(Columna(pv.ObtenerEstructura("TCIERRES", O, S, Hoy, "ana"), "FECHACAJA")));
+            Equal("CAJA_CERRADA", pv.esCajaAbierta(O, Hoy, 1, U));
+            Equal("[SELECCIONE UNA OPCIÓN] C-1-" + Hoy + " 18:00:00", Ver(Columna(pv.ObtenerEstructura("TCIERRES", O, S, Hoy, U), "FECHACAJA")));
             Equal(5, pv.ObtenerEstructura("TCABCIERRES", "", "", Hoy + " 18:00:00", "").Rows.Count);
             Equal(2, pv.ObtenerEstructura("TDETCIERRES", "", "", "", "1, 5").Rows.Count);
             foreach (string tipo in new[] { "CCIERRE:1", "CCAB:1 2 3 4", "DAVANCES:2 3 4", "DCIERRE:5", "CDET:5" })
             {
-                Equal(tipo.Split(':')[1], string.Join(" ", Columna(pv.ObtenerEstructura(tipo.Split(':')[0], O, S, Hoy, "ana"), "IDAPERTURACAJA")));
+                Equal(tipo.Split(':')[1], string.Join(" ", Columna(pv.ObtenerEstructura(tipo.Split(':')[0], O, S, Hoy, U), "IDAPERTURACAJA")));
             }
             Equal("CINCO", Uno(pv.ObtenerDenominacion(), "DESCRIPCION"));
-            Equal(-2.5m, Uno(pv.ObtenerEstrDifCajas(S, O, Hoy, "ana", 1), "VALOR"));
+            Equal(-2.5m, Uno(pv.ObtenerEstrDifCajas(S, O, Hoy, U, 1), "VALOR"));
 
             DataSet ds = new DataSet();
             ds.Tables.Add(pv.ObtenerDetallesAvances(1));
             ds.Tables[0].Rows[0].Delete();
             True(pv.borrarDetallesAperturaCaja(ds));
             Empty(pv.ObtenerDetallesAvances(1).Rows);
-            // Un detalle choca con la clave del existente: la apertura 7 no queda grabada.
+            // El detalle choca con uno existente: la apertura 7 no queda.
             False(pv.guardarAperturaCaja(Caja(Cab(7, "APERTURA_CAJA", "ACTIVO", 3, 20m), Det(5, 5, "", ""))));
             Empty(pv.ObtenerCabecera(7).Rows);
         }
@@ -119,21 +119,23 @@ namespace LogicaDatos_PV.Pruebas
             "insert into PV_FACTURAS_MEDICOS values (1,null,'@','PSICO','VENTA','ana'),(2,null,'@','PSICO','VENTA','luis')," +
             "(3,null,'@','MED. FRECUENTE','CANJE','ana'),(4,null,'@','MED. FRECUENTE','VENTA','ana');" +
             "insert into TBL_PROMOCIONES_FACTURAS values (1,'F1','@','ana'),(1,'F3','2024-01-01','ana');");
-            Equal(4, pv.ObtenerVentasDiarias(D, A, S, O, "ana").Rows.Count);
-            Equal("EFECTIVO TARJETA CONVENIO TARJETA", Ver(Columna(pv.ObtenerFacturasFPago(D, A, S, O, 1, "ana"), "descripcion")));
-            Equal(35m, Convert.ToDecimal(Uno(pv.ObtenerVentasTarjetas(D, A, S, O, 1, "ana"), "VALOR")));
+            Equal(4, pv.ObtenerVentasDiarias(D, A, S, O, U).Rows.Count);
+            Equal("EFECTIVO TARJETA CONVENIO TARJETA", Ver(Columna(pv.ObtenerFacturasFPago(D, A, S, O, 1, U), "descripcion")));
+            Equal(35m, Convert.ToDecimal(Uno(pv.ObtenerVentasTarjetas(D, A, S, O, 1, U), "VALOR")));
             Equal("F1 F5 F2", Ver(Columna(pv.ObtenerVentasTarjetas(D, A, S, O, -1, ""), "SERIE_FACTURA")));
-            Equal(5m, Uno(pv.ObtenerVentasConvSeg(D, A, S, O, 1, "ana", "3"), "valor"));
-            Equal("ana", Uno(pv.ObtenerCabAvances(D, A, S, O), "USUARIOCREACION"));
+            Equal(5m, Uno(pv.ObtenerVentasConvSeg(D, A, S, O, 1, U, "3"), "valor"));
+            Equal(U, Uno(pv.ObtenerCabAvances(D, A, S, O), "USUARIOCREACION"));
             Equal(6, pv.ObtenerResumenDiarioVentas(D, A, S, O).Rows.Count);
-            DataTable pines = pv.ObtenerVentasPines(D, A, S, O, "'P1'", "");
+            var pines = pv.ObtenerVentasPines(D, A, S, O, "'P1'", "");
             Equal(new[] { 3.36m, -1.68m }, Array.ConvertAll(Columna(pines, "TOTALCARGA"), v => Math.Round(Convert.ToDecimal(v), 2)));
-            Equal("PIN", Uno(pv.ObtenerVentasPines(D, A, S, O, "'P1'", "ana"), "DESCRIPCION"));
-            Equal("P1 40", Ver(Uno(pv.ObtenerProdsPines(), "CODIGO_PRODUCTO"), Uno(pv.obtenerValorFactura(O, 1, "ana", S), "TOTAL")));
+            Equal("PIN", Uno(pv.ObtenerVentasPines(D, A, S, O, "'P1'", U), "DESCRIPCION"));
+            Equal("P1 40", Ver(Uno(pv.ObtenerProdsPines(), "CODIGO_PRODUCTO"), Uno(pv.obtenerValorFactura(O, 1, U, S), "TOTAL")));
             Equal("[SELECCIONE UNA OPCION] ana", Ver(Columna(pv.obtenerUsuariosOficina(D, A), "usuario")));
-            Equal("1 1 2 3 3", Ver(Columna(pv.ObtenerFacturasPsicotropicos(D, A, "1", "PSICO", "ana"), "ID_MEDICOS"), Columna(pv.ObtenerFacturasPsicotropicos(D, A, "1", "PSICO", ""), "ID_MEDICOS"),
-                Columna(pv.ObtenerFacturasPsicotropicos(D, A, "1", "MED. FRECUENTE", "ana"), "ID_MEDICOS"), Columna(pv.ObtenerFacturasPsicotropicos(D, A, "1", "MED. FRECUENTE", ""), "ID_MEDICOS")));
-            Equal("F1", Uno(pv.ObtenerFacturasPromociones(D, A, "1", "ana"), "SERIE_FACTURA"));
+            foreach (string[] c in new[] { new[] { "PSICO", U, "1" }, new[] { "PSICO", "", "1 2" }, new[] { "MED. FRECUENTE", U, "3" }, new[] { "MED. FRECUENTE", "", "3" } })
+            {
+                Equal(c[2], Ver(Columna(pv.ObtenerFacturasPsicotropicos(D, A, "1", c[0], c[1]), "ID_MEDICOS")));
+            }
+            Equal("F1", Uno(pv.ObtenerFacturasPromociones(D, A, "1", U), "SERIE_FACTURA"));
         }
 
         [Fact]
@@ -158,7 +160,7 @@ namespace LogicaDatos_PV.Pruebas
         public void J20_DepositosEnUnaTransaccion()
         {
             DataSet ds = new DataSet();
-            ds.Tables.Add(Fila(pv.ObtenerEstrDepositos(), 1L, S, O, "ana", Ahora, 120m));
+            ds.Tables.Add(Fila(pv.ObtenerEstrDepositos(), 1L, S, O, U, Ahora, 120m));
             ds.Tables.Add("CAB");
             ds.Tables.Add("DET");
             ds.Tables.Add(Fila(new DataTable("EasyPagos.dbo.C_MOVIMIENTOS") { Columns = { "ID_MOVIMIENTO" } }, "7"));
@@ -191,14 +193,14 @@ namespace LogicaDatos_PV.Pruebas
             "('001','01','010',null,'002','F',null,'A2','2099-01-01','Inactiva'); insert into PV_FACTURAS_MEDICOS (ID_MEDICOS) values (4);" +
             "insert into PV_CABECERA_SALDOS values ('R1','1700','@'),('R2','1700','2020-01-01');" +
             "insert into PV_SALDOS_RECETA values ('R1','1700','P1','PIN',1,0),('R1','1700','P2','ASPIRINA',0,0),('R2','1700','P1','PIN',1,0);");
-            DataTable facturas = pv.ObtenerFacturas("mf.tipo_documento = 'F'");
+            var facturas = pv.ObtenerFacturas("mf.tipo_documento = 'F'");
             Equal("D1 SI JUAN JUAN", Ver(Columna(facturas, "ANULAR"), Columna(facturas, "nombre_razon")));
-            DataTable detalle = pv.ObtenerDetalleFacturas("serie_factura = 'F1'");
+            var detalle = pv.ObtenerDetalleFacturas("serie_factura = 'F1'");
             Equal("100 2 5 PIN", Ver(Uno(pv.obtenerNumeroFactura(), "numero_factura"), Uno(detalle, "entero"), detalle.Rows[0]["fraccion"], Uno(pv.ObtenerArticulos("'P1','P9'"), "descripcion")));
             Equal("A1", Uno(pv.ObtenerSecuencialFarm("001", S, O, "002", Hoy + " 10:00:00", "F"), "Numero_Autorizacion_Doc"));
             Equal("5 True", Ver(Uno(pv.ObtenerCODMedicos(), "CODMEDICOS"), pv.ObtenerEstrMedicos().Columns.Contains("TIPOMEDICO")));
             Equal("1700 2", Ver(Uno(pv.ObtenerCabReceta("SERIE_RECETA = 'R1'"), "NUMERO_IDCLIENTE"), pv.ObtenerDetReceta("SERIE_RECETA = 'R1'").Rows.Count));
-            DataTable receta = pv.ObtenerArticulosReceta("700", Hoy, Hoy, "PI");
+            var receta = pv.ObtenerArticulosReceta("700", Hoy, Hoy, "PI");
             Equal("R1 P1", Ver(Uno(receta, "SERIE_RECETA"), receta.Rows[0]["CODIGO"]));
         }
 
@@ -207,13 +209,13 @@ namespace LogicaDatos_PV.Pruebas
         {
             Sql("insert into PLAN_DESCUENTOCAB values (5,'01','010','DC',1),(9,'01','010','XX',1),(20,'01','020','DC',1);");
             Equal("6", Ver(Uno(pv.ObtenerMaxCabeceraDcto(S, O), "NUM_DSCTO")));
-            DataTable oficinas = new DataTable("CONVENIOS_COD_BARRA_OFICINASAUX") { Columns = { "ID_CONV_BARRA", "SUCURSAL", "OFICINA" } };
+            var oficinas = new DataTable("CONVENIOS_COD_BARRA_OFICINASAUX") { Columns = { "ID_CONV_BARRA", "SUCURSAL", "OFICINA" } };
             Equal("OK", pv.guardarDescuentosCaja(Descuento("6", Fila(oficinas, "13", S, O))));
-            DataTable movimientos = Fila(new DataTable("C_MOVIMIENTOS") { Columns = { "ID_MOVIMIENTO", "VALOR" } }, "1", "50");
+            var movimientos = Fila(new DataTable("C_MOVIMIENTOS") { Columns = { "ID_MOVIMIENTO", "VALOR" } }, "1", "50");
             Equal("OK", pv.guardarDescuentosCaja(Descuento("7", movimientos)));
             string planes = "select group_concat(ID_PLAN, ' ') from PLAN_DESCUENTOCAB", movs = "select ID_MOVIMIENTO, VALOR from EasyPagos.dbo.C_MOVIMIENTOS";
             Equal("5 6 7 9 20 13 010 1 50", Ver(Leer(planes), Leer("select ID_CONV_BARRA, OFICINA from CONVENIOS_COD_BARRA_OFICINAS"), Leer(movs)));
-            // Falla la grabación en la base de pagos, o la principal: ninguna de las dos guarda nada.
+            // Falla la base de pagos, o la principal: ninguna guarda nada.
             Contains("UNIQUE", pv.guardarDescuentosCaja(Descuento("8", movimientos)));
             Contains("UNIQUE", pv.guardarDescuentosCaja(Descuento("5", Fila(movimientos.Clone(), "2", "1"))));
             Equal("5 6 7 9 20 1 50", Ver(Leer(planes), Leer(movs)));
