@@ -22,7 +22,7 @@ namespace LogicaDatos_PV.Pruebas
 
         private static object Uno(DataTable t, string c) { Single(t.Rows); return t.Rows[0][c]; }
 
-        private static string Ver(params object[] v) { return string.Join(" ", Array.ConvertAll(v, x => x is object[] ? string.Join(" ", (object[])x) : Convert.ToString(x, CultureInfo.InvariantCulture))); }
+        private static string Ver(params object[] v) { return string.Join(" ", Array.ConvertAll(v, x => x is object[] ? Ver((object[])x) : Convert.ToString(x, CultureInfo.InvariantCulture))); }
 
         private static object[] Columna(DataTable t, string c) { return Array.ConvertAll(t.Select(), f => f[c]); }
 
@@ -41,7 +41,7 @@ namespace LogicaDatos_PV.Pruebas
             return ds;
         }
 
-        private DataTable Cab(long id, string tipo, string estado, int caja, decimal valor)
+        private DataTable Cab(long id, string tipo, int caja, decimal valor, string estado = "ACTIVO")
         {
             return Fila(Estr("C"), id, S, O, caja, tipo, estado, U, Ahora, Ahora, Ahora.AddHours(8), valor);
         }
@@ -56,14 +56,14 @@ namespace LogicaDatos_PV.Pruebas
         {
             Datos("insert into PV_DENOMINACIONES values (5,'CINCO',5); insert into PV_DIFERENCIASCAJA values (1,'01','010',1,'ana','@ 08:00:00',-2.5),(2,'01','010',1,'ana','2024-03-01',1);");
             Equal(1, pv.ObtenerCodigo());
-            True(pv.guardarAperturaCaja(Caja(Cab(1, "APERTURA_CAJA", "ACTIVO", 1, 20m), Det(1, 5, "APERTURA_CAJA", "ACTIVO"))));
+            True(pv.guardarAperturaCaja(Caja(Cab(1, "APERTURA_CAJA", 1, 20m), Det(1, 5, "APERTURA_CAJA", "ACTIVO"))));
             Equal("CAJA_ABIERTA", pv.esCajaAbierta(O, Hoy, 1, U));
             Equal("CAJA_CERRADA", pv.esCajaAbierta(O, Hoy, 2, U));
             Equal(2, pv.ObtenerCodigo());
             Equal(0m, pv.valEfectivo(O, Hoy, 1, U));
-            var avances = Cab(2, "AVANCE_EFECTIVO", "ACTIVO", 1, 50m);
-            avances.Merge(Cab(3, "AVANCE_EFECTIVO", "ACTIVO", 1, 30m));
-            avances.Merge(Cab(4, "AVANCE_EFECTIVO", "ACTIVO", 2, 99m));
+            var avances = Cab(2, "AVANCE_EFECTIVO", 1, 50m);
+            avances.Merge(Cab(3, "AVANCE_EFECTIVO", 1, 30m));
+            avances.Merge(Cab(4, "AVANCE_EFECTIVO", 2, 99m));
             True(pv.guardarAperturaCaja(Caja(avances)));
             Equal(80m, pv.valEfectivo(O, Hoy, 1, U));
             Equal(3, pv.ObtenerAvances(O, S, Hoy, U, 1).Rows.Count);
@@ -78,14 +78,14 @@ namespace LogicaDatos_PV.Pruebas
             var conciliar = pv.ObtenerEstructura("C", O, S, Hoy, U);
             conciliar.Merge(pv.ObtenerAvances(O, S, Hoy, U, 1));
             foreach (DataRow f in conciliar.Rows) { f["ESTADO"] = "CONCILIADO"; }
-            True(pv.guardarAperturaCaja(Caja(conciliar, null, Cab(5, "CIERRE_CAJA", "CERRADA", 1, 15m), Det(5, 5, "CIERRE_CAJA", "CONCILIADO"))));
+            True(pv.guardarAperturaCaja(Caja(conciliar, null, Cab(5, "CIERRE_CAJA", 1, 15m, "CERRADA"), Det(5, 5, "CIERRE_CAJA", "CONCILIADO"))));
             Equal("CAJA_CERRADA", pv.esCajaAbierta(O, Hoy, 1, U));
             Equal("[SELECCIONE UNA OPCIÓN] C-1-" + Hoy + " 18:00:00", Ver(Columna(pv.ObtenerEstructura("TCIERRES", O, S, Hoy, U), "FECHACAJA")));
             Equal(5, pv.ObtenerEstructura("TCABCIERRES", "", "", Hoy + " 18:00:00", "").Rows.Count);
             Equal(2, pv.ObtenerEstructura("TDETCIERRES", "", "", "", "1, 5").Rows.Count);
             foreach (string tipo in new[] { "CCIERRE:1", "CCAB:1 2 3 4", "DAVANCES:2 3 4", "DCIERRE:5", "CDET:5" })
             {
-                Equal(tipo.Split(':')[1], string.Join(" ", Columna(pv.ObtenerEstructura(tipo.Split(':')[0], O, S, Hoy, U), "IDAPERTURACAJA")));
+                Equal(tipo.Split(':')[1], Ver(Columna(pv.ObtenerEstructura(tipo.Split(':')[0], O, S, Hoy, U), "IDAPERTURACAJA")));
             }
             Equal("CINCO", Uno(pv.ObtenerDenominacion(), "DESCRIPCION"));
             Equal(-2.5m, Uno(pv.ObtenerEstrDifCajas(S, O, Hoy, U, 1), "VALOR"));
@@ -96,7 +96,7 @@ namespace LogicaDatos_PV.Pruebas
             True(pv.borrarDetallesAperturaCaja(ds));
             Empty(pv.ObtenerDetallesAvances(1).Rows);
             // El detalle choca con uno existente: la apertura 7 no queda.
-            False(pv.guardarAperturaCaja(Caja(Cab(7, "APERTURA_CAJA", "ACTIVO", 3, 20m), Det(5, 5, "", ""))));
+            False(pv.guardarAperturaCaja(Caja(Cab(7, "APERTURA_CAJA", 3, 20m), Det(5, 5, "", ""))));
             Empty(pv.ObtenerCabecera(7).Rows);
         }
 
@@ -104,8 +104,8 @@ namespace LogicaDatos_PV.Pruebas
         public void J18_ReportesDeVentas()
         {
             Datos("insert into tbl_maestrofact (Serie_Factura,numero_factura,sucursal,oficina,tipo_documento,fechaHora_Factura,UserId) values " +
-            "('F1',1,'01','010','F','@','ana'),('F5',5,'01','010','F','@ 11:00:00','ana'),('F2',2,'01','010','F','@ 12:00:00','luis')," +
-            "('D1',6,'01','010','D','@ 13:00:00','luis'),('F3',3,'01','010','F','2024-01-01','ana'),('F4',4,'01','020','F','@','ana');" +
+            "('F1',1,'01','010','F','@','ana'),('F5',5,'01','010','F','@','ana'),('F2',2,'01','010','F','@','luis')," +
+            "('D1',6,'01','010','D','@','luis'),('F3',3,'01','010','F','2024-01-01','ana'),('F4',4,'01','020','F','@','ana');" +
             "insert into tbl_desglosecanc (Serie_Factura,forma_pago,tarjeta,valor) values ('F1',1,null,10),('F1',2,'VI',25),('F1',3,null,5)," +
             "('F5',2,'VI',10),('F2',2,'VI',15),('F2',3,null,7),('F3',2,'VI',99),('F4',2,'VI',77);" +
             "update tbl_desglosecanc set Sucursal='01',tipo_documento='F',Oficina=case Serie_Factura when 'F4' then '020' else '010' end;" +
@@ -114,7 +114,7 @@ namespace LogicaDatos_PV.Pruebas
             "insert into tbl_articulos (codigo,descripcion) values ('P1','PIN '),('P2','ASPIRINA');" +
             "insert into tbl_detallefact (Serie_Factura,codigo_producto,tipo_documento,cantidad,precio,Total_Iva_Item) values " +
             "('F1','P1','F',2,1.5,0.36),('F1','P2','F',1,3,0),('D1','P1','D',1,1.5,0.18),('F3','P1','F',1,1.5,0.18);" +
-            "insert into PV_APERTURACAJA (IDAPERTURACAJA,SUCURSAL,OFICINA,USUARIOCREACION,FECHAHORACERRADA) values (1,'01','010','ana','@ 18:00:00'),(2,'01','010','luis','2024-01-01');" +
+            "insert into PV_APERTURACAJA values (1,'01','010',0,'','','ana',null,null,'@',0),(2,'01','010',0,'','','luis',null,null,'2024-01-01',0);" +
             "insert into PV_FACTURACIONVENTAS values ('01','010',1,'ana',40),('01','010',2,'ana',9);" +
             "insert into PV_FACTURAS_MEDICOS values (1,null,'@','PSICO','VENTA','ana'),(2,null,'@','PSICO','VENTA','luis')," +
             "(3,null,'@','MED. FRECUENTE','CANJE','ana'),(4,null,'@','MED. FRECUENTE','VENTA','ana');" +
@@ -126,8 +126,7 @@ namespace LogicaDatos_PV.Pruebas
             Equal(5m, Uno(pv.ObtenerVentasConvSeg(D, A, S, O, 1, U, "3"), "valor"));
             Equal(U, Uno(pv.ObtenerCabAvances(D, A, S, O), "USUARIOCREACION"));
             Equal(6, pv.ObtenerResumenDiarioVentas(D, A, S, O).Rows.Count);
-            var pines = pv.ObtenerVentasPines(D, A, S, O, "'P1'", "");
-            Equal(new[] { 3.36m, -1.68m }, Array.ConvertAll(Columna(pines, "TOTALCARGA"), v => Math.Round(Convert.ToDecimal(v), 2)));
+            Equal("3.36 -1.68", Ver(Columna(pv.ObtenerVentasPines(D, A, S, O, "'P1'", ""), "TOTALCARGA")));
             Equal("PIN", Uno(pv.ObtenerVentasPines(D, A, S, O, "'P1'", U), "DESCRIPCION"));
             Equal("P1 40", Ver(Uno(pv.ObtenerProdsPines(), "CODIGO_PRODUCTO"), Uno(pv.obtenerValorFactura(O, 1, U, S), "TOTAL")));
             Equal("[SELECCIONE UNA OPCION] ana", Ver(Columna(pv.obtenerUsuariosOficina(D, A), "usuario")));
@@ -209,11 +208,10 @@ namespace LogicaDatos_PV.Pruebas
         {
             Sql("insert into PLAN_DESCUENTOCAB values (5,'01','010','DC',1),(9,'01','010','XX',1),(20,'01','020','DC',1);");
             Equal("6", Ver(Uno(pv.ObtenerMaxCabeceraDcto(S, O), "NUM_DSCTO")));
-            var oficinas = new DataTable("CONVENIOS_COD_BARRA_OFICINASAUX") { Columns = { "ID_CONV_BARRA", "SUCURSAL", "OFICINA" } };
-            Equal("OK", pv.guardarDescuentosCaja(Descuento("6", Fila(oficinas, "13", S, O))));
+            Equal("OK", pv.guardarDescuentosCaja(Descuento("6", Fila(new DataTable("CONVENIOS_COD_BARRA_OFICINASAUX") { Columns = { "ID_CONV_BARRA", "SUCURSAL", "OFICINA" } }, "13", S, O))));
             var movimientos = Fila(new DataTable("C_MOVIMIENTOS") { Columns = { "ID_MOVIMIENTO", "VALOR" } }, "1", "50");
             Equal("OK", pv.guardarDescuentosCaja(Descuento("7", movimientos)));
-            string planes = "select group_concat(ID_PLAN, ' ') from PLAN_DESCUENTOCAB", movs = "select ID_MOVIMIENTO, VALOR from EasyPagos.dbo.C_MOVIMIENTOS";
+            string planes = "select ID_PLAN from PLAN_DESCUENTOCAB", movs = "select ID_MOVIMIENTO, VALOR from EasyPagos.dbo.C_MOVIMIENTOS";
             Equal("5 6 7 9 20 13 010 1 50", Ver(Leer(planes), Leer("select ID_CONV_BARRA, OFICINA from CONVENIOS_COD_BARRA_OFICINAS"), Leer(movs)));
             // Falla la base de pagos, o la principal: ninguna guarda nada.
             Contains("UNIQUE", pv.guardarDescuentosCaja(Descuento("8", movimientos)));
