@@ -54,48 +54,37 @@ namespace LogicaDatos_PV.Pruebas
         [Fact]
         public void J17_AbrirAvanzarCerrarYBorrarCaja()
         {
-            Datos("insert into PV_DENOMINACIONES values (5,'CINCO',5); insert into PV_DIFERENCIASCAJA values (1,'01','010',1,'ana','@ 08:00:00',-2.5),(2,'01','010',1,'ana','2024-03-01',1);");
+            Datos("insert into PV_DENOMINACIONES values (5,'CINCO',5); insert into PV_DIFERENCIASCAJA values (1,'01','010',1,'ana','@',-2.5),(2,'01','010',1,'ana','2024-03-01',1);");
             Equal(1, pv.ObtenerCodigo());
             True(pv.guardarAperturaCaja(Caja(Cab(1, "APERTURA_CAJA", 1, 20m), Det(1, 5, "APERTURA_CAJA", "ACTIVO"))));
-            Equal("CAJA_ABIERTA", pv.esCajaAbierta(O, Hoy, 1, U));
-            Equal("CAJA_CERRADA", pv.esCajaAbierta(O, Hoy, 2, U));
-            Equal(2, pv.ObtenerCodigo());
-            Equal(0m, pv.valEfectivo(O, Hoy, 1, U));
+            Equal("CAJA_ABIERTA CAJA_CERRADA 2 0", Ver(pv.esCajaAbierta(O, Hoy, 1, U), pv.esCajaAbierta(O, Hoy, 2, U), pv.ObtenerCodigo(), pv.valEfectivo(O, Hoy, 1, U)));
             var avances = Cab(2, "AVANCE_EFECTIVO", 1, 50m);
             avances.Merge(Cab(3, "AVANCE_EFECTIVO", 1, 30m));
             avances.Merge(Cab(4, "AVANCE_EFECTIVO", 2, 99m));
             True(pv.guardarAperturaCaja(Caja(avances)));
-            Equal(80m, pv.valEfectivo(O, Hoy, 1, U));
-            Equal(3, pv.ObtenerAvances(O, S, Hoy, U, 1).Rows.Count);
-            Equal(1L, Uno(pv.EstadoCaja(O, S, Hoy, U, 1), "IDAPERTURACAJA"));
-            Equal(20m, Uno(pv.ObtenerCabecera(1), "VALORAPERTURA"));
-            Equal(4, Uno(pv.ObtenerDetallesAvances(1), "CANTIDAD"));
-            Equal(1L, Uno(pv.obtenerTodosDetalles(O, Hoy, 1, U, S), "IDAPERTURACAJA"));
-            Equal(4, pv.SacaCajasActivasUsuario("ana ", Hoy + " 10:00:00").Rows.Count);
-            Empty(pv.SacaCajasActivasUsuario(U, Hoy + " 09:59:59").Rows);
+            Equal("80 3 1 20 4 1", Ver(pv.valEfectivo(O, Hoy, 1, U), pv.ObtenerAvances(O, S, Hoy, U, 1).Rows.Count, Uno(pv.EstadoCaja(O, S, Hoy, U, 1), "IDAPERTURACAJA"),
+                Uno(pv.ObtenerCabecera(1), "VALORAPERTURA"), Uno(pv.ObtenerDetallesAvances(1), "CANTIDAD"), Uno(pv.obtenerTodosDetalles(O, Hoy, 1, U, S), "IDAPERTURACAJA")));
+            Equal("4 0", Ver(pv.SacaCajasActivasUsuario("ana ", Hoy + " 10:00:00").Rows.Count, pv.SacaCajasActivasUsuario(U, Hoy + " 09:59:59").Rows.Count));
 
-            // Cierre: apertura y avances conciliados (ObtenerAvances no filtra por caja); tablas 3 y 4: cierre.
+            // Cierre: concilia apertura y avances (ObtenerAvances no filtra por caja).
             var conciliar = pv.ObtenerEstructura("C", O, S, Hoy, U);
             conciliar.Merge(pv.ObtenerAvances(O, S, Hoy, U, 1));
             foreach (DataRow f in conciliar.Rows) { f["ESTADO"] = "CONCILIADO"; }
             True(pv.guardarAperturaCaja(Caja(conciliar, null, Cab(5, "CIERRE_CAJA", 1, 15m, "CERRADA"), Det(5, 5, "CIERRE_CAJA", "CONCILIADO"))));
-            Equal("CAJA_CERRADA", pv.esCajaAbierta(O, Hoy, 1, U));
-            Equal("[SELECCIONE UNA OPCIÓN] C-1-" + Hoy + " 18:00:00", Ver(Columna(pv.ObtenerEstructura("TCIERRES", O, S, Hoy, U), "FECHACAJA")));
-            Equal(5, pv.ObtenerEstructura("TCABCIERRES", "", "", Hoy + " 18:00:00", "").Rows.Count);
-            Equal(2, pv.ObtenerEstructura("TDETCIERRES", "", "", "", "1, 5").Rows.Count);
+            Equal("CAJA_CERRADA [SELECCIONE UNA OPCIÓN] C-1-" + Hoy + " 18:00:00", Ver(pv.esCajaAbierta(O, Hoy, 1, U), Columna(pv.ObtenerEstructura("TCIERRES", O, S, Hoy, U), "FECHACAJA")));
+            Equal("5 2", Ver(pv.ObtenerEstructura("TCABCIERRES", "", "", Hoy + " 18:00:00", "").Rows.Count, pv.ObtenerEstructura("TDETCIERRES", "", "", "", "1, 5").Rows.Count));
             foreach (string tipo in new[] { "CCIERRE:1", "CCAB:1 2 3 4", "DAVANCES:2 3 4", "DCIERRE:5", "CDET:5" })
             {
                 Equal(tipo.Split(':')[1], Ver(Columna(pv.ObtenerEstructura(tipo.Split(':')[0], O, S, Hoy, U), "IDAPERTURACAJA")));
             }
-            Equal("CINCO", Uno(pv.ObtenerDenominacion(), "DESCRIPCION"));
-            Equal(-2.5m, Uno(pv.ObtenerEstrDifCajas(S, O, Hoy, U, 1), "VALOR"));
+            Equal("CINCO -2.5", Ver(Uno(pv.ObtenerDenominacion(), "DESCRIPCION"), Uno(pv.ObtenerEstrDifCajas(S, O, Hoy, U, 1), "VALOR")));
 
             DataSet ds = new DataSet();
             ds.Tables.Add(pv.ObtenerDetallesAvances(1));
             ds.Tables[0].Rows[0].Delete();
             True(pv.borrarDetallesAperturaCaja(ds));
             Empty(pv.ObtenerDetallesAvances(1).Rows);
-            // El detalle choca con uno existente: la apertura 7 no queda.
+            // Detalle repetido: la apertura 7 no queda.
             False(pv.guardarAperturaCaja(Caja(Cab(7, "APERTURA_CAJA", 3, 20m), Det(5, 5, "", ""))));
             Empty(pv.ObtenerCabecera(7).Rows);
         }
@@ -109,9 +98,9 @@ namespace LogicaDatos_PV.Pruebas
             "insert into tbl_desglosecanc (Serie_Factura,forma_pago,tarjeta,valor) values ('F1',1,null,10),('F1',2,'VI',25),('F1',3,null,5)," +
             "('F5',2,'VI',10),('F2',2,'VI',15),('F2',3,null,7),('F3',2,'VI',99),('F4',2,'VI',77);" +
             "update tbl_desglosecanc set Sucursal='01',tipo_documento='F',Oficina=case Serie_Factura when 'F4' then '020' else '010' end;" +
-            "insert into tbl_formapago (forma_pago,descripcion) values (1,'EFECTIVO'),(2,'TARJETA'),(3,'CONVENIO');" +
+            "insert into tbl_formapago (forma_pago,descripcion) values (1,'EF'),(2,'TJ'),(3,'CV');" +
             "insert into tbl_tarjetas (forma_pago,tarjeta,nombre) values (2,'VI','VISA'); insert into pv_prods_pines values ('P1');" +
-            "insert into tbl_articulos (codigo,descripcion) values ('P1','PIN '),('P2','ASPIRINA');" +
+            "insert into tbl_articulos (codigo,descripcion) values ('P1','PIN '),('P2','X');" +
             "insert into tbl_detallefact (Serie_Factura,codigo_producto,tipo_documento,cantidad,precio,Total_Iva_Item) values " +
             "('F1','P1','F',2,1.5,0.36),('F1','P2','F',1,3,0),('D1','P1','D',1,1.5,0.18),('F3','P1','F',1,1.5,0.18);" +
             "insert into PV_APERTURACAJA values (1,'01','010',0,'','','ana',null,null,'@',0),(2,'01','010',0,'','','luis',null,null,'2024-01-01',0);" +
@@ -119,20 +108,18 @@ namespace LogicaDatos_PV.Pruebas
             "insert into PV_FACTURAS_MEDICOS values (1,null,'@','PSICO','VENTA','ana'),(2,null,'@','PSICO','VENTA','luis')," +
             "(3,null,'@','MED. FRECUENTE','CANJE','ana'),(4,null,'@','MED. FRECUENTE','VENTA','ana');" +
             "insert into TBL_PROMOCIONES_FACTURAS values (1,'F1','@','ana'),(1,'F3','2024-01-01','ana');");
-            Equal(4, pv.ObtenerVentasDiarias(D, A, S, O, U).Rows.Count);
-            Equal("EFECTIVO TARJETA CONVENIO TARJETA", Ver(Columna(pv.ObtenerFacturasFPago(D, A, S, O, 1, U), "descripcion")));
+            Equal("EF TJ CV TJ", Ver(Columna(pv.ObtenerFacturasFPago(D, A, S, O, 1, U), "descripcion")));
             Equal(35m, Convert.ToDecimal(Uno(pv.ObtenerVentasTarjetas(D, A, S, O, 1, U), "VALOR")));
             Equal("F1 F5 F2", Ver(Columna(pv.ObtenerVentasTarjetas(D, A, S, O, -1, ""), "SERIE_FACTURA")));
-            Equal(5m, Uno(pv.ObtenerVentasConvSeg(D, A, S, O, 1, U, "3"), "valor"));
-            Equal(U, Uno(pv.ObtenerCabAvances(D, A, S, O), "USUARIOCREACION"));
-            Equal(6, pv.ObtenerResumenDiarioVentas(D, A, S, O).Rows.Count);
+            Equal("4 5 ana 6", Ver(pv.ObtenerVentasDiarias(D, A, S, O, U).Rows.Count, Uno(pv.ObtenerVentasConvSeg(D, A, S, O, 1, U, "3"), "valor"),
+                Uno(pv.ObtenerCabAvances(D, A, S, O), "USUARIOCREACION"), pv.ObtenerResumenDiarioVentas(D, A, S, O).Rows.Count));
             Equal("3.36 -1.68", Ver(Columna(pv.ObtenerVentasPines(D, A, S, O, "'P1'", ""), "TOTALCARGA")));
             Equal("PIN", Uno(pv.ObtenerVentasPines(D, A, S, O, "'P1'", U), "DESCRIPCION"));
             Equal("P1 40", Ver(Uno(pv.ObtenerProdsPines(), "CODIGO_PRODUCTO"), Uno(pv.obtenerValorFactura(O, 1, U, S), "TOTAL")));
             Equal("[SELECCIONE UNA OPCION] ana", Ver(Columna(pv.obtenerUsuariosOficina(D, A), "usuario")));
-            foreach (string[] c in new[] { new[] { "PSICO", U, "1" }, new[] { "PSICO", "", "1 2" }, new[] { "MED. FRECUENTE", U, "3" }, new[] { "MED. FRECUENTE", "", "3" } })
+            foreach (string c in new[] { "PSICO:ana:1", "PSICO::1 2", "MED. FRECUENTE:ana:3", "MED. FRECUENTE::3" })
             {
-                Equal(c[2], Ver(Columna(pv.ObtenerFacturasPsicotropicos(D, A, "1", c[0], c[1]), "ID_MEDICOS")));
+                Equal(c.Split(':')[2], Ver(Columna(pv.ObtenerFacturasPsicotropicos(D, A, "1", c.Split(':')[0], c.Split(':')[1]), "ID_MEDICOS")));
             }
             Equal("F1", Uno(pv.ObtenerFacturasPromociones(D, A, "1", U), "SERIE_FACTURA"));
         }
@@ -140,7 +127,7 @@ namespace LogicaDatos_PV.Pruebas
         [Fact]
         public void J19_FormasDePagoYBarrasDeConvenios()
         {
-            Datos("insert into tbl_formapago (forma_pago,descripcion,abreviatura) values (1,'EFECTIVO','EF'),(2,'TARJETA','TAR'),(3,'CREDITO','CTA');" +
+            Datos("insert into tbl_formapago (forma_pago,descripcion,abreviatura) values (1,'EF','EF'),(2,'TJ','TAR'),(3,'CR','CTA');" +
             "insert into tbl_tarjetas (forma_pago,tarjeta,nombre) values (2,'VI','VISA');" +
             "insert into CONVENIO_FAC (ID_CONVENIO,FORMA_PAGO,ID_CONV_BARRA,ES_INDEFINIDO,FECHA_INICIO_CONVENIO,FECHA_FIN_CONVENIO) values " +
             "(1,'3',10,'S',null,null),(2,'3',11,'N','2020-01-01','2020-12-31'),(3,'3',13,'N','2020-01-01','@ 00:00:00');" +
@@ -148,11 +135,9 @@ namespace LogicaDatos_PV.Pruebas
             "insert into CONVENIO_FAC_COD_BARRA (ID_CONV_BARRA,COD_BARRA,ESTADO) values (10,'B10','ACTIVO'),(11,'B11','ACTIVO'),(13,'B13','ACTIVO'),(14,'B14','ACTIVO');" +
             "insert into CONVENIOS_COD_BARRA_OFICINAS (ID_CONV_BARRA,SUCURSAL,OFICINA) values (10,'01','010'),(11,'01','010'),(13,'01','010'),(14,'01','010');");
             Equal(1, Uno(pv.ObtenerFormasPago(O), "ID_CONVENIO"));
-            Equal("010 ", Ver(Uno(pv.ObtenerFormasPago("c.ID_CONVENIO = 1", O), "oficina"), Uno(pv.ObtenerFormasPago("c.ID_CONVENIO = 1", "020"), "oficina")));
-            Equal(5, pv.ObtenerFormasPago("", "").Rows.Count);
-            Equal("B10 B13", Ver(Columna(pv.ObtenerBarrasDesc(O, S), "cod_barra")));
-            Equal("B10 B13 B14", Ver(Columna(pv.ObtenerBarrasDescSinCon(O, S), "cod_barra")));
-            Equal("VISA", Uno(pv.ObtenerFPagoSinConvenios("fp.forma_pago = 2"), "nombre"));
+            Equal("010  5", Ver(Uno(pv.ObtenerFormasPago("c.ID_CONVENIO = 1", O), "oficina"), Uno(pv.ObtenerFormasPago("c.ID_CONVENIO = 1", "020"), "oficina"), pv.ObtenerFormasPago("", "").Rows.Count));
+            Equal("B10 B13 B10 B13 B14 VISA", Ver(Columna(pv.ObtenerBarrasDesc(O, S), "cod_barra"), Columna(pv.ObtenerBarrasDescSinCon(O, S), "cod_barra"),
+                Uno(pv.ObtenerFPagoSinConvenios("fp.forma_pago = 2"), "nombre")));
         }
 
         [Fact]
@@ -191,16 +176,16 @@ namespace LogicaDatos_PV.Pruebas
             "insert into Secuencia values ('001','01','010',null,'002','F',null,'A1','2099-01-01','Activa'),('001','01','010',null,'002','F',null,'A0','2020-01-01','Activa')," +
             "('001','01','010',null,'002','F',null,'A2','2099-01-01','Inactiva'); insert into PV_FACTURAS_MEDICOS (ID_MEDICOS) values (4);" +
             "insert into PV_CABECERA_SALDOS values ('R1','1700','@'),('R2','1700','2020-01-01');" +
-            "insert into PV_SALDOS_RECETA values ('R1','1700','P1','PIN',1,0),('R1','1700','P2','ASPIRINA',0,0),('R2','1700','P1','PIN',1,0);");
+            "insert into PV_SALDOS_RECETA values ('R1','1700','P1','PIN',1,0),('R1','1700','P2','X',0,0),('R2','1700','P1','PIN',1,0);");
             var facturas = pv.ObtenerFacturas("mf.tipo_documento = 'F'");
             Equal("D1 SI JUAN JUAN", Ver(Columna(facturas, "ANULAR"), Columna(facturas, "nombre_razon")));
             var detalle = pv.ObtenerDetalleFacturas("serie_factura = 'F1'");
             Equal("100 2 5 PIN", Ver(Uno(pv.obtenerNumeroFactura(), "numero_factura"), Uno(detalle, "entero"), detalle.Rows[0]["fraccion"], Uno(pv.ObtenerArticulos("'P1','P9'"), "descripcion")));
-            Equal("A1", Uno(pv.ObtenerSecuencialFarm("001", S, O, "002", Hoy + " 10:00:00", "F"), "Numero_Autorizacion_Doc"));
-            Equal("5 True", Ver(Uno(pv.ObtenerCODMedicos(), "CODMEDICOS"), pv.ObtenerEstrMedicos().Columns.Contains("TIPOMEDICO")));
-            Equal("1700 2", Ver(Uno(pv.ObtenerCabReceta("SERIE_RECETA = 'R1'"), "NUMERO_IDCLIENTE"), pv.ObtenerDetReceta("SERIE_RECETA = 'R1'").Rows.Count));
+            Equal("A1 5 True", Ver(Uno(pv.ObtenerSecuencialFarm("001", S, O, "002", Hoy + " 10:00:00", "F"), "Numero_Autorizacion_Doc"),
+                Uno(pv.ObtenerCODMedicos(), "CODMEDICOS"), pv.ObtenerEstrMedicos().Columns.Contains("TIPOMEDICO")));
             var receta = pv.ObtenerArticulosReceta("700", Hoy, Hoy, "PI");
-            Equal("R1 P1", Ver(Uno(receta, "SERIE_RECETA"), receta.Rows[0]["CODIGO"]));
+            Equal("1700 2 R1 P1", Ver(Uno(pv.ObtenerCabReceta("SERIE_RECETA = 'R1'"), "NUMERO_IDCLIENTE"), pv.ObtenerDetReceta("SERIE_RECETA = 'R1'").Rows.Count,
+                Uno(receta, "SERIE_RECETA"), receta.Rows[0]["CODIGO"]));
         }
 
         [Fact]
