@@ -14,7 +14,7 @@ namespace LogicaDatos_PV.Pruebas
 
         public GuardarFacturas()
         {
-            Sql("insert into secuencia values ('001', '01', '010', '001', '010', 'FA', 'B10', 'AUT1', 5), ('001', '01', '010', '001', '010', 'NC', 'B10', 'AUT1', 3);");
+            Sql("insert into secuencia (Compania, Sucursal, Oficina, NumeroSerieSucursal, NumeroSerieOficina, tipo_doc, IdBodega, Numero_Autorizacion_Doc, numero_doc) values ('001', '01', '010', '001', '010', 'FA', 'B10', 'AUT1', 5), ('001', '01', '010', '001', '010', 'NC', 'B10', 'AUT1', 3);");
         }
 
         private static DataTable T(string nombre, string columnas, params object[] valores)

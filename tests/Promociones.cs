@@ -161,7 +161,7 @@ namespace LogicaDatos_PV.Pruebas
                 "insert into TBL_PROMOCIONES_LINEAS values (2, 'MED', 'GEN'); insert into TBL_PROMOCIONES_SEGMENTOS values (3, 'S1');" +
                 "insert into TBL_PROMOCIONES_ARTICULOS values (1, 'A1'), (2, 'A2'), (3, 'A3');" +
                 "insert into TBL_PROMOCIONES_GANADORES (IDPROMGANADOR, ID_PROMOCION, TIPO_IDCLIENTE, NUMERO_IDCLIENTE, ESTADOPROCESADO) values (1, 1, 'C', '0102', 'PENDIENTE'), (2, 1, 'C', '0102', 'PROCESADO'), (3, 2, 'C', '0102', 'INICIADO'), (4, 1, 'C', '0999', 'INICIADO');" +
-                "insert into TBL_PROMOCIONES_BOLETOS values (1, 1), (1, 2), (2, 1); insert into TBL_PROMOCIONES_FACTURAS values (1, '001-001-1');");
+                "insert into TBL_PROMOCIONES_BOLETOS values (1, 1), (1, 2), (2, 1); insert into TBL_PROMOCIONES_FACTURAS (ID_PROMOCION, SERIE_FACTURA) values (1, '001-001-1');");
             LD_Promociones ld = new LD_Promociones(App, Bdd);
 
             Assert.Equal(new object[] { 1, 2 }, Columna(ld.ObtenerPromocionesVigentes("010", "2024/06/15 10:00:00", "0"), "ID_PROMOCION").OrderBy(i => i));

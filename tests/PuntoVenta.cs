@@ -173,7 +173,7 @@ namespace LogicaDatos_PV.Pruebas
             "insert into tbl_maestrofact (Serie_Factura,numero_factura,tipo_documento,oficina,sucursal,numero_idcliente,estatus,numero_devolucion) values " +
             "('F1',1,'F','010','01','1700','A',null),('F2',2,'F','010','01','1700','A',null),('D1',3,'D','010','01','1700','A',1),('D2',4,'D','010','01','1700','X',2);" +
             "insert into tbl_articulos (codigo,descripcion,valor_POS) values ('P1','PIN',10); insert into tbl_detallefact (Serie_Factura,codigo_producto,cantidad,precio) values ('F1','P1',25,1);" +
-            "insert into Secuencia values ('001','01','010',null,'002','F',null,'A1','2099-01-01','Activa'),('001','01','010',null,'002','F',null,'A0','2020-01-01','Activa')," +
+            "insert into Secuencia (Compania,Sucursal,Oficina,NumeroSerieSucursal,NumeroSerieOficina,tipo_doc,IdBodega,Numero_Autorizacion_Doc,Caducidad_Autorizacion_Doc,ESTADO_AUTORIZACION) values ('001','01','010',null,'002','F',null,'A1','2099-01-01','Activa'),('001','01','010',null,'002','F',null,'A0','2020-01-01','Activa')," +
             "('001','01','010',null,'002','F',null,'A2','2099-01-01','Inactiva'); insert into PV_FACTURAS_MEDICOS (ID_MEDICOS) values (4);" +
             "insert into PV_CABECERA_SALDOS values ('R1','1700','@'),('R2','1700','2020-01-01');" +
             "insert into PV_SALDOS_RECETA values ('R1','1700','P1','PIN',1,0),('R1','1700','P2','X',0,0),('R2','1700','P1','PIN',1,0);");
