@@ -1,4 +1,5 @@
 using System;
+using System.Data;
 using System.IO;
 using EasySoft.LogicaDatos;
 using Xunit;
@@ -28,6 +29,16 @@ namespace LogicaDatos_PV.Pruebas
         {
             ADGenerico ad = new ADGenerico(App, Bdd);
             return ad.EjecutarNoQuery(ad.CrearComando(sql));
+        }
+
+        /// <summary>Lee filas de la base del punto de venta, para comprobar lo que quedó grabado.</summary>
+        protected static DataTable Leer(string sql)
+        {
+            ADGenerico ad = new ADGenerico(App, Bdd);
+            ad.ComandoSelect = ad.CrearComando(sql);
+            DataTable tabla = new DataTable();
+            ad.Recuperar(tabla);
+            return tabla;
         }
     }
 }

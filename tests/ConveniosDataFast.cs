@@ -1,21 +1,11 @@
 using System.Data;
 using System.Linq;
-using EasySoft.LogicaDatos;
 using Xunit;
 
 namespace LogicaDatos_PV.Pruebas
 {
     public class ConveniosDataFast : BaseDatos
     {
-        private static DataTable Leer(string sql)
-        {
-            ADGenerico ad = new ADGenerico(App, Bdd);
-            ad.ComandoSelect = ad.CrearComando(sql);
-            DataTable tabla = new DataTable();
-            ad.Recuperar(tabla);
-            return tabla;
-        }
-
         private static string[] Columna(DataTable tabla, string columna)
         {
             return tabla.Rows.Cast<DataRow>().Select(f => f[columna].ToString()).OrderBy(v => v).ToArray();

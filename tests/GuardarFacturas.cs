@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using System.Linq;
 using EasySoft.Excepciones;
-using EasySoft.LogicaDatos;
 using Xunit;
 
 namespace LogicaDatos_PV.Pruebas
@@ -70,15 +69,6 @@ namespace LogicaDatos_PV.Pruebas
             return Conjunto(
                 T("TBL_MAESTROMOVINVENT", "compania,sucursal,oficina,idbodega,tipo_mov,num_mov,monto", "001", "01", "010", "B10", tipoMov, 6, "11.20"),
                 T("TBL_MOVINVENT", "compania,sucursal,oficina,idbodega,numerosecuencialmovimiento,tipo_mov,num_mov,codigo_producto,cantidad,tipo_causa", "001", "01", "010", "B10", 1, tipoMov, 6, "A1", 2, "DEV"));
-        }
-
-        private static DataTable Leer(string sql)
-        {
-            ADGenerico ad = new ADGenerico(App, Bdd);
-            ad.ComandoSelect = ad.CrearComando(sql);
-            DataTable dt = new DataTable();
-            ad.Recuperar(dt);
-            return dt;
         }
 
         private static long Cuenta(string tabla)

@@ -1,6 +1,5 @@
 using System;
 using System.Data;
-using EasySoft.LogicaDatos;
 using Xunit;
 
 namespace LogicaDatos_PV.Pruebas
@@ -21,15 +20,6 @@ namespace LogicaDatos_PV.Pruebas
             DataTable tabla = new DataTable(nombre);
             foreach (string columna in columnas.Split(',')) { tabla.Columns.Add(columna.Trim()); }
             foreach (object[] fila in filas) { tabla.Rows.Add(fila); }
-            return tabla;
-        }
-
-        private static DataTable Leer(string sql)
-        {
-            ADGenerico ad = new ADGenerico(App, Bdd);
-            ad.ComandoSelect = ad.CrearComando(sql);
-            DataTable tabla = new DataTable();
-            ad.Recuperar(tabla);
             return tabla;
         }
 

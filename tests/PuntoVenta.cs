@@ -16,7 +16,7 @@ namespace LogicaDatos_PV.Pruebas
         // '@' en las filas es el día de hoy.
         private static void Datos(string sql) { Sql(sql.Replace("@", Ahora.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture))); }
 
-        private static string Leer(string sql) { return Ver(Array.ConvertAll(new LD_Seguridad(App, Bdd).EjecutarSQL(sql).Select(), f => Ver(f.ItemArray))); }
+        private new static string Leer(string sql) { return Ver(Array.ConvertAll(new LD_Seguridad(App, Bdd).EjecutarSQL(sql).Select(), f => Ver(f.ItemArray))); }
 
         private static DataTable Fila(DataTable t, params object[] valores) { t.Rows.Add(valores); return t; }
 

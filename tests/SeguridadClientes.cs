@@ -1,22 +1,12 @@
 using System;
 using System.Data;
 using EasySoft.Excepciones;
-using EasySoft.LogicaDatos;
 using Xunit;
 
 namespace LogicaDatos_PV.Pruebas
 {
     public class SeguridadClientes : BaseDatos
     {
-        private static DataTable Leer(string sql)
-        {
-            ADGenerico ad = new ADGenerico(App, Bdd);
-            DataTable dt = new DataTable();
-            ad.ComandoSelect = ad.CrearComando(sql);
-            ad.Recuperar(dt);
-            return dt;
-        }
-
         [Fact]
         public void J08_AccesosDeLaAplicacionYDelUsuario()
         {
