@@ -114,6 +114,20 @@ namespace LogicaDatos_PV.Pruebas
             Assert.Equal(7m, Valor("select existencias from TBL_EXISTENCIAS_BODEGA where idbodega = 'B10' and codigo = 'A1'"));
         }
 
+        [Fact]
+        public void J28_NumeroDeMovimientoUnicoEnTodoElKardex()
+        {
+            // ObtenerArticulo halla el último movimiento de la bodega solo por su número.
+            Sql("insert into tbl_clases values ('C1', 'MEDICINAS'); insert into tbl_unidadmedida values (1, 'UNIDAD', 'UN'); update tbl_articulos set UNIDAD_POS = 1;" +
+                "insert into TBL_MOVINVENT (compania, sucursal, oficina, idbodega, numerosecuencialmovimiento, codigo_producto, cantidad_total, estado) values ('001', '01', '020', 'B20', 1, 'A1', 40, 'ACTIVO');");
+            Assert.True(new LD_Promociones(App, Bdd).guardarAperturaCaja(Documento("F", "100", new object[] { "A1", "2", "1.50" }), new DataSet(), false, "servidor", "", "10.0.0.1"));
+
+            Assert.Equal(2m, Valor("select numerosecuencialmovimiento from TBL_MOVINVENT where idbodega = 'B10'"));
+            DataTable articulo = new LD_Articulos(App, Bdd).ObtenerArticulo("A1", "", "", "B10", "", "01");
+            Assert.Single(articulo.Rows);
+            Assert.Equal(3m, Convert.ToDecimal(articulo.Rows[0]["existenciak"]));
+        }
+
         private static DataTable Movimientos(params object[][] filas)
         {
             return Tabla("movimientos", "compania,sucursal,oficina,idbodega,codCajaRegistrador,moneda,centrodecosto,userId,numero_idcliente,tipo_idcliente,nombrerazon,fecha,Tipo_Mov,Tipo_Causa,Texto_Referencia,iddevolucion,numDocOficina,observaciones", filas);
