@@ -158,7 +158,8 @@ namespace EasySoft.LogicaDatos
             return " where " + String.Join(" and ", condiciones);
         }
 
-        private static string Parametro(IDbCommand comando, object valor)
+        /// <summary>Añade el valor al comando como parámetro (@p0, @p1...) y devuelve su nombre.</summary>
+        protected static string Parametro(IDbCommand comando, object valor)
         {
             IDbDataParameter parametro = comando.CreateParameter();
             parametro.ParameterName = "@p" + comando.Parameters.Count;

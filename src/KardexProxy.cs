@@ -20,12 +20,9 @@ namespace LogicaNegociosRecepcionProxy
         private DataTable Leer(string tabla, string sql, params object[] valores)
         {
             IDbCommand comando = CrearComando(sql, CommandType.Text);
-            for (int i = 0; i < valores.Length; i++)
+            foreach (object valor in valores)
             {
-                IDbDataParameter parametro = comando.CreateParameter();
-                parametro.ParameterName = "@p" + i;
-                parametro.Value = valores[i];
-                comando.Parameters.Add(parametro);
+                Parametro(comando, valor);
             }
             DataTable dt = new DataTable(tabla);
             ComandoSelect = comando;

@@ -17,10 +17,7 @@ namespace LogicaDatos_PV
         private IDbCommand ComandoPorOficina(string sql, string oficina)
         {
             IDbCommand comando = CrearComando(sql, CommandType.Text);
-            IDbDataParameter parametro = comando.CreateParameter();
-            parametro.ParameterName = "@oficina";
-            parametro.Value = oficina;
-            comando.Parameters.Add(parametro);
+            Parametro(comando, oficina);
             return comando;
         }
 
@@ -40,7 +37,7 @@ namespace LogicaDatos_PV
         public DataTable ObtenerPlanificacionesXDia(string oficina)
         {
             DataTable dt = new DataTable("PLAN_FACTURACION");
-            ComandoSelect = ComandoPorOficina("select * from PLAN_FACTURACION (nolock) where oficina = @oficina" +
+            ComandoSelect = ComandoPorOficina("select * from PLAN_FACTURACION (nolock) where oficina = @p0" +
                 " and convert(varchar, fecha_inicio, 111) = convert(varchar, getdate(), 111)", oficina);
             Recuperar(dt);
             return dt;
@@ -49,7 +46,7 @@ namespace LogicaDatos_PV
         public long ObtenerIdPlan(string oficina)
         {
             DataTable dt = new DataTable("PLAN_INVENTARIO");
-            ComandoSelect = ComandoPorOficina("select isnull(max(id_plan), 0) + 1 as id_plan from PLAN_INVENTARIO (nolock) where oficina = @oficina", oficina);
+            ComandoSelect = ComandoPorOficina("select isnull(max(id_plan), 0) + 1 as id_plan from PLAN_INVENTARIO (nolock) where oficina = @p0", oficina);
             Recuperar(dt);
             return Convert.ToInt64(dt.Rows[0]["id_plan"]);
         }

@@ -19,9 +19,7 @@ namespace SqlServerSustituto
         public static readonly SustitutoFactory Instance = new SustitutoFactory();
 
         public override DbConnection CreateConnection() { return new SustitutoConexion(); }
-        public override DbCommand CreateCommand() { return new SustitutoComando(); }
         public override DbDataAdapter CreateDataAdapter() { return new SustitutoAdaptador(); }
-        public override DbParameter CreateParameter() { return new SqliteParameter(); }
     }
 
     public sealed class SustitutoConexion : DbConnection
