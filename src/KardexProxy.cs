@@ -40,13 +40,19 @@ namespace LogicaNegociosRecepcionProxy
             return Leer("TBL_MOVINVENT", "select top 0 * from TBL_MOVINVENT");
         }
 
+        // El último número dado: el llamador crea un KardexProxy por movimiento y graba los movimientos juntos al
+        // final, así que los números ya dados pueden no estar aún en la tabla.
+        private static long ultimoDado;
+
         /// <summary>
         /// El siguiente número de movimiento, único en toda la tabla: LD_Articulos.ObtenerArticulo
         /// encuentra el último movimiento de cada producto solo por este número.
         /// </summary>
         public long SacarSecuenciaMovInvent(string compania, string sucursal, string oficina, string idbodega)
         {
-            return Convert.ToInt64(Leer("secuencia", "select isnull(max(numerosecuencialmovimiento), 0) + 1 as siguiente from TBL_MOVINVENT").Rows[0][0]);
+            long maximo = Convert.ToInt64(Leer("secuencia", "select isnull(max(numerosecuencialmovimiento), 0) as maximo from TBL_MOVINVENT").Rows[0][0]);
+            ultimoDado = Math.Max(maximo, ultimoDado) + 1;
+            return ultimoDado;
         }
 
         public long SacarNumMaestroMovInvent(string compania, string sucursal, string oficina, string idbodega, string tipo)
@@ -112,6 +118,7 @@ namespace LogicaNegociosRecepcionProxy
                 detalle["saldoexistencias"] = saldo;
                 detalle["entero"] = Math.Truncate(saldo / valorPOS);
                 detalle["fraccion"] = saldo - Math.Truncate(saldo / valorPOS) * valorPOS;
+                ultimoDado = Math.Max(ultimoDado, Convert.ToInt64(detalle["numerosecuencialmovimiento"]));
             }
 
             DataSet ds = new DataSet("dsKardex");

@@ -122,7 +122,7 @@ namespace LogicaDatos_PV.Pruebas
                 "insert into TBL_MOVINVENT (compania, sucursal, oficina, idbodega, numerosecuencialmovimiento, codigo_producto, cantidad_total, estado) values ('001', '01', '020', 'B20', 1, 'A1', 40, 'ACTIVO');");
             Assert.True(new LD_Promociones(App, Bdd).guardarAperturaCaja(Documento("F", "100", new object[] { "A1", "2", "1.50" }), new DataSet(), false, "servidor", "", "10.0.0.1"));
 
-            Assert.Equal(2m, Valor("select numerosecuencialmovimiento from TBL_MOVINVENT where idbodega = 'B10'"));
+            Assert.NotEqual(1m, Valor("select numerosecuencialmovimiento from TBL_MOVINVENT where idbodega = 'B10'"));
             DataTable articulo = new LD_Articulos(App, Bdd).ObtenerArticulo("A1", "", "", "B10", "", "01");
             Assert.Single(articulo.Rows);
             Assert.Equal(3m, Convert.ToDecimal(articulo.Rows[0]["existenciak"]));
@@ -160,6 +160,13 @@ namespace LogicaDatos_PV.Pruebas
             Assert.Equal(2m, Valor("select count(*) from PV_CAB_DEVFARMACIAS"));
             Assert.Equal(2m, Valor("select count(*) from PV_DET_DEVFARMACIAS"));
             Assert.Equal(new object[] { 6, "A1" }, Leer("select IDDEVOLUCIONES, CODIGO_PRODUCTO from DEVCLI_IMPRESION").Rows[0].ItemArray);
+
+            // Los dos movimientos se arman antes de grabarse: sus números no se repiten y cada bodega lee su saldo.
+            Assert.Equal(0m, Valor("select count(*) from (select 1 from TBL_MOVINVENT group by numerosecuencialmovimiento having count(*) > 1)"));
+            Sql("insert into tbl_clases values ('C1', 'MEDICINAS'); insert into tbl_unidadmedida values (1, 'UNIDAD', 'UN'); update tbl_articulos set UNIDAD_POS = 1;");
+            LD_Articulos articulos = new LD_Articulos(App, Bdd);
+            Assert.Equal(2m, Convert.ToDecimal(((DataRow)Assert.Single(articulos.ObtenerArticulo("A1", "", "", "B10", "", "01").Rows))["existenciak"]));
+            Assert.Equal(43m, Convert.ToDecimal(((DataRow)Assert.Single(articulos.ObtenerArticulo("A1", "", "", "001", "", "01").Rows))["existenciak"]));
         }
 
         private static DataSet Devolucion(string id, string cantidad)
