@@ -177,6 +177,53 @@ namespace SqlServerSustituto
 
     public sealed class SustitutoAdaptador : DbDataAdapter
     {
+        // SQL Server gives a column with no declared type (an expression, a UNION's column) the widest type of its
+        // rows, SQLite the first row's: such a column that holds a fraction in any row is made decimal before the fill.
+        protected override int Fill(DataTable[] dataTables, int startRecord, int maxRecords, IDbCommand command, CommandBehavior behavior)
+        {
+            bool abrir = command.Connection.State != ConnectionState.Open;
+            if (abrir) { command.Connection.Open(); }
+            try
+            {
+                if (dataTables.Length == 1 && dataTables[0].Columns.Count == 0)
+                {
+                    Columnas(dataTables[0], command);
+                }
+                return base.Fill(dataTables, startRecord, maxRecords, command, behavior);
+            }
+            finally
+            {
+                if (abrir) { command.Connection.Close(); }
+            }
+        }
+
+        private static void Columnas(DataTable tabla, IDbCommand command)
+        {
+            using (IDataReader lector = command.ExecuteReader())
+            {
+                Type[] tipos = new Type[lector.FieldCount];
+                bool fraccion = false;
+                while (lector.Read())
+                {
+                    for (int i = 0; i < tipos.Length; i++)
+                    {
+                        object valor = lector.GetValue(i);
+                        tipos[i] = tipos[i] ?? lector.GetFieldType(i);
+                        if (lector.GetDataTypeName(i) == "" && valor is double && (double)valor % 1 != 0)
+                        {
+                            tipos[i] = typeof(decimal);
+                            fraccion = true;
+                        }
+                    }
+                }
+                for (int i = 0; fraccion && i < tipos.Length; i++)
+                {
+                    string nombre = lector.GetName(i);
+                    for (int n = 1; tabla.Columns.Contains(nombre); n++) { nombre = lector.GetName(i) + n; }
+                    tabla.Columns.Add(nombre, tipos[i]);
+                }
+            }
+        }
     }
 
     /// <summary>Rewrites the T-SQL forms that the library uses into SQLite's, outside string literals.</summary>

@@ -166,7 +166,7 @@ namespace LogicaDatos_PV.Pruebas
         [Fact]
         public void J11_TiposDeClienteConYSinFiltro()
         {
-            Sql("insert into tbl_clasecliente values ('VIP', 'CLIENTE VIP', 10), ('NOR', 'NORMAL', 0);");
+            Sql("insert into tbl_clasecliente values ('VIP', 'CLIENTE VIP', 7.5), ('NOR', 'NORMAL', 0);");
             LD_CLIENTE clientes = new LD_CLIENTE(App, Bdd);
 
             DataTable todos = clientes.ObtenerTipoCliente("");
@@ -174,6 +174,7 @@ namespace LogicaDatos_PV.Pruebas
             Assert.Equal("-1", todos.Rows[0]["idClaseCliente"]);
             Assert.Equal("[SELECCIONE UNA OPCIÓN]", todos.Rows[0]["DESCRIPCION"]);
             Assert.Equal("CLIENTE VIP", todos.Rows[1]["DESCRIPCION"]);
+            Assert.Equal(7.5m, todos.Rows[1]["DESCUENTO"]);
 
             DataTable filtrado = clientes.ObtenerTipoCliente("idClaseCliente = 'NOR'");
             Assert.Equal(2, filtrado.Rows.Count);
