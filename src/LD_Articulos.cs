@@ -56,7 +56,7 @@ namespace LogicaDatos_PV
             }
             catch (Exception ex)
             {
-                new Exception(ex.Message);
+                throw new Exception(ex.Message);
                 return dtArt;
             }
 
@@ -364,7 +364,7 @@ namespace LogicaDatos_PV
         {
             DataTable Tabla = new DataTable("dtDatos");
             string y = " AND cb.es_principal='S' ";
-            if (!cod_barra.Equals(""))
+            if (!cod_barra.Trim().Equals(""))
             {
                 y = "";
             }
@@ -389,7 +389,7 @@ namespace LogicaDatos_PV
             {
                 Where = " cb.codigo_barra = '" + EscaparTexto(cod_barra) + "'";
             }
-            else if (!cod_barra.Equals(""))
+            else if (!cod_barra.Trim().Equals(""))
             {
                 Where = Where +" and cb.codigo_barra = '"+EscaparTexto(cod_barra)+"'";
             }

@@ -53,7 +53,7 @@ namespace LogicaDatos_PV
             }
             catch (Exception ex)
             {
-                new Exception(ex.Message);
+                throw new Exception(ex.Message);
                 return dtDevolucion;
 
             }
@@ -74,7 +74,7 @@ namespace LogicaDatos_PV
             }
             catch (Exception ex)
             {
-                new Exception(ex.Message);
+                throw new Exception(ex.Message);
                 return dtDevolucion;
             }
         }
@@ -94,7 +94,7 @@ namespace LogicaDatos_PV
             }
             catch (Exception ex)
             {
-                new Exception(ex.Message);
+                throw new Exception(ex.Message);
                 return dtDevolucion;
             }
         }
@@ -139,7 +139,7 @@ namespace LogicaDatos_PV
             }
             catch (Exception ex)
             {
-                new Exception(ex.Message);
+                throw new Exception(ex.Message);
                 return dtDevolucion;
 
             }
@@ -175,7 +175,7 @@ namespace LogicaDatos_PV
             }
             catch (Exception ex)
             {
-                new Exception(ex.Message);
+                throw new Exception(ex.Message);
                 return dtDevolucion;
 
             }
@@ -199,7 +199,7 @@ namespace LogicaDatos_PV
             }
             catch (Exception ex)
             {
-                new Exception(ex.Message);
+                throw new Exception(ex.Message);
                 return dtDevolucion;
 
             }

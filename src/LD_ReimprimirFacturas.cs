@@ -43,10 +43,7 @@ namespace LogicaDatos_PV
             }
             catch (Exception ex)
             {
-                // The new exception is neither thrown nor kept, so a failed query returns the
-                // table as it stood when the error occurred, often empty, and the caller cannot
-                // tell that from no data.
-                new Exception(ex.Message);
+                throw new Exception(ex.Message);
                 return dtAbonosInformes;
 
             }
@@ -70,7 +67,7 @@ namespace LogicaDatos_PV
             }
             catch (Exception ex)
             {
-                new Exception(ex.Message);
+                throw new Exception(ex.Message);
                 return dtAbonosInformes;
 
             }
@@ -93,7 +90,7 @@ namespace LogicaDatos_PV
             }
             catch (Exception ex)
             {
-                new Exception(ex.Message);
+                throw new Exception(ex.Message);
                 return dtAbonosInformes;
 
             }
@@ -114,7 +111,7 @@ namespace LogicaDatos_PV
             }
             catch (Exception ex)
             {
-                new Exception(ex.Message);
+                throw new Exception(ex.Message);
                 return dtAbonosInformes;
 
             }
@@ -135,7 +132,7 @@ namespace LogicaDatos_PV
             }
             catch (Exception ex)
             {
-                new Exception(ex.Message);
+                throw new Exception(ex.Message);
                 return dtAbonosInformes;
 
             }
@@ -156,7 +153,7 @@ namespace LogicaDatos_PV
             }
             catch (Exception ex)
             {
-                new Exception(ex.Message);
+                throw new Exception(ex.Message);
                 return dtAbonosInformes;
 
             }

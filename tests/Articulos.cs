@@ -35,6 +35,8 @@ namespace LogicaDatos_PV.Pruebas
             Assert.Equal(new[] { "A100" }, Codigos(ld.ObtenArticulos("CB", "7861", "S01", "B01")));
             Assert.Empty(ld.ObtenArticulos("CB", "786", "S01", "B01").Rows);
             Assert.Equal(new[] { "A200" }, Codigos(ld.ObtenArticulos("CB", "7863", "S01", "B02")));
+            Sql("drop table tbl_bodegaproducto");
+            Assert.ThrowsAny<Exception>(() => ld.ObtenArticulos("C", "A", "S01", "B01"));
         }
 
         [Fact]

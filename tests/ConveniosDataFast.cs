@@ -1,3 +1,4 @@
+using System;
 using System.Data;
 using System.Linq;
 using Xunit;
@@ -174,6 +175,15 @@ namespace LogicaDatos_PV.Pruebas
             Assert.Equal(new[] { "EF" }, Columna(impresion.Tables["PV_REIMPR_FORMAPAGO"], "FORMA_PAGO"));
             Assert.Equal(new[] { "TERCERA EDAD" }, Columna(impresion.Tables["PV_REIMPR_DSCTOS"], "DESCRIPCION"));
             Assert.Equal(new[] { "P2" }, Columna(reimprimir.ObtenerEstrMedicacionFrecuente("001-001-1"), "CODIGO_PRODUCTO"));
+
+            // Si una consulta falla, la reimpresión recibe el error y no secciones vacías.
+            Sql("drop table PV_REIMPR_CABECERA; drop table PV_REIMPR_DETALLES; drop table PV_REIMPR_FORMAPAGO; drop table PV_REIMPR_DSCTOS; drop table PV_REIMPR_MEDFRECUENTE;");
+            Assert.ThrowsAny<Exception>(() => reimprimir.ObtenerEstrCabeceraFact("001-001-1"));
+            Assert.ThrowsAny<Exception>(() => reimprimir.ObtenerEstrPorFechas("2024/03/05 00:00:00", "2024/03/05 23:59:59"));
+            Assert.ThrowsAny<Exception>(() => reimprimir.ObtenerEstrDetallesFact("001-001-1"));
+            Assert.ThrowsAny<Exception>(() => reimprimir.ObtenerEstrFormaPago("001-001-1"));
+            Assert.ThrowsAny<Exception>(() => reimprimir.ObtenerEstrDescuentos("001-001-1"));
+            Assert.ThrowsAny<Exception>(() => reimprimir.ObtenerEstrMedicacionFrecuente("001-001-1"));
         }
 
         [Fact]

@@ -1,3 +1,4 @@
+using System;
 using System.Data;
 using Xunit;
 
@@ -56,6 +57,15 @@ namespace LogicaDatos_PV.Pruebas
             Assert.Empty(devoluciones.ObtenerValorDescuento("8", 1).Rows);
 
             Assert.Equal(10m, devoluciones.ObtenerPorcentajeFactura("001-002-0000015").Rows[0]["PORCENTAJE"]);
+
+            // Una consulta que falla lanza su error en vez de devolver una tabla vacía.
+            Sql("drop table PV_CAB_DEVFARMACIAS; drop table PV_DET_DEVFARMACIAS; drop table CONVENIO_FACTURAS;");
+            Assert.ThrowsAny<Exception>(() => devoluciones.ObtenerCodDevolucion());
+            Assert.ThrowsAny<Exception>(() => devoluciones.ObtenerCabDevolucion("7"));
+            Assert.ThrowsAny<Exception>(() => devoluciones.ObtenerDetDevolucion("7"));
+            Assert.ThrowsAny<Exception>(() => devoluciones.ObtenerDatosDevolucion("TODOS", "", "", "", "", "DEV"));
+            Assert.ThrowsAny<Exception>(() => devoluciones.ObtenerValorDescuento("7", 1));
+            Assert.ThrowsAny<Exception>(() => devoluciones.ObtenerPorcentajeFactura("001-002-0000015"));
         }
     }
 }
