@@ -54,7 +54,7 @@ namespace LogicaDatos_PV
             }
             catch (Exception ex)
             {
-                Exception ec = new Exception(ex.Message);
+                throw new Exception(ex.Message);
                 return dtTipoPromocion;
             }
         }
@@ -84,7 +84,7 @@ namespace LogicaDatos_PV
             }
             catch (Exception ex)
             {
-                Exception ec = new Exception(ex.Message);
+                throw new Exception(ex.Message);
                 return dtTipoPromocion;
             }
         }
@@ -108,7 +108,7 @@ namespace LogicaDatos_PV
             }
             catch (Exception ex)
             {
-                Exception ec = new Exception(ex.Message);
+                throw new Exception(ex.Message);
                 return dtFormaPago;
             }
         }
@@ -130,7 +130,7 @@ namespace LogicaDatos_PV
             }
             catch (Exception ex)
             {
-                Exception ec = new Exception(ex.Message);
+                throw new Exception(ex.Message);
                 return dtTipoPromocion;
             }
         }
@@ -156,7 +156,7 @@ namespace LogicaDatos_PV
             }
             catch (Exception ex)
             {
-                Exception ec = new Exception(ex.Message);
+                throw new Exception(ex.Message);
                 return dtTipoPromocion;
             }
         }
@@ -197,7 +197,7 @@ namespace LogicaDatos_PV
             }
             catch (Exception ex)
             {
-                Exception ec = new Exception(ex.Message);
+                throw new Exception(ex.Message);
                 return dtTipoPromocion;
             }
         }
@@ -219,7 +219,7 @@ namespace LogicaDatos_PV
             }
             catch (Exception ex)
             {
-                Exception ec = new Exception(ex.Message);
+                throw new Exception(ex.Message);
                 return dtPromocionDerivada;
             }
         }
@@ -244,7 +244,7 @@ namespace LogicaDatos_PV
             }
             catch (Exception ex)
             {
-                Exception ec = new Exception(ex.Message);
+                throw new Exception(ex.Message);
                 return -1;
             }
         }        private void ingresarjardex(string serie_factura, DataTable dtdet, ref DataTable dtCabMovInv, ref DataTable dtDetMovInv, string compania, string sucursal,
@@ -2250,7 +2250,7 @@ namespace LogicaDatos_PV
             }
             catch (Exception ex)
             {
-                Exception ec = new Exception(ex.Message);
+                throw new Exception(ex.Message);
                 return -1;
             }
         }
@@ -2274,7 +2274,7 @@ namespace LogicaDatos_PV
             }
             catch (Exception ex)
             {
-                Exception ec = new Exception(ex.Message);
+                throw new Exception(ex.Message);
                 return dtPromocionDerivada;
             }
         }
@@ -2297,7 +2297,7 @@ namespace LogicaDatos_PV
             }
             catch (Exception ex)
             {
-                Exception ec = new Exception(ex.Message);
+                throw new Exception(ex.Message);
                 return dtPromociones;
             }
         }
@@ -2320,7 +2320,7 @@ namespace LogicaDatos_PV
             }
             catch (Exception ex)
             {
-                Exception ec = new Exception(ex.Message);
+                throw new Exception(ex.Message);
                 return dtPromocionesLin;
             }
         }
@@ -2343,7 +2343,7 @@ namespace LogicaDatos_PV
             }
             catch (Exception ex)
             {
-                Exception ec = new Exception(ex.Message);
+                throw new Exception(ex.Message);
                 return dtPromoclase;
             }
         }
@@ -2366,7 +2366,7 @@ namespace LogicaDatos_PV
             }
             catch (Exception ex)
             {
-                Exception ec = new Exception(ex.Message);
+                throw new Exception(ex.Message);
                 return dtPromoArt;
             }
         }
@@ -2389,7 +2389,7 @@ namespace LogicaDatos_PV
             }
             catch (Exception ex)
             {
-                Exception ec = new Exception(ex.Message);
+                throw new Exception(ex.Message);
                 return dtPromoPremio;
             }
         }
@@ -2412,7 +2412,7 @@ namespace LogicaDatos_PV
             }
             catch (Exception ex)
             {
-                Exception ec = new Exception(ex.Message);
+                throw new Exception(ex.Message);
                 return dtPromoOfic;
             }
         }
@@ -2435,7 +2435,7 @@ namespace LogicaDatos_PV
             }
             catch (Exception ex)
             {
-                Exception ec = new Exception(ex.Message);
+                throw new Exception(ex.Message);
                 return dtPromoSeg;
             }
         }
@@ -2458,7 +2458,7 @@ namespace LogicaDatos_PV
             }
             catch (Exception ex)
             {
-                Exception ec = new Exception(ex.Message);
+                throw new Exception(ex.Message);
                 return dtPromoCli;
             }
         }
@@ -2481,7 +2481,7 @@ namespace LogicaDatos_PV
             }
             catch (Exception ex)
             {
-                Exception ec = new Exception(ex.Message);
+                throw new Exception(ex.Message);
                 return dtPromoDesc;
             }
         }
@@ -2603,7 +2603,7 @@ namespace LogicaDatos_PV
             }
             catch (Exception ex)
             {
-                Exception ec = new Exception(ex.Message);
+                throw new Exception(ex.Message);
                 return dtPromociones;
             }
         }
@@ -2630,7 +2630,7 @@ namespace LogicaDatos_PV
             }
             catch (Exception ex)
             {
-                Exception ec = new Exception(ex.Message);
+                throw new Exception(ex.Message);
                 return dtPromociones;
             }
         }
@@ -2657,7 +2657,7 @@ namespace LogicaDatos_PV
             }
             catch (Exception ex)
             {
-                Exception ec = new Exception(ex.Message);
+                throw new Exception(ex.Message);
                 return dtPromociones;
             }
         }
@@ -2707,7 +2707,7 @@ namespace LogicaDatos_PV
             }
             catch (Exception ex)
             {
-                Exception ec = new Exception(ex.Message);
+                throw new Exception(ex.Message);
                 return dtPromociones;
             }
         }
@@ -2730,7 +2730,7 @@ namespace LogicaDatos_PV
             }
             catch (Exception ex)
             {
-                Exception ec = new Exception(ex.Message);
+                throw new Exception(ex.Message);
                 return dtPromociones;
             }
         }
@@ -2754,7 +2754,7 @@ namespace LogicaDatos_PV
             }
             catch (Exception ex)
             {
-                Exception ec = new Exception(ex.Message);
+                throw new Exception(ex.Message);
                 return dtPromociones;
             }
         }
@@ -2781,7 +2781,7 @@ namespace LogicaDatos_PV
             }
             catch (Exception ex)
             {
-                Exception ec = new Exception(ex.Message);
+                throw new Exception(ex.Message);
                 return dtClientesPromo;
             }
         }
@@ -2807,7 +2807,7 @@ namespace LogicaDatos_PV
             }
             catch (Exception ex)
             {
-                Exception ec = new Exception(ex.Message);
+                throw new Exception(ex.Message);
                 return dtTipoPromocion;
             }
         }
@@ -2828,7 +2828,7 @@ namespace LogicaDatos_PV
             }
             catch (Exception ex)
             {
-                Exception ec = new Exception(ex.Message);
+                throw new Exception(ex.Message);
                 return dtTipoPromocion;
             }
         }
@@ -2849,7 +2849,7 @@ namespace LogicaDatos_PV
             }
             catch (Exception ex)
             {
-                Exception ec = new Exception(ex.Message);
+                throw new Exception(ex.Message);
                 return dtPromocion;
             }
         }
@@ -2870,7 +2870,7 @@ namespace LogicaDatos_PV
             }
             catch (Exception ex)
             {
-                Exception ec = new Exception(ex.Message);
+                throw new Exception(ex.Message);
                 return dtPromocion;
             }
         }
@@ -2898,7 +2898,7 @@ namespace LogicaDatos_PV
             }
             catch (Exception ex)
             {
-                Exception ec = new Exception(ex.Message);
+                throw new Exception(ex.Message);
                 return dtTiposPromocio;
             }
         }
@@ -2924,7 +2924,7 @@ namespace LogicaDatos_PV
             }
             catch (Exception ex)
             {
-                Exception ec = new Exception(ex.Message);
+                throw new Exception(ex.Message);
                 return codcondicion;
             }
         }
@@ -2947,7 +2947,7 @@ namespace LogicaDatos_PV
             }
             catch (Exception ex)
             {
-                Exception ec = new Exception(ex.Message);
+                throw new Exception(ex.Message);
                 return dtPromocion;
             }       
         }
@@ -2968,7 +2968,7 @@ namespace LogicaDatos_PV
             }
             catch (Exception ex)
             {
-                Exception ec = new Exception(ex.Message);
+                throw new Exception(ex.Message);
                 return dtPromocion;
             }       
         }
@@ -2994,7 +2994,7 @@ namespace LogicaDatos_PV
             }
             catch (Exception ex)
             {
-                Exception ec = new Exception(ex.Message);
+                throw new Exception(ex.Message);
                 return idboletos;
             }
         }
@@ -3016,7 +3016,7 @@ namespace LogicaDatos_PV
             }
             catch (Exception ex)
             {
-                Exception ec = new Exception(ex.Message);
+                throw new Exception(ex.Message);
                 return dtPromociones;
             }
         }
@@ -3047,7 +3047,7 @@ namespace LogicaDatos_PV
             }
             catch (Exception ex)
             {
-                Exception ec = new Exception(ex.Message);
+                throw new Exception(ex.Message);
                 return dtBoletosGanador;
             }
         }
@@ -3074,7 +3074,7 @@ namespace LogicaDatos_PV
             }
             catch (Exception ex)
             {
-                Exception ec = new Exception(ex.Message);
+                throw new Exception(ex.Message);
                 return dtPromFact;
             }
         }
@@ -3100,7 +3100,7 @@ namespace LogicaDatos_PV
             }
             catch (Exception ex)
             {
-                Exception ec = new Exception(ex.Message);
+                throw new Exception(ex.Message);
                 return -1;
             }
         }
@@ -3123,7 +3123,7 @@ namespace LogicaDatos_PV
             }
             catch (Exception ex)
             {
-                Exception ec = new Exception(ex.Message);
+                throw new Exception(ex.Message);
                 return dtPromociones;
             }
         }
@@ -3151,7 +3151,7 @@ namespace LogicaDatos_PV
             }
             catch (Exception ex)
             {
-                Exception ec = new Exception(ex.Message);
+                throw new Exception(ex.Message);
                 return dtClientesPromo;
             }
         }

@@ -24,7 +24,7 @@ namespace LogicaDatos_PV
             }
             catch (Exception ex)
             {
-                new Exception(ex.Message);
+                throw new Exception(ex.Message);
                 return dt;
             }
         }
@@ -48,7 +48,7 @@ namespace LogicaDatos_PV
             }
             catch (Exception ex)
             {
-                new Exception(ex.Message);
+                throw new Exception(ex.Message);
                 return dt;
             }
 
@@ -68,7 +68,7 @@ namespace LogicaDatos_PV
             }
             catch (Exception ex)
             {
-                new Exception(ex.Message);
+                throw new Exception(ex.Message);
                 return dt;
             }
 
@@ -86,7 +86,7 @@ namespace LogicaDatos_PV
             }
             catch (Exception ex)
             {
-                new Exception(ex.Message);
+                throw new Exception(ex.Message);
                 return dt;
             }
 
@@ -105,7 +105,7 @@ namespace LogicaDatos_PV
             }
             catch (Exception ex)
             {
-                new Exception(ex.Message);
+                throw new Exception(ex.Message);
                 return dt;
             }
 
@@ -133,7 +133,7 @@ namespace LogicaDatos_PV
             }
             catch (Exception ex)
             {
-                new Exception(ex.Message);
+                throw new Exception(ex.Message);
                 return dt;
             }
 
@@ -158,7 +158,7 @@ namespace LogicaDatos_PV
             }
             catch (Exception ex)
             {
-                new Exception(ex.Message);
+                throw new Exception(ex.Message);
                 return dt;
             }
 
@@ -200,7 +200,7 @@ namespace LogicaDatos_PV
             }
             catch (Exception ex)
             {
-                new Exception(ex.Message);
+                throw new Exception(ex.Message);
                 return dt;
             }
         }
@@ -252,7 +252,7 @@ namespace LogicaDatos_PV
             }
             catch (Exception ex)
             {
-                new Exception(ex.Message);
+                throw new Exception(ex.Message);
                 return dt;
             }
         }
@@ -275,7 +275,7 @@ namespace LogicaDatos_PV
             }
             catch (Exception ex)
             {
-                new Exception(ex.Message);
+                throw new Exception(ex.Message);
                 return dt;
             }
 
@@ -300,7 +300,7 @@ namespace LogicaDatos_PV
             }
             catch (Exception ex)
             {
-                new Exception(ex.Message);
+                throw new Exception(ex.Message);
                 return dt;
             }
         }
@@ -345,7 +345,7 @@ namespace LogicaDatos_PV
             }
             catch (Exception ex)
             {
-                new Exception(ex.Message);
+                throw new Exception(ex.Message);
                 return dt;
             }
             
@@ -363,7 +363,7 @@ namespace LogicaDatos_PV
             }
             catch (Exception ex)
             {
-                new Exception(ex.Message);
+                throw new Exception(ex.Message);
                 return dt;
             }
         }
@@ -449,7 +449,7 @@ namespace LogicaDatos_PV
             }
             catch (Exception ex)
             {
-                new Exception(ex.Message);
+                throw new Exception(ex.Message);
                 return dt;
             }
         }
@@ -478,7 +478,7 @@ namespace LogicaDatos_PV
             }
             catch (Exception ex)
             {
-                new Exception(ex.Message);
+                throw new Exception(ex.Message);
                 return -1;
             }
         }
@@ -1049,7 +1049,7 @@ namespace LogicaDatos_PV
             }
             catch (Exception ex)
             {
-                new Exception(ex.Message);
+                throw new Exception(ex.Message);
                 return dt;
             }
         }
@@ -1065,7 +1065,7 @@ namespace LogicaDatos_PV
             }
             catch (Exception ex)
             {
-                new Exception(ex.Message);
+                throw new Exception(ex.Message);
                 return dt;
             }
         }
@@ -1085,7 +1085,7 @@ namespace LogicaDatos_PV
             }
             catch(Exception ex)
             {
-                new Exception(ex.Message);
+                throw new Exception(ex.Message);
                 return dt;
             }
         }
@@ -1138,7 +1138,7 @@ namespace LogicaDatos_PV
             }
             catch (Exception ex)
             {
-                new Exception(ex.Message);
+                throw new Exception(ex.Message);
                 return dt;
             }
         }
@@ -1168,7 +1168,7 @@ namespace LogicaDatos_PV
             }
             catch (Exception ex)
             {
-                new Exception(ex.Message);
+                throw new Exception(ex.Message);
                 return dt;
             }
         }
@@ -1189,7 +1189,7 @@ namespace LogicaDatos_PV
             }
             catch (Exception ex)
             {
-                new Exception(ex.Message);
+                throw new Exception(ex.Message);
                 return dt;
             }
            
@@ -1212,7 +1212,7 @@ namespace LogicaDatos_PV
             }
             catch (Exception ex)
             {
-                new Exception(ex.Message);
+                throw new Exception(ex.Message);
                 return dt;
             }
         }
@@ -1234,7 +1234,7 @@ namespace LogicaDatos_PV
             }
             catch (Exception ex)
             {
-                new Exception(ex.Message);
+                throw new Exception(ex.Message);
                 return dt;
             }
         }
@@ -1255,7 +1255,7 @@ namespace LogicaDatos_PV
             }
             catch (Exception ex)
             {
-                new Exception(ex.Message);
+                throw new Exception(ex.Message);
                 return dt;
             }
         }
@@ -1339,7 +1339,7 @@ namespace LogicaDatos_PV
             }
             catch (Exception ex)
             {
-                new Exception(ex.Message);
+                throw new Exception(ex.Message);
                 return dt;
             }
         }

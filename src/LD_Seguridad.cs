@@ -252,7 +252,7 @@ namespace LogicaDatos_PV{
             }
             catch (Exception ex)
             {
-                Exception excepcion = new Exception(ex.Message);
+                throw new Exception(ex.Message);
                 return dt;
             }
         }

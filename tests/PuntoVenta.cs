@@ -87,6 +87,12 @@ namespace LogicaDatos_PV.Pruebas
             // Detalle repetido: la apertura 7 no queda.
             False(pv.guardarAperturaCaja(Caja(Cab(7, "APERTURA_CAJA", 3, 20m), Det(5, 5, "", ""))));
             Empty(pv.ObtenerCabecera(7).Rows);
+
+            // Una consulta que falla avisa: un TIPO desconocido, o las tablas que faltan.
+            ThrowsAny<Exception>(() => Estr("X"));
+            Sql("drop table PV_DENOMINACIONES; drop table PV_APERTURACAJA;");
+            ThrowsAny<Exception>(() => pv.ObtenerDenominacion());
+            ThrowsAny<Exception>(() => pv.EstadoCaja(O, S, Hoy, U, 1));
         }
 
         [Fact]
