@@ -1009,10 +1009,12 @@ namespace LogicaDatos_PV
         public DataTable SacaCajasActivasUsuario(String usuario, String fecha_factura)
         {
             DataTable dt = new DataTable("tbl_Facturas");
-            string sql = " SELECT * FROM dbo.PV_APERTURACAJA WHERE USUARIOCREACION='" + usuario.Trim() + "' AND ESTADO='ACTIVO' ";
+            string sql = " SELECT * FROM dbo.PV_APERTURACAJA WHERE USUARIOCREACION=@p0 AND ESTADO='ACTIVO' ";
             sql += " AND CONVERT( DATETIME, CONVERT(VARCHAR,FECHAHORAAPERTURA,111)+ ' '+ CONVERT(VARCHAR,FECHAHORAAPERTURA,108) ) <= ";
-            sql +=  " CONVERT(DATETIME,CONVERT(VARCHAR,CONVERT(DATETIME,'"+fecha_factura+"',111),111)+' '+CONVERT(VARCHAR,CONVERT(DATETIME,'"+fecha_factura+"',111),108) ) ";         
+            sql +=  " CONVERT(DATETIME,CONVERT(VARCHAR,CONVERT(DATETIME,@p1,111),111)+' '+CONVERT(VARCHAR,CONVERT(DATETIME,@p1,111),108) ) ";         
             this.ComandoSelect = this.CrearComando(sql, CommandType.Text);
+            Parametro(this.ComandoSelect, usuario.Trim());
+            Parametro(this.ComandoSelect, fecha_factura);
             this.Recuperar(dt);
             return dt;
         }
@@ -1328,11 +1330,15 @@ namespace LogicaDatos_PV
                 String sql = "SELECT CS.SERIE_RECETA,SC.CODIGO,SC.DESCRIPCION,CS.FECHA_INGRESO,CS.NUMERO_IDCLIENTE FROM dbo.PV_CABECERA_SALDOS AS CS WITH (NOLOCK) " +
                              " INNER JOIN PV_SALDOS_RECETA AS SC WITH (NOLOCK) ON " +
                              " CS.SERIE_RECETA = SC.SERIE_RECETA and CS.NUMERO_IDCLIENTE=SC.NUMERO_IDCLIENTE"+
-                             " WHERE CS.NUMERO_IDCLIENTE like '%" + cedula + "%' " +
-                             "AND SC.DESCRIPCION LIKE '%" + Articulo + "%' " +
-                             " AND  CONVERT(VARCHAR,FECHA_INGRESO,111) BETWEEN '" + fechaInic + "' AND '" + fechaFin + "' AND (SC.ENTEROS_SALDOS<>0 OR sc.FRACCION_SALDOS<>0)";
+                             " WHERE CS.NUMERO_IDCLIENTE like '%' + @p0 + '%' " +
+                             "AND SC.DESCRIPCION LIKE '%' + @p1 + '%' " +
+                             " AND  CONVERT(VARCHAR,FECHA_INGRESO,111) BETWEEN @p2 AND @p3 AND (SC.ENTEROS_SALDOS<>0 OR sc.FRACCION_SALDOS<>0)";
 
                 this.ComandoSelect = this.CrearComando(sql, CommandType.Text);
+                Parametro(this.ComandoSelect, cedula);
+                Parametro(this.ComandoSelect, Articulo);
+                Parametro(this.ComandoSelect, fechaInic);
+                Parametro(this.ComandoSelect, fechaFin);
                 this.Recuperar(dt);
 
                 return dt;

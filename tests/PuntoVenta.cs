@@ -64,7 +64,8 @@ namespace LogicaDatos_PV.Pruebas
             True(pv.guardarAperturaCaja(Caja(avances)));
             Equal("80 3 1 20 4 1", Ver(pv.valEfectivo(O, Hoy, 1, U), pv.ObtenerAvances(O, S, Hoy, U, 1).Rows.Count, Uno(pv.EstadoCaja(O, S, Hoy, U, 1), "IDAPERTURACAJA"),
                 Uno(pv.ObtenerCabecera(1), "VALORAPERTURA"), Uno(pv.ObtenerDetallesAvances(1), "CANTIDAD"), Uno(pv.obtenerTodosDetalles(O, Hoy, 1, U, S), "IDAPERTURACAJA")));
-            Equal("4 0", Ver(pv.SacaCajasActivasUsuario("ana ", Hoy + " 10:00:00").Rows.Count, pv.SacaCajasActivasUsuario(U, Hoy + " 09:59:59").Rows.Count));
+            Equal("4 0 0", Ver(pv.SacaCajasActivasUsuario("ana ", Hoy + " 10:00:00").Rows.Count, pv.SacaCajasActivasUsuario(U, Hoy + " 09:59:59").Rows.Count,
+                pv.SacaCajasActivasUsuario("o'neil", Hoy + " 10:00:00").Rows.Count));
 
             // Cierre: concilia apertura y avances (ObtenerAvances no filtra por caja).
             var conciliar = pv.ObtenerEstructura("C", O, S, Hoy, U);
@@ -182,7 +183,7 @@ namespace LogicaDatos_PV.Pruebas
             "insert into Secuencia (Compania,Sucursal,Oficina,NumeroSerieSucursal,NumeroSerieOficina,tipo_doc,IdBodega,Numero_Autorizacion_Doc,Caducidad_Autorizacion_Doc,ESTADO_AUTORIZACION) values ('001','01','010',null,'002','F',null,'A1','2099-01-01','Activa'),('001','01','010',null,'002','F',null,'A0','2020-01-01','Activa')," +
             "('001','01','010',null,'002','F',null,'A2','2099-01-01','Inactiva'); insert into PV_FACTURAS_MEDICOS (ID_MEDICOS) values (4);" +
             "insert into PV_CABECERA_SALDOS values ('R1','1700','@'),('R2','1700','2020-01-01');" +
-            "insert into PV_SALDOS_RECETA values ('R1','1700','P1','PIN',1,0),('R1','1700','P2','X',0,0),('R2','1700','P1','PIN',1,0);");
+            "insert into PV_SALDOS_RECETA values ('R1','1700','P1','PIN''S',1,0),('R1','1700','P2','X',0,0),('R2','1700','P1','PIN',1,0);");
             var facturas = pv.ObtenerFacturas("mf.tipo_documento = 'F'");
             Equal("D1 SI JUAN JUAN", Ver(Columna(facturas, "ANULAR"), Columna(facturas, "nombre_razon")));
             var detalle = pv.ObtenerDetalleFacturas("serie_factura = 'F1'");
@@ -190,8 +191,8 @@ namespace LogicaDatos_PV.Pruebas
             Equal("A1 5 True", Ver(Uno(pv.ObtenerSecuencialFarm("001", S, O, "002", Hoy + " 10:00:00", "F"), "Numero_Autorizacion_Doc"),
                 Uno(pv.ObtenerCODMedicos(), "CODMEDICOS"), pv.ObtenerEstrMedicos().Columns.Contains("TIPOMEDICO")));
             var receta = pv.ObtenerArticulosReceta("700", Hoy, Hoy, "PI");
-            Equal("1700 2 R1 P1", Ver(Uno(pv.ObtenerCabReceta("SERIE_RECETA = 'R1'"), "NUMERO_IDCLIENTE"), pv.ObtenerDetReceta("SERIE_RECETA = 'R1'").Rows.Count,
-                Uno(receta, "SERIE_RECETA"), receta.Rows[0]["CODIGO"]));
+            Equal("1700 2 R1 P1 P1", Ver(Uno(pv.ObtenerCabReceta("SERIE_RECETA = 'R1'"), "NUMERO_IDCLIENTE"), pv.ObtenerDetReceta("SERIE_RECETA = 'R1'").Rows.Count,
+                Uno(receta, "SERIE_RECETA"), receta.Rows[0]["CODIGO"], Uno(pv.ObtenerArticulosReceta("1700", Hoy, Hoy, "N'S"), "CODIGO")));
         }
 
         [Fact]
