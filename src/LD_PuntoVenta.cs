@@ -1266,6 +1266,7 @@ namespace LogicaDatos_PV
         {
             IDbTransaction myTransaction = CrearTransaccion();
             IDbTransaction myTransaccion2 = null;
+            IDbConnection conexion = myTransaction.Connection, conexion2 = null;
                 try
                 {
 
@@ -1292,6 +1293,7 @@ namespace LogicaDatos_PV
                     if (dtConveDesc.Rows.Count > 0 && dtConveDesc.TableName.Equals("C_MOVIMIENTOS"))
                     {
                         myTransaccion2 = new LD_AperturaCierreCaja("PUNTOVENTA", "BDDEASYPAGOS").grabarTransaccion( dtConveDesc);
+                        conexion2 = myTransaccion2.Connection;
                         
                     }else if(dtConveDesc.Rows.Count > 0)
                     {
@@ -1308,16 +1310,24 @@ namespace LogicaDatos_PV
                 }
                 catch (Exception ex)
                 {
-                    if (myTransaction != null)
+                    if (myTransaction != null && myTransaction.Connection != null)
                     {
                         myTransaction.Rollback();
                     }
-                    if (myTransaccion2 != null)
+                    if (myTransaccion2 != null && myTransaccion2.Connection != null)
                     {
                         myTransaccion2.Rollback();
                     }
 
                     return ex.Message;
+                }
+                finally
+                {
+                    conexion.Close();
+                    if (conexion2 != null)
+                    {
+                        conexion2.Close();
+                    }
                 }
             
         }
