@@ -1816,7 +1816,7 @@ namespace LogicaDatos_PV
                     DataTable dtTmp;
                     if (dv.ToTable().Rows.Count > 0)
                     {
-                        dtTmp = dtDetalles2;
+                        dtTmp = dv.ToTable();
                     }
                     else
                     {
@@ -1827,6 +1827,7 @@ namespace LogicaDatos_PV
 
                     if (ds != null)
                     {
+                        if (dsAux != null) { ds.Merge(dsAux); }
                         dsAux = ds;
                     }
                     ds = krdex.TablasKardex(dtCabMovInv2.Copy(), dtDetMovInv2.Copy(), false, oficina_factura, bodega_factura, compania_factura, sucursal_factura, true);
@@ -1855,10 +1856,13 @@ namespace LogicaDatos_PV
                     if (ds.Tables.Count > 0)
                     {
                         Log.WriteEntry("antes de grabar kardex ", System.Diagnostics.EventLogEntryType.Warning);
-                        ds.Tables[0].Merge(dsAux.Tables[0].Copy());
-                        ds.Tables[1].Merge(dsAux.Tables[1].Copy());
-                        ds.Tables[2].Merge(dsAux.Tables[2].Copy());
-                        ds.Tables[3].Merge(dsAux.Tables[3].Copy());
+                        if (dsAux != null)
+                        {
+                            ds.Tables[0].Merge(dsAux.Tables[0].Copy());
+                            ds.Tables[1].Merge(dsAux.Tables[1].Copy());
+                            ds.Tables[2].Merge(dsAux.Tables[2].Copy());
+                            ds.Tables[3].Merge(dsAux.Tables[3].Copy());
+                        }
 
                         for (int i = 0; i < ds.Tables.Count; i++)
                         {

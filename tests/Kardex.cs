@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Linq;
 using Xunit;
 
 namespace LogicaDatos_PV.Pruebas
@@ -133,16 +134,27 @@ namespace LogicaDatos_PV.Pruebas
             return Tabla("movimientos", "compania,sucursal,oficina,idbodega,codCajaRegistrador,moneda,centrodecosto,userId,numero_idcliente,tipo_idcliente,nombrerazon,fecha,Tipo_Mov,Tipo_Causa,Texto_Referencia,iddevolucion,numDocOficina,observaciones", filas);
         }
 
+        private const string CabDev = "IDDEVOLUCIONES,SECUENCIA,TIPO_MOVIMIENTO,OFICINA,IDBODEGA,USUARIO", DetDev = "IDDEVOLUCIONES,SECUENCIA,CODIGO_PRODUCTO,CANTIDAD";
+
+        private static readonly object[] Salida5 = { "001", "01", "010", "B10", "3", "USD", "CC1", "ana", "", "", "FARMACIA CENTRO", "", "DFS", "DV", "DEV. A MATRIZ", "5", "D5", "" },
+            Ingreso6 = { "001", "00", "001", "001", "3", "USD", "CC0", "ana", "", "", "FARMACIA CENTRO", "", "DFI", "DV", "DEV. DE FARMACIA", "6", "D6", "" };
+
+        /// <summary>La devolución 5 (sale A1 x3 de B10), sus movimientos, y las devoluciones ids2 con sus líneas.</summary>
+        private static DataSet Farmacia(object[][] movimientos, string[] ids2, params object[][] lineas2)
+        {
+            DataSet ds = new DataSet();
+            ds.Tables.Add(Tabla("PV_CAB_DEVFARMACIAS", CabDev, new object[] { "5", "1", "DFS", "010", "001", "ana" }));
+            ds.Tables.Add(Tabla("PV_DET_DEVFARMACIAS", DetDev, new object[] { "5", "1", "A1", "3" }));
+            ds.Tables.Add(Movimientos(movimientos));
+            ds.Tables.Add(Tabla("cab2", CabDev, Array.ConvertAll(ids2, id => new object[] { id, "1", "DFI", "001", "001", "ana" })));
+            ds.Tables.Add(Tabla("det2", DetDev, lineas2));
+            return ds;
+        }
+
         [Fact]
         public void J31_DevolucionDeFarmaciaAMatrizGuardaDosMovimientos()
         {
-            DataSet ds = new DataSet();
-            ds.Tables.Add(Tabla("PV_CAB_DEVFARMACIAS", "IDDEVOLUCIONES,SECUENCIA,TIPO_MOVIMIENTO,OFICINA,IDBODEGA,USUARIO", new object[] { "5", "1", "DFS", "010", "001", "ana" }));
-            ds.Tables.Add(Tabla("PV_DET_DEVFARMACIAS", "IDDEVOLUCIONES,SECUENCIA,CODIGO_PRODUCTO,CANTIDAD", new object[] { "5", "1", "A1", "3" }));
-            ds.Tables.Add(Movimientos(new object[] { "001", "01", "010", "B10", "3", "USD", "CC1", "ana", "", "", "FARMACIA CENTRO", "", "DFS", "DV", "DEV. A MATRIZ", "5", "D5", "" },
-                new object[] { "001", "00", "001", "001", "3", "USD", "CC0", "ana", "", "", "FARMACIA CENTRO", "", "DFI", "DV", "DEV. DE FARMACIA", "6", "D6", "" }));
-            ds.Tables.Add(Tabla("cab2", "IDDEVOLUCIONES,SECUENCIA,TIPO_MOVIMIENTO,OFICINA,IDBODEGA,USUARIO", new object[] { "6", "1", "DFI", "001", "001", "ana" }));
-            ds.Tables.Add(Tabla("det2", "IDDEVOLUCIONES,SECUENCIA,CODIGO_PRODUCTO,CANTIDAD", new object[] { "6", "1", "A1", "3" }));
+            DataSet ds = Farmacia(new[] { Salida5, Ingreso6 }, new[] { "6" }, new object[] { "6", "1", "A1", "3" });
 
             DataTable respuesta = new LD_Promociones(App, Bdd).GuardarDevolucionesFarmacias(ds);
 
@@ -167,6 +179,28 @@ namespace LogicaDatos_PV.Pruebas
             LD_Articulos articulos = new LD_Articulos(App, Bdd);
             Assert.Equal(2m, Convert.ToDecimal(((DataRow)Assert.Single(articulos.ObtenerArticulo("A1", "", "", "B10", "", "01").Rows))["existenciak"]));
             Assert.Equal(43m, Convert.ToDecimal(((DataRow)Assert.Single(articulos.ObtenerArticulo("A1", "", "", "001", "", "01").Rows))["existenciak"]));
+        }
+
+        [Fact]
+        public void J31_DevolucionDeFarmaciaConUnoOTresMovimientosGuardaCadaUnoConSusLineas()
+        {
+            LD_Promociones promociones = new LD_Promociones(App, Bdd);
+
+            // Tres movimientos (el tercero, a la bodega B20): cada devolución de matriz mueve solo sus propias líneas.
+            object[] ingreso7 = { "001", "00", "020", "B20", "3", "USD", "CC0", "ana", "", "", "FARMACIA NORTE", "", "DFI", "DV", "DEV. DE FARMACIA", "7", "D7", "" };
+            Assert.Empty(promociones.GuardarDevolucionesFarmacias(Farmacia(new[] { Salida5, Ingreso6, ingreso7 }, new[] { "6", "7" },
+                new object[] { "6", "1", "A1", "3" }, new object[] { "7", "1", "A2", "1" })).Rows);
+            DataTable detalles = Leer("select d.idbodega, d.tipo_mov, d.codigo_producto, d.cantidad from TBL_MOVINVENT d" +
+                " join TBL_MAESTROMOVINVENT m on m.idbodega = d.idbodega and m.tipo_mov = d.tipo_mov and m.num_mov = d.num_mov order by d.numerosecuencialmovimiento");
+            Assert.Equal(new[] { "B10 DFS A1 3", "001 DFI A1 3", "B20 DFI A2 1" }, detalles.Select().Select(f => string.Join(" ", f.ItemArray)).ToArray());
+            Assert.Equal(43m, Valor("select existencias from TBL_EXISTENCIAS_BODEGA where idbodega = '001' and codigo = 'A1'"));
+            Assert.Equal(1m, Valor("select existencias from TBL_EXISTENCIAS_BODEGA where idbodega = 'B20' and codigo = 'A2'"));
+
+            // Un solo movimiento, el de salida de la farmacia.
+            Sql("delete from PV_CAB_DEVFARMACIAS; delete from PV_DET_DEVFARMACIAS; delete from DEVCLI_IMPRESION;");
+            Assert.Empty(promociones.GuardarDevolucionesFarmacias(Farmacia(new[] { Salida5 }, new[] { "6" }, new object[] { "6", "1", "A1", "3" })).Rows);
+            Assert.Equal(2m, Valor("select count(*) from TBL_MAESTROMOVINVENT where tipo_mov = 'DFS'"));
+            Assert.Equal(-1m, Valor("select existencias from TBL_EXISTENCIAS_BODEGA where idbodega = 'B10' and codigo = 'A1'"));
         }
 
         private static DataSet Devolucion(string id, string cantidad)
