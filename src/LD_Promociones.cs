@@ -888,6 +888,11 @@ namespace LogicaDatos_PV
                 else
                 {
                     contexto.Commit();
+
+                    if (transFactAux != null)
+                    {
+                        transFactAux.Commit();
+                    }
                 }
 
                 return true;
@@ -1268,6 +1273,11 @@ namespace LogicaDatos_PV
                 else
                 {
                     contexto.Commit();
+
+                    if (transFactAux != null)
+                    {
+                        transFactAux.Commit();
+                    }
                 }
 
                 return true;

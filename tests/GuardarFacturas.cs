@@ -120,6 +120,19 @@ namespace LogicaDatos_PV.Pruebas
             Assert.Equal(5, NumeroDoc("FA"));
         }
 
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void J27_J28_SinCabeceraXmlLaAuxiliarSeConfirmaConLaVenta(bool cruces)
+        {
+            LD_Promociones promociones = new LD_Promociones(App, Bdd);
+            DataSet venta = Venta("F", true, false);
+
+            Assert.True(cruces ? promociones.guardarCruces(venta, null, false, "servidor", "", "127.0.0.1")
+                : promociones.guardarAperturaCaja(venta, new DataSet(), false, "servidor", "", "127.0.0.1"));
+            Assert.Equal(new long[] { 1, 1, 1, 1 }, Grabadas());
+        }
+
         private static DataSet Documento(string tipoDoc, int numero, string comentario, bool conDetalle)
         {
             string serie = "001010" + numero.ToString().PadLeft(9, '0');
