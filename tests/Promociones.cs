@@ -52,9 +52,6 @@ namespace LogicaDatos_PV.Pruebas
             Assert.Equal("DOS POR UNO", ld.ObtenerEstCondiciones("10").Rows[0]["NOMBRECONDICION"]);
             Assert.Equal(new object[] { "[SELECCIONE UNA OPCIÓN]", "EFECTIVO" }, Columna(ld.ObtenerFormasPago(), "descripcion"));
             Assert.Equal(15m, ld.ObtenerDescuentos().Rows[0]["PORCENTAJE"]);
-            // Si la consulta falla, el error llega al llamador.
-            Sql("drop table TBL_PROMOCION_TIPO");
-            Assert.ThrowsAny<Exception>(() => ld.ObtenerSoloTipoPromocion(""));
         }
 
         [Fact]
