@@ -57,7 +57,6 @@ namespace LogicaDatos_PV
             catch (Exception ex)
             {
                 throw new Exception(ex.Message);
-                return dtArt;
             }
 
 

@@ -54,7 +54,6 @@ namespace LogicaDatos_PV
             catch (Exception ex)
             {
                 throw new Exception(ex.Message);
-                return dtDevolucion;
 
             }
         }
@@ -75,7 +74,6 @@ namespace LogicaDatos_PV
             catch (Exception ex)
             {
                 throw new Exception(ex.Message);
-                return dtDevolucion;
             }
         }
         public DataTable ObtenerDetDevolucion(string idDevolucion)
@@ -95,7 +93,6 @@ namespace LogicaDatos_PV
             catch (Exception ex)
             {
                 throw new Exception(ex.Message);
-                return dtDevolucion;
             }
         }
 
@@ -140,7 +137,6 @@ namespace LogicaDatos_PV
             catch (Exception ex)
             {
                 throw new Exception(ex.Message);
-                return dtDevolucion;
 
             }
         }
@@ -176,7 +172,6 @@ namespace LogicaDatos_PV
             catch (Exception ex)
             {
                 throw new Exception(ex.Message);
-                return dtDevolucion;
 
             }
         }
@@ -200,7 +195,6 @@ namespace LogicaDatos_PV
             catch (Exception ex)
             {
                 throw new Exception(ex.Message);
-                return dtDevolucion;
 
             }
         }

@@ -55,7 +55,6 @@ namespace LogicaDatos_PV
             catch (Exception ex)
             {
                 throw new Exception(ex.Message);
-                return dtTipoPromocion;
             }
         }
         public DataTable ObtenerTipoPromocion(string where,string mostrarInic)
@@ -85,7 +84,6 @@ namespace LogicaDatos_PV
             catch (Exception ex)
             {
                 throw new Exception(ex.Message);
-                return dtTipoPromocion;
             }
         }
         public DataTable ObtenerFormasPago() 
@@ -109,7 +107,6 @@ namespace LogicaDatos_PV
             catch (Exception ex)
             {
                 throw new Exception(ex.Message);
-                return dtFormaPago;
             }
         }
         public DataTable ObtenerEstrTPromocion()
@@ -131,7 +128,6 @@ namespace LogicaDatos_PV
             catch (Exception ex)
             {
                 throw new Exception(ex.Message);
-                return dtTipoPromocion;
             }
         }
         public DataTable ObtenerPromocion(string Where) 
@@ -157,7 +153,6 @@ namespace LogicaDatos_PV
             catch (Exception ex)
             {
                 throw new Exception(ex.Message);
-                return dtTipoPromocion;
             }
         }
         public DataTable ObtenerPromocionPremios(string Where,string Sucursal) 
@@ -198,7 +193,6 @@ namespace LogicaDatos_PV
             catch (Exception ex)
             {
                 throw new Exception(ex.Message);
-                return dtTipoPromocion;
             }
         }
         public DataTable ObtenerEstrDerivada(string codDerivada)
@@ -220,7 +214,6 @@ namespace LogicaDatos_PV
             catch (Exception ex)
             {
                 throw new Exception(ex.Message);
-                return dtPromocionDerivada;
             }
         }
         public long ObtenerCodTipoProm() 
@@ -245,7 +238,6 @@ namespace LogicaDatos_PV
             catch (Exception ex)
             {
                 throw new Exception(ex.Message);
-                return -1;
             }
         }        private void ingresarjardex(string serie_factura, DataTable dtdet, ref DataTable dtCabMovInv, ref DataTable dtDetMovInv, string compania, string sucursal,
                                                 string oficina, string idbodega, string numMovimiento, decimal TOTALFACT, DateTime fech, int codCajaRegistrador,
@@ -2265,7 +2257,6 @@ namespace LogicaDatos_PV
             catch (Exception ex)
             {
                 throw new Exception(ex.Message);
-                return -1;
             }
         }
         public DataTable ObtenerPromocionDerivada(string idDerivada) 
@@ -2289,7 +2280,6 @@ namespace LogicaDatos_PV
             catch (Exception ex)
             {
                 throw new Exception(ex.Message);
-                return dtPromocionDerivada;
             }
         }
         public DataTable ObtenerEstrPromocion(long idPromocion) 
@@ -2312,7 +2302,6 @@ namespace LogicaDatos_PV
             catch (Exception ex)
             {
                 throw new Exception(ex.Message);
-                return dtPromociones;
             }
         }
         public DataTable ObtenerEstrPrLineas(long idPromocion)
@@ -2335,7 +2324,6 @@ namespace LogicaDatos_PV
             catch (Exception ex)
             {
                 throw new Exception(ex.Message);
-                return dtPromocionesLin;
             }
         }
         public DataTable ObtenerEstrPrClases(long idPromocion)
@@ -2358,7 +2346,6 @@ namespace LogicaDatos_PV
             catch (Exception ex)
             {
                 throw new Exception(ex.Message);
-                return dtPromoclase;
             }
         }
         public DataTable ObtenerEstrPrArticulos(long idPromocion)
@@ -2381,7 +2368,6 @@ namespace LogicaDatos_PV
             catch (Exception ex)
             {
                 throw new Exception(ex.Message);
-                return dtPromoArt;
             }
         }
         public DataTable ObtenerEstrPrPremios(long idPromocion)
@@ -2404,7 +2390,6 @@ namespace LogicaDatos_PV
             catch (Exception ex)
             {
                 throw new Exception(ex.Message);
-                return dtPromoPremio;
             }
         }
         public DataTable ObtenerEstrPrOficinas(long idPromocion)
@@ -2427,7 +2412,6 @@ namespace LogicaDatos_PV
             catch (Exception ex)
             {
                 throw new Exception(ex.Message);
-                return dtPromoOfic;
             }
         }
         public DataTable ObtenerEstrPrSegmentos(long idPromocion)
@@ -2450,7 +2434,6 @@ namespace LogicaDatos_PV
             catch (Exception ex)
             {
                 throw new Exception(ex.Message);
-                return dtPromoSeg;
             }
         }
         public DataTable ObtenerEstrPrClientes(long idPromocion)
@@ -2473,7 +2456,6 @@ namespace LogicaDatos_PV
             catch (Exception ex)
             {
                 throw new Exception(ex.Message);
-                return dtPromoCli;
             }
         }
         public DataTable ObtenerEstrPrDescuentos(long idPromocion)
@@ -2496,7 +2478,6 @@ namespace LogicaDatos_PV
             catch (Exception ex)
             {
                 throw new Exception(ex.Message);
-                return dtPromoDesc;
             }
         }
        
@@ -2618,7 +2599,6 @@ namespace LogicaDatos_PV
             catch (Exception ex)
             {
                 throw new Exception(ex.Message);
-                return dtPromociones;
             }
         }
         public DataTable ObtenerPromocionesPor(string where)
@@ -2645,7 +2625,6 @@ namespace LogicaDatos_PV
             catch (Exception ex)
             {
                 throw new Exception(ex.Message);
-                return dtPromociones;
             }
         }
         public DataTable ObtenerPromocionesVigentes(string oficina, string fechaFarmacia, string esPadre)
@@ -2672,7 +2651,6 @@ namespace LogicaDatos_PV
             catch (Exception ex)
             {
                 throw new Exception(ex.Message);
-                return dtPromociones;
             }
         }
         public DataTable PromocionesPara(string tipo,string idPromocion,string idCliente)
@@ -2722,7 +2700,6 @@ namespace LogicaDatos_PV
             catch (Exception ex)
             {
                 throw new Exception(ex.Message);
-                return dtPromociones;
             }
         }
 
@@ -2745,7 +2722,6 @@ namespace LogicaDatos_PV
             catch (Exception ex)
             {
                 throw new Exception(ex.Message);
-                return dtPromociones;
             }
         }
         public DataTable ObtenerClientesGanadores(string idPromocion,string tipoIdCliente,string numero_idcliente)
@@ -2769,7 +2745,6 @@ namespace LogicaDatos_PV
             catch (Exception ex)
             {
                 throw new Exception(ex.Message);
-                return dtPromociones;
             }
         }
         public DataTable ObtenerClientedePromociones(string where)
@@ -2796,7 +2771,6 @@ namespace LogicaDatos_PV
             catch (Exception ex)
             {
                 throw new Exception(ex.Message);
-                return dtClientesPromo;
             }
         }
         public DataTable ObtenerTipoPromocion(string where)
@@ -2822,7 +2796,6 @@ namespace LogicaDatos_PV
             catch (Exception ex)
             {
                 throw new Exception(ex.Message);
-                return dtTipoPromocion;
             }
         }
         public DataTable ObtenerDescuentos()
@@ -2843,7 +2816,6 @@ namespace LogicaDatos_PV
             catch (Exception ex)
             {
                 throw new Exception(ex.Message);
-                return dtTipoPromocion;
             }
         }
         public DataTable ObtenerPromocionPorCodDerivada(string codDerivada)
@@ -2864,7 +2836,6 @@ namespace LogicaDatos_PV
             catch (Exception ex)
             {
                 throw new Exception(ex.Message);
-                return dtPromocion;
             }
         }
         public DataTable ObtenerPromocionPorCodPromocion(string codPromocion)
@@ -2885,7 +2856,6 @@ namespace LogicaDatos_PV
             catch (Exception ex)
             {
                 throw new Exception(ex.Message);
-                return dtPromocion;
             }
         }
 
@@ -2913,7 +2883,6 @@ namespace LogicaDatos_PV
             catch (Exception ex)
             {
                 throw new Exception(ex.Message);
-                return dtTiposPromocio;
             }
         }
         public double ObtenerCodCondicion()
@@ -2939,7 +2908,6 @@ namespace LogicaDatos_PV
             catch (Exception ex)
             {
                 throw new Exception(ex.Message);
-                return codcondicion;
             }
         }
 
@@ -2962,7 +2930,6 @@ namespace LogicaDatos_PV
             catch (Exception ex)
             {
                 throw new Exception(ex.Message);
-                return dtPromocion;
             }       
         }
         public DataTable ObtenerEstCondiciones(string codCondicion)
@@ -2983,7 +2950,6 @@ namespace LogicaDatos_PV
             catch (Exception ex)
             {
                 throw new Exception(ex.Message);
-                return dtPromocion;
             }       
         }
         public long ObtenerCodBoletos()
@@ -3009,7 +2975,6 @@ namespace LogicaDatos_PV
             catch (Exception ex)
             {
                 throw new Exception(ex.Message);
-                return idboletos;
             }
         }
         public DataTable ObtenerEstBoletos(string idPromocion)
@@ -3031,7 +2996,6 @@ namespace LogicaDatos_PV
             catch (Exception ex)
             {
                 throw new Exception(ex.Message);
-                return dtPromociones;
             }
         }
         public DataTable ObtenerBoletosPromocion(string idPromociones)
@@ -3062,7 +3026,6 @@ namespace LogicaDatos_PV
             catch (Exception ex)
             {
                 throw new Exception(ex.Message);
-                return dtBoletosGanador;
             }
         }
 
@@ -3089,7 +3052,6 @@ namespace LogicaDatos_PV
             catch (Exception ex)
             {
                 throw new Exception(ex.Message);
-                return dtPromFact;
             }
         }
 
@@ -3115,7 +3077,6 @@ namespace LogicaDatos_PV
             catch (Exception ex)
             {
                 throw new Exception(ex.Message);
-                return -1;
             }
         }
 
@@ -3138,7 +3099,6 @@ namespace LogicaDatos_PV
             catch (Exception ex)
             {
                 throw new Exception(ex.Message);
-                return dtPromociones;
             }
         }
 
@@ -3166,7 +3126,6 @@ namespace LogicaDatos_PV
             catch (Exception ex)
             {
                 throw new Exception(ex.Message);
-                return dtClientesPromo;
             }
         }
 

@@ -25,7 +25,6 @@ namespace LogicaDatos_PV
             catch (Exception ex)
             {
                 throw new Exception(ex.Message);
-                return dt;
             }
         }
         #endregion
@@ -49,7 +48,6 @@ namespace LogicaDatos_PV
             catch (Exception ex)
             {
                 throw new Exception(ex.Message);
-                return dt;
             }
 
         }
@@ -69,7 +67,6 @@ namespace LogicaDatos_PV
             catch (Exception ex)
             {
                 throw new Exception(ex.Message);
-                return dt;
             }
 
         }
@@ -87,7 +84,6 @@ namespace LogicaDatos_PV
             catch (Exception ex)
             {
                 throw new Exception(ex.Message);
-                return dt;
             }
 
         }
@@ -106,7 +102,6 @@ namespace LogicaDatos_PV
             catch (Exception ex)
             {
                 throw new Exception(ex.Message);
-                return dt;
             }
 
         }
@@ -134,7 +129,6 @@ namespace LogicaDatos_PV
             catch (Exception ex)
             {
                 throw new Exception(ex.Message);
-                return dt;
             }
 
         }
@@ -159,7 +153,6 @@ namespace LogicaDatos_PV
             catch (Exception ex)
             {
                 throw new Exception(ex.Message);
-                return dt;
             }
 
         }
@@ -201,7 +194,6 @@ namespace LogicaDatos_PV
             catch (Exception ex)
             {
                 throw new Exception(ex.Message);
-                return dt;
             }
         }
         public DataTable ObtenerVentasConvSeg(String fechaInic, String fechaFin, String sucursal, String oficina,int estacionID, String usuario, String formapago)
@@ -253,7 +245,6 @@ namespace LogicaDatos_PV
             catch (Exception ex)
             {
                 throw new Exception(ex.Message);
-                return dt;
             }
         }
         public DataTable ObtenerCabAvances(String fechaInic, String fechaFin, String sucursal, String oficina)
@@ -276,7 +267,6 @@ namespace LogicaDatos_PV
             catch (Exception ex)
             {
                 throw new Exception(ex.Message);
-                return dt;
             }
 
         }
@@ -301,7 +291,6 @@ namespace LogicaDatos_PV
             catch (Exception ex)
             {
                 throw new Exception(ex.Message);
-                return dt;
             }
         }
         public DataTable ObtenerVentasPines(String fechaInic, String fechaFin, String sucursal, String oficina,String prods, String usuario)
@@ -346,7 +335,6 @@ namespace LogicaDatos_PV
             catch (Exception ex)
             {
                 throw new Exception(ex.Message);
-                return dt;
             }
             
         }
@@ -364,7 +352,6 @@ namespace LogicaDatos_PV
             catch (Exception ex)
             {
                 throw new Exception(ex.Message);
-                return dt;
             }
         }
 
@@ -450,7 +437,6 @@ namespace LogicaDatos_PV
             catch (Exception ex)
             {
                 throw new Exception(ex.Message);
-                return dt;
             }
         }
         public Int64 ObtenerCodigo()
@@ -479,7 +465,6 @@ namespace LogicaDatos_PV
             catch (Exception ex)
             {
                 throw new Exception(ex.Message);
-                return -1;
             }
         }
        public bool borrarDetallesAperturaCaja(DataSet ds) 
@@ -1052,7 +1037,6 @@ namespace LogicaDatos_PV
             catch (Exception ex)
             {
                 throw new Exception(ex.Message);
-                return dt;
             }
         }
         public DataTable ObtenerEstrMedicos()
@@ -1068,7 +1052,6 @@ namespace LogicaDatos_PV
             catch (Exception ex)
             {
                 throw new Exception(ex.Message);
-                return dt;
             }
         }
         public DataTable ObtenerSecuencialFarm(String Compania, String Sucursal, String Oficina, String estacionId, String Fecha, String TipoDoc)
@@ -1088,7 +1071,6 @@ namespace LogicaDatos_PV
             catch(Exception ex)
             {
                 throw new Exception(ex.Message);
-                return dt;
             }
         }
 
@@ -1141,7 +1123,6 @@ namespace LogicaDatos_PV
             catch (Exception ex)
             {
                 throw new Exception(ex.Message);
-                return dt;
             }
         }
         public DataTable ObtenerFacturasPromociones(String FechaDesde, String fechaHasta, String estacionId, String usuario)
@@ -1171,7 +1152,6 @@ namespace LogicaDatos_PV
             catch (Exception ex)
             {
                 throw new Exception(ex.Message);
-                return dt;
             }
         }
         public DataTable ObtenerFPagoSinConvenios(String where) 
@@ -1192,7 +1172,6 @@ namespace LogicaDatos_PV
             catch (Exception ex)
             {
                 throw new Exception(ex.Message);
-                return dt;
             }
            
         }
@@ -1215,7 +1194,6 @@ namespace LogicaDatos_PV
             catch (Exception ex)
             {
                 throw new Exception(ex.Message);
-                return dt;
             }
         }
 
@@ -1237,7 +1215,6 @@ namespace LogicaDatos_PV
             catch (Exception ex)
             {
                 throw new Exception(ex.Message);
-                return dt;
             }
         }
 
@@ -1258,7 +1235,6 @@ namespace LogicaDatos_PV
             catch (Exception ex)
             {
                 throw new Exception(ex.Message);
-                return dt;
             }
         }
 
@@ -1356,7 +1332,6 @@ namespace LogicaDatos_PV
             catch (Exception ex)
             {
                 throw new Exception(ex.Message);
-                return dt;
             }
         }
 

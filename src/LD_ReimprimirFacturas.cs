@@ -44,7 +44,6 @@ namespace LogicaDatos_PV
             catch (Exception ex)
             {
                 throw new Exception(ex.Message);
-                return dtAbonosInformes;
 
             }
         }
@@ -68,7 +67,6 @@ namespace LogicaDatos_PV
             catch (Exception ex)
             {
                 throw new Exception(ex.Message);
-                return dtAbonosInformes;
 
             }
         }
@@ -91,7 +89,6 @@ namespace LogicaDatos_PV
             catch (Exception ex)
             {
                 throw new Exception(ex.Message);
-                return dtAbonosInformes;
 
             }
         }
@@ -112,7 +109,6 @@ namespace LogicaDatos_PV
             catch (Exception ex)
             {
                 throw new Exception(ex.Message);
-                return dtAbonosInformes;
 
             }
         }
@@ -133,7 +129,6 @@ namespace LogicaDatos_PV
             catch (Exception ex)
             {
                 throw new Exception(ex.Message);
-                return dtAbonosInformes;
 
             }
         }
@@ -154,7 +149,6 @@ namespace LogicaDatos_PV
             catch (Exception ex)
             {
                 throw new Exception(ex.Message);
-                return dtAbonosInformes;
 
             }
         }

@@ -253,7 +253,6 @@ namespace LogicaDatos_PV{
             catch (Exception ex)
             {
                 throw new Exception(ex.Message);
-                return dt;
             }
         }
 
