@@ -23,7 +23,7 @@ namespace LogicaDatos_PV.Pruebas
         }
 
         [Fact]
-        public void J02_ObtenArticulosPorCodigoNombreYBarraDeLaBodega()
+        public void ObtenArticulosPorCodigoNombreYBarraDeLaBodega()
         {
             Catalogo();
             Sql("insert into tbl_bodegaproducto values ('S01', 'B01', 'A100'), ('S01', 'B02', 'A200');" +
@@ -40,7 +40,7 @@ namespace LogicaDatos_PV.Pruebas
         }
 
         [Fact]
-        public void J02_ObtenerArticuloConPrecioDeLaSucursalYExistenciasDelKardex()
+        public void ObtenerArticuloConPrecioDeLaSucursalYExistenciasDelKardex()
         {
             Catalogo();
             Sql("insert into TBL_PRECIOS_SUCURSALES (SUCURSAL, COD_ARTICULO, PRECIO_ACT, DSC_APLICADO) values ('S01', 'A100', 1.50, 5), ('S02', 'A100', 1.75, 0);" +
@@ -66,7 +66,7 @@ namespace LogicaDatos_PV.Pruebas
         }
 
         [Fact]
-        public void J02_ObtenerArticulosConsultasYEstructuras()
+        public void ObtenerArticulosConsultasYEstructuras()
         {
             Catalogo();
             LD_Articulos ld = new LD_Articulos(App, Bdd);
@@ -86,7 +86,7 @@ namespace LogicaDatos_PV.Pruebas
         }
 
         [Fact]
-        public void J03_InventarioYCatalogosDeArticulos()
+        public void InventarioYCatalogosDeArticulos()
         {
             Catalogo();
             Sql("insert into tbl_marcas values ('S1', 'GENERICOS');" +
@@ -120,7 +120,7 @@ namespace LogicaDatos_PV.Pruebas
         }
 
         [Fact]
-        public void J04_ModificarRestringidoInventarioMarcaSoloLosDados()
+        public void ModificarRestringidoInventarioMarcaSoloLosDados()
         {
             Catalogo();
             DataTable dtArt = new DataTable();
@@ -150,7 +150,7 @@ namespace LogicaDatos_PV.Pruebas
         }
 
         [Fact]
-        public void J04_ModificarArticulosGrabaTodoEnUnaTransaccion()
+        public void ModificarArticulosGrabaTodoEnUnaTransaccion()
         {
             Catalogo();
             LD_Articulos ld = new LD_Articulos(App, Bdd);
@@ -162,7 +162,7 @@ namespace LogicaDatos_PV.Pruebas
         }
 
         [Fact]
-        public void J04_ModificarArticulosNoDejaNadaCuandoFallaUnaParte()
+        public void ModificarArticulosNoDejaNadaCuandoFallaUnaParte()
         {
             Catalogo();
             LD_Articulos ld = new LD_Articulos(App, Bdd);
@@ -180,7 +180,7 @@ namespace LogicaDatos_PV.Pruebas
         }
 
         [Fact]
-        public void J05_TraspasosEntreBodegas()
+        public void TraspasosEntreBodegas()
         {
             Sql("insert into traspasocab (num_traspaso, idbodega) values (1, 'B01'), (2, 'B01'), (3, 'B02');" +
                 "insert into traspasodet values (1, 'A100', 5), (1, 'A200', 2), (2, 'A100', 1);");
@@ -195,7 +195,7 @@ namespace LogicaDatos_PV.Pruebas
         }
 
         [Fact]
-        public void J06_PromocionesMFActivasDeArticulosActivos()
+        public void PromocionesMFActivasDeArticulosActivos()
         {
             Catalogo();
             Sql("insert into TBL_ARTICULOS_PROMOCIONES (ID_ARTICULOS_PROMOCION, CODIGO, ESTADO) values (1, 'A100', 'ACTIVO'), (2, 'A200', 'ACTIVO')," +

@@ -46,7 +46,7 @@ namespace LogicaDatos_PV.Pruebas
         }
 
         [Fact]
-        public void J13_GrabaConvenioYBarrasYLosLeePorFiltro()
+        public void GrabaConvenioYBarrasYLosLeePorFiltro()
         {
             Sql("insert into TBL_PROMOCIONES (ID_PROMOCION, ESTADO) values (7, 'ACTIVA'), (8, 'INACTIVA');");
             LD_Convenios convenios = new LD_Convenios(App, Bdd);
@@ -77,7 +77,7 @@ namespace LogicaDatos_PV.Pruebas
         }
 
         [Fact]
-        public void J13_UnaTablaQueFallaDevuelveElMensajeYNoDejaNada()
+        public void UnaTablaQueFallaDevuelveElMensajeYNoDejaNada()
         {
             Sql("insert into CONVENIO_ARTICULOS values (5, 'ART5', 20);" +
                 "insert into CONVENIO_FAC_COD_BARRA (ID_CONV_BARRA, COD_BARRA) values (3, '111');");
@@ -105,7 +105,7 @@ namespace LogicaDatos_PV.Pruebas
         }
 
         [Fact]
-        public void J14_LeeParametrosYGrabaSoloLosCambios()
+        public void LeeParametrosYGrabaSoloLosCambios()
         {
             DatosDataFast();
             LD_DataFast dataFast = new LD_DataFast(App, Bdd);
@@ -130,7 +130,7 @@ namespace LogicaDatos_PV.Pruebas
         }
 
         [Fact]
-        public void J14_UnaFilaQueYaNoExisteDevuelveFalsoYNoGrabaNada()
+        public void UnaFilaQueYaNoExisteDevuelveFalsoYNoGrabaNada()
         {
             DatosDataFast();
             LD_DataFast dataFast = new LD_DataFast(App, Bdd);
@@ -159,7 +159,7 @@ namespace LogicaDatos_PV.Pruebas
         }
 
         [Fact]
-        public void J16_ReimprimeUnaFacturaActivaPorSerie()
+        public void ReimprimeUnaFacturaActivaPorSerie()
         {
             Facturas();
             LD_ReimprimirFacturas reimprimir = new LD_ReimprimirFacturas(App, Bdd);
@@ -187,7 +187,7 @@ namespace LogicaDatos_PV.Pruebas
         }
 
         [Fact]
-        public void J16_CabecerasDentroDelRangoDeFechas()
+        public void CabecerasDentroDelRangoDeFechas()
         {
             Facturas();
             LD_ReimprimirFacturas reimprimir = new LD_ReimprimirFacturas(App, Bdd);

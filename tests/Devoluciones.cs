@@ -16,7 +16,7 @@ namespace LogicaDatos_PV.Pruebas
         }
 
         [Fact]
-        public void J15_CodigoCabeceraYDetalleDeDevolucion()
+        public void CodigoCabeceraYDetalleDeDevolucion()
         {
             LD_Devoluciones devoluciones = new LD_Devoluciones(App, Bdd);
             Assert.Equal(1L, devoluciones.ObtenerCodDevolucion().Rows[0]["CODDEVOLUCION"]);
@@ -30,7 +30,7 @@ namespace LogicaDatos_PV.Pruebas
         }
 
         [Fact]
-        public void J15_DatosDevolucionPorDocumentoFechaCausaYTodos()
+        public void DatosDevolucionPorDocumentoFechaCausaYTodos()
         {
             DosDevoluciones();
             LD_Devoluciones devoluciones = new LD_Devoluciones(App, Bdd);
@@ -43,7 +43,7 @@ namespace LogicaDatos_PV.Pruebas
         }
 
         [Fact]
-        public void J15_ValorDescuentoYPorcentajeDeFactura()
+        public void ValorDescuentoYPorcentajeDeFactura()
         {
             DosDevoluciones();
             Sql("insert into CONVENIO_FACTURAS values ('001-002-0000015', 'CV1', 10)");

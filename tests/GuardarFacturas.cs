@@ -90,7 +90,7 @@ namespace LogicaDatos_PV.Pruebas
         [Theory]
         [InlineData(true, 0)]
         [InlineData(false, 1)]
-        public void J27_GuardarCrucesGrabaVentaKardexGanadoresSecuenciaYAuxiliar(bool esFacturacion, long detallesKardex)
+        public void GuardarCrucesGrabaVentaKardexGanadoresSecuenciaYAuxiliar(bool esFacturacion, long detallesKardex)
         {
             LD_Promociones promociones = new LD_Promociones(App, Bdd);
 
@@ -105,7 +105,7 @@ namespace LogicaDatos_PV.Pruebas
         }
 
         [Fact]
-        public void J27_GuardarCrucesRechazadoONoGrabadaLaAuxiliarNoDejaNada()
+        public void GuardarCrucesRechazadoONoGrabadaLaAuxiliarNoDejaNada()
         {
             LD_Promociones promociones = new LD_Promociones(App, Bdd);
 
@@ -123,7 +123,7 @@ namespace LogicaDatos_PV.Pruebas
         [Theory]
         [InlineData(true)]
         [InlineData(false)]
-        public void J27_J28_SinCabeceraXmlLaAuxiliarSeConfirmaConLaVenta(bool cruces)
+        public void SinCabeceraXmlLaAuxiliarSeConfirmaConLaVenta(bool cruces)
         {
             LD_Promociones promociones = new LD_Promociones(App, Bdd);
             DataSet venta = Venta("F", true, false);
@@ -149,7 +149,7 @@ namespace LogicaDatos_PV.Pruebas
         }
 
         [Fact]
-        public void J29_GuardarNotaCreditoFacturaGrabaSecuenciasYCruzaLasSeries()
+        public void GuardarNotaCreditoFacturaGrabaSecuenciasYCruzaLasSeries()
         {
             DataSet nota = Documento("NC", 4, "NC POR CANJE @FACTURACANJE", true);
             DataSet factura = Documento("FA", 6, "CANJE DE @FACTURACANJE", true);
@@ -164,7 +164,7 @@ namespace LogicaDatos_PV.Pruebas
         }
 
         [Fact]
-        public void J29_GuardarNotaCreditoFacturaConNumeroQueNoSigueNoGraba()
+        public void GuardarNotaCreditoFacturaConNumeroQueNoSigueNoGraba()
         {
             LD_Promociones promociones = new LD_Promociones(App, Bdd);
 
@@ -178,7 +178,7 @@ namespace LogicaDatos_PV.Pruebas
         }
 
         [Fact]
-        public void J30_GuardarDevolucionesClientesGrabaConDocumentosAceptados()
+        public void GuardarDevolucionesClientesGrabaConDocumentosAceptados()
         {
             Assert.True(new LD_Promociones(App, Bdd).guardarDevolucionesClientes(Venta("D", true), Kardex("D"), false, "servidor", "1", "127.0.0.1"));
 
@@ -188,7 +188,7 @@ namespace LogicaDatos_PV.Pruebas
         }
 
         [Fact]
-        public void J30_GuardarDevolucionesClientesSinSecuenciaOCabeceraNoGraba()
+        public void GuardarDevolucionesClientesSinSecuenciaOCabeceraNoGraba()
         {
             LD_Promociones promociones = new LD_Promociones(App, Bdd);
 
@@ -201,7 +201,7 @@ namespace LogicaDatos_PV.Pruebas
         }
 
         [Fact]
-        public void J32_DocumentosElectronicos()
+        public void DocumentosElectronicos()
         {
             LD_Promociones promociones = new LD_Promociones(App, Bdd);
             DataSet venta = Venta("F", true);
@@ -234,7 +234,7 @@ namespace LogicaDatos_PV.Pruebas
         }
 
         [Fact]
-        public void J33_GrabarAjustesMatrizGrabaCadaTabla()
+        public void GrabarAjustesMatrizGrabaCadaTabla()
         {
             Assert.True(new LD_Promociones(App, Bdd).grabarAjustesMatriz(Ajuste(null)));
 
@@ -245,7 +245,7 @@ namespace LogicaDatos_PV.Pruebas
         }
 
         [Fact]
-        public void J33_GrabarAjustesMatrizConTablaFallidaNoDejaNada()
+        public void GrabarAjustesMatrizConTablaFallidaNoDejaNada()
         {
             EasyExcepcion error = Assert.Throws<EasyExcepcion>(() => new LD_Promociones(App, Bdd).grabarAjustesMatriz(Ajuste("TBL_NO_EXISTE")));
 

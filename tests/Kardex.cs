@@ -49,7 +49,7 @@ namespace LogicaDatos_PV.Pruebas
         }
 
         [Fact]
-        public void J28_FacturaGuardaKardexConSaldoYBajaExistencias()
+        public void FacturaGuardaKardexConSaldoYBajaExistencias()
         {
             LD_Promociones promociones = new LD_Promociones(App, Bdd);
 
@@ -73,7 +73,7 @@ namespace LogicaDatos_PV.Pruebas
         }
 
         [Fact]
-        public void J28_NegativoAbrePlanDelDiaYOtraFacturaLoAmplia()
+        public void NegativoAbrePlanDelDiaYOtraFacturaLoAmplia()
         {
             LD_Promociones promociones = new LD_Promociones(App, Bdd);
 
@@ -95,7 +95,7 @@ namespace LogicaDatos_PV.Pruebas
         }
 
         [Fact]
-        public void J28_DocumentoRechazadoNoDejaNadaYDevolucionRepone()
+        public void DocumentoRechazadoNoDejaNadaYDevolucionRepone()
         {
             LD_Promociones promociones = new LD_Promociones(App, Bdd);
 
@@ -116,7 +116,7 @@ namespace LogicaDatos_PV.Pruebas
         }
 
         [Fact]
-        public void J28_NumeroDeMovimientoUnicoEnTodoElKardex()
+        public void NumeroDeMovimientoUnicoEnTodoElKardex()
         {
             // ObtenerArticulo halla el último movimiento de la bodega solo por su número.
             Sql("insert into tbl_clases values ('C1', 'MEDICINAS'); insert into tbl_unidadmedida values (1, 'UNIDAD', 'UN'); update tbl_articulos set UNIDAD_POS = 1;" +
@@ -152,7 +152,7 @@ namespace LogicaDatos_PV.Pruebas
         }
 
         [Fact]
-        public void J31_DevolucionDeFarmaciaAMatrizGuardaDosMovimientos()
+        public void DevolucionDeFarmaciaAMatrizGuardaDosMovimientos()
         {
             DataSet ds = Farmacia(new[] { Salida5, Ingreso6 }, new[] { "6" }, new object[] { "6", "1", "A1", "3" });
 
@@ -182,7 +182,7 @@ namespace LogicaDatos_PV.Pruebas
         }
 
         [Fact]
-        public void J31_DevolucionDeFarmaciaConUnoOTresMovimientosGuardaCadaUnoConSusLineas()
+        public void DevolucionDeFarmaciaConUnoOTresMovimientosGuardaCadaUnoConSusLineas()
         {
             LD_Promociones promociones = new LD_Promociones(App, Bdd);
 
@@ -214,7 +214,7 @@ namespace LogicaDatos_PV.Pruebas
         }
 
         [Fact]
-        public void J31_DevolucionGuardaSuMovimientoSiNoQuedaNegativo()
+        public void DevolucionGuardaSuMovimientoSiNoQuedaNegativo()
         {
             DataTable respuesta = new LD_Promociones(App, Bdd).GuardarDevoluciones(Devolucion("7", "4"));
 
@@ -228,7 +228,7 @@ namespace LogicaDatos_PV.Pruebas
         }
 
         [Fact]
-        public void J31_DevolucionQueDejaNegativoDevuelveLasFilasYNoGuarda()
+        public void DevolucionQueDejaNegativoDevuelveLasFilasYNoGuarda()
         {
             DataTable respuesta = new LD_Promociones(App, Bdd).GuardarDevoluciones(Devolucion("8", "6"));
 

@@ -24,7 +24,7 @@ namespace LogicaDatos_PV.Pruebas
         }
 
         [Fact]
-        public void J24_TiposCondicionesFormasDePagoYDescuentos()
+        public void TiposCondicionesFormasDePagoYDescuentos()
         {
             TiposYCondiciones();
             Sql("insert into TBL_FORMAPAGO values (1, 'EFECTIVO', null, 'A', 'EF', 'N', 'S'), (2, 'CHEQUE', null, 'A', 'CH', 'N', 'N');" +
@@ -55,7 +55,7 @@ namespace LogicaDatos_PV.Pruebas
         }
 
         [Fact]
-        public void J24_CodigosSiguientesSobreTablasVacias()
+        public void CodigosSiguientesSobreTablasVacias()
         {
             LD_Promociones ld = new LD_Promociones(App, Bdd);
             Assert.Equal(1, ld.ObtenerCodTipoProm());
@@ -92,7 +92,7 @@ namespace LogicaDatos_PV.Pruebas
         }
 
         [Fact]
-        public void J25_DefinirGuardarYLeerUnaPromocion()
+        public void DefinirGuardarYLeerUnaPromocion()
         {
             TiposYCondiciones();
             LD_Promociones ld = new LD_Promociones(App, Bdd);
@@ -123,7 +123,7 @@ namespace LogicaDatos_PV.Pruebas
         }
 
         [Fact]
-        public void J25_ConFilasDeSucursalSeGuardanEsasYNoLaOficina()
+        public void ConFilasDeSucursalSeGuardanEsasYNoLaOficina()
         {
             TiposYCondiciones();
             LD_Promociones ld = new LD_Promociones(App, Bdd);
@@ -132,7 +132,7 @@ namespace LogicaDatos_PV.Pruebas
         }
 
         [Fact]
-        public void J25_UnaTablaQueFallaNoDejaNadaDeLaPromocion()
+        public void UnaTablaQueFallaNoDejaNadaDeLaPromocion()
         {
             TiposYCondiciones();
             LD_Promociones ld = new LD_Promociones(App, Bdd);
@@ -145,7 +145,7 @@ namespace LogicaDatos_PV.Pruebas
         }
 
         [Fact]
-        public void J26_PromocionesEnCaja()
+        public void PromocionesEnCaja()
         {
             Sql("insert into TBL_PROMOCIONES values " +
                 "(1, '2024-01-01 00:00:00', '2024-12-31 00:00:00', 10, 0, 'NO', '2024-06-01 08:00:00', '2024-06-30 20:00:00', 'ACTIVA')," +

@@ -52,7 +52,7 @@ namespace LogicaDatos_PV.Pruebas
         }
 
         [Fact]
-        public void J17_AbrirAvanzarCerrarYBorrarCaja()
+        public void AbrirAvanzarCerrarYBorrarCaja()
         {
             Datos("insert into PV_DENOMINACIONES values (5,'CINCO',5); insert into PV_DIFERENCIASCAJA values (1,'01','010',1,'ana','@',-2.5),(2,'01','010',1,'ana','2024-03-01',1);");
             Equal(1, pv.ObtenerCodigo());
@@ -97,7 +97,7 @@ namespace LogicaDatos_PV.Pruebas
         }
 
         [Fact]
-        public void J18_ReportesDeVentas()
+        public void ReportesDeVentas()
         {
             Datos("insert into tbl_maestrofact (Serie_Factura,numero_factura,sucursal,oficina,tipo_documento,fechaHora_Factura,UserId) values " +
             "('F1',1,'01','010','F','@','ana'),('F5',5,'01','010','F','@','ana'),('F2',2,'01','010','F','@','luis')," +
@@ -132,7 +132,7 @@ namespace LogicaDatos_PV.Pruebas
         }
 
         [Fact]
-        public void J19_FormasDePagoYBarrasDeConvenios()
+        public void FormasDePagoYBarrasDeConvenios()
         {
             Datos("insert into tbl_formapago (forma_pago,descripcion,abreviatura) values (1,'EF','EF'),(2,'TJ','TAR'),(3,'CR','CTA');" +
             "insert into tbl_tarjetas (forma_pago,tarjeta,nombre) values (2,'VI','VISA');" +
@@ -148,7 +148,7 @@ namespace LogicaDatos_PV.Pruebas
         }
 
         [Fact]
-        public void J20_DepositosEnUnaTransaccion()
+        public void DepositosEnUnaTransaccion()
         {
             DataSet ds = new DataSet();
             ds.Tables.Add(Fila(pv.ObtenerEstrDepositos(), 1L, S, O, U, Ahora, 120m));
@@ -163,7 +163,7 @@ namespace LogicaDatos_PV.Pruebas
         }
 
         [Fact]
-        public void J21_MargenesReimpresionYLimitesDeAvances()
+        public void MargenesReimpresionYLimitesDeAvances()
         {
             Datos("insert into PV_OFICINA_MARGENDIFERENCIAS values ('01','010',5),('02','020',3),('01','011',1); insert into PV_IMPRIMIROFICINAS values ('01','010'),('02','020'),('01','011');" +
             "insert into PV_MINAVANCESVALORES values (1,'2020-01-01','@','ACTIVO',100),(2,'2020-01-01','2020-12-31','ACTIVO',50),(3,'2020-01-01','2020-12-31','CADUCADO',9);" +
@@ -174,7 +174,7 @@ namespace LogicaDatos_PV.Pruebas
         }
 
         [Fact]
-        public void J22_FacturasSecuenciasMedicosYRecetas()
+        public void FacturasSecuenciasMedicosYRecetas()
         {
             Datos("insert into numfacturas values (100); insert into tbl_clientes values ('C','1700','JUAN',null);" +
             "insert into tbl_maestrofact (Serie_Factura,numero_factura,tipo_documento,oficina,sucursal,numero_idcliente,estatus,numero_devolucion) values " +
@@ -196,7 +196,7 @@ namespace LogicaDatos_PV.Pruebas
         }
 
         [Fact]
-        public void J23_DescuentosDeCajaConMovimientosBancarios()
+        public void DescuentosDeCajaConMovimientosBancarios()
         {
             Sql("insert into PLAN_DESCUENTOCAB values (5,'01','010','DC',1),(9,'01','010','XX',1),(20,'01','020','DC',1);");
             Equal("6", Ver(Uno(pv.ObtenerMaxCabeceraDcto(S, O), "NUM_DSCTO")));

@@ -6,7 +6,7 @@ namespace LogicaDatos_PV.Pruebas
     public class Seguridad : BaseDatos
     {
         [Fact]
-        public void J1_DatosDeConexionDeLaEntrada()
+        public void DatosDeConexionDeLaEntrada()
         {
             LD_Seguridad seguridad = new LD_Seguridad(App, Bdd);
             Assert.Equal(new object[] { "Datos", "pventa", "pventa", "PuntoVenta" }, seguridad.DatosBDD_LOGIN_PASSWORD(App, Bdd));
@@ -17,7 +17,7 @@ namespace LogicaDatos_PV.Pruebas
         }
 
         [Fact]
-        public void J7_OficinaCompaniaSucursalesYOficinas()
+        public void OficinaCompaniaSucursalesYOficinas()
         {
             Sql("insert into EasyGestionEmpresarial.dbo.tbl_pais values ('EC', 'ECUADOR');" +
                 "insert into EasyGestionEmpresarial.dbo.tbl_ciudad values ('UIO', 'QUITO');" +

@@ -8,7 +8,7 @@ namespace LogicaDatos_PV.Pruebas
     public class SeguridadClientes : BaseDatos
     {
         [Fact]
-        public void J08_AccesosDeLaAplicacionYDelUsuario()
+        public void AccesosDeLaAplicacionYDelUsuario()
         {
             Sql("insert into Aplicaciones values ('PUNTOVENTA', 'PUNTO DE VENTA'), ('OTRA', 'OTRA');" +
                 "insert into Modulos values ('PUNTOVENTA', 'CAJA', 'CAJA'), ('PUNTOVENTA', 'VENTAS', 'VENTAS'), ('OTRA', 'CAJA', 'CAJA');" +
@@ -47,7 +47,7 @@ namespace LogicaDatos_PV.Pruebas
         }
 
         [Fact]
-        public void J09_EstructuraYGrabacionDelLog()
+        public void EstructuraYGrabacionDelLog()
         {
             LD_LOGS logs = new LD_LOGS(App, Bdd);
             DataTable estructura = logs.ObtenerEstrLog();
@@ -63,7 +63,7 @@ namespace LogicaDatos_PV.Pruebas
         }
 
         [Fact]
-        public void J09_LogRechazadoLanzaEasyExcepcionYNoGuardaNada()
+        public void LogRechazadoLanzaEasyExcepcionYNoGuardaNada()
         {
             LD_LOGS logs = new LD_LOGS(App, Bdd);
             EasyExcepcion error = Assert.Throws<EasyExcepcion>(() => logs.GrabarLog(Log(logs, "001-001-0000012", "001-001-0000013", "001-001-0000012")));
@@ -72,7 +72,7 @@ namespace LogicaDatos_PV.Pruebas
         }
 
         [Fact]
-        public void J10_BancosYCuentas()
+        public void BancosYCuentas()
         {
             Sql("insert into BCO_BANCO values ('01', 'PICHINCHA'), ('02', 'GUAYAQUIL');" +
                 "insert into BCO_CUENTA values ('01', '2100123', 'CC'), ('01', '2100456', 'AH'), ('02', '0099887', 'CC');");
@@ -118,7 +118,7 @@ namespace LogicaDatos_PV.Pruebas
         }
 
         [Fact]
-        public void J11_GrabarYBuscarClientes()
+        public void GrabarYBuscarClientes()
         {
             LD_CLIENTE clientes = new LD_CLIENTE(App, Bdd);
             Assert.Equal("OK", clientes.GrabarCliente(Cliente(clientes, "1712345678", "PEREZ JUAN", "VIP", 1)));
@@ -143,7 +143,7 @@ namespace LogicaDatos_PV.Pruebas
         }
 
         [Fact]
-        public void J11_SinCoincidenciasDaUnaFilaDeError()
+        public void SinCoincidenciasDaUnaFilaDeError()
         {
             Sql("insert into tbl_clientes values ('C', '1712345678', 'PEREZ JUAN', 'VIP');");
             DataTable sinDatos = new LD_CLIENTE(App, Bdd).ObtenerCliente("C", "", "O'BRIEN", "");
@@ -153,7 +153,7 @@ namespace LogicaDatos_PV.Pruebas
         }
 
         [Fact]
-        public void J11_GrabarClienteFallidoNoGuardaNingunaTabla()
+        public void GrabarClienteFallidoNoGuardaNingunaTabla()
         {
             LD_CLIENTE clientes = new LD_CLIENTE(App, Bdd);
             string respuesta = clientes.GrabarCliente(Cliente(clientes, "1712345678", "PEREZ JUAN", "VIP", 1, 1));
@@ -164,7 +164,7 @@ namespace LogicaDatos_PV.Pruebas
         }
 
         [Fact]
-        public void J11_TiposDeClienteConYSinFiltro()
+        public void TiposDeClienteConYSinFiltro()
         {
             Sql("insert into tbl_clasecliente values ('VIP', 'CLIENTE VIP', 7.5), ('NOR', 'NORMAL', 0);");
             LD_CLIENTE clientes = new LD_CLIENTE(App, Bdd);
@@ -183,7 +183,7 @@ namespace LogicaDatos_PV.Pruebas
         }
 
         [Fact]
-        public void J12_EmpleadosConCentroDeCosto()
+        public void EmpleadosConCentroDeCosto()
         {
             Sql("insert into CENTROS_COSTOS values ('CC10', 'FARMACIA CENTRO'), ('CC20', 'BODEGA');" +
                 "insert into EMPLEADOS values ('1711111111', 'N1', 'ANA', 'LOPEZ', 1, 'CC10', 'CAJ', '2020-01-15 00:00:00', null, '010')," +
