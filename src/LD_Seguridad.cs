@@ -243,10 +243,9 @@ namespace LogicaDatos_PV{
 
             try
             {
-                string nombreClase = "";
-                nombreClase = "SELECT TOP 0 * FROM CM_LOG with (nolock)";
+                string sql = "SELECT TOP 0 * FROM CM_LOG with (nolock)";
 
-                ComandoSelect = CrearComando(nombreClase, CommandType.Text);
+                ComandoSelect = CrearComando(sql, CommandType.Text);
                 Recuperar(dt);
                 return dt;
             }
