@@ -416,7 +416,7 @@ namespace LogicaDatos_PV
 
             if (dtPlanFacturacion.Rows.Count == 0)
             {
-                nuevoId = Convert.ToInt64(facturaPV.ObtenerIdPlan(oficina));
+                nuevoId = facturaPV.ObtenerIdPlan(oficina);
                 estadoModificar = false;
             }
             else
@@ -592,7 +592,7 @@ namespace LogicaDatos_PV
 
                         if (fila1 != null)
                         {
-                            dtArticulosPlanificacion.Rows.Remove((DataRow)fila1);
+                            dtArticulosPlanificacion.Rows.Remove(fila1);
                         }
 
                     }
@@ -1037,7 +1037,7 @@ namespace LogicaDatos_PV
                 if (dtFacturaMaestro.Rows.Count > 0)
                 {
                     Log.WriteEntry("entra grabar meidcaion", System.Diagnostics.EventLogEntryType.Warning);
-                    if (dtFacturaMaestro.TableName.ToString().Equals("cambiar_nombre_tabla"))
+                    if (dtFacturaMaestro.TableName.Equals("cambiar_nombre_tabla"))
                     {
                         dtFacturaMaestro.TableName = "EasyGestionEmpresarial.dbo.tbl_maestrofact_auxiliar";
                     }
@@ -2025,7 +2025,7 @@ namespace LogicaDatos_PV
                         {
                             if (j == 3)
                             {
-                                dtExistencias = ((DataTable)ds.Tables[j]).Copy();
+                                dtExistencias = ds.Tables[j].Copy();
                             }
                         }
 
