@@ -16,7 +16,7 @@ namespace LogicaDatos_PV
             String Sql = "select * from TBL_PROMOCIONES (nolock) ";
             if (!Where.Equals(""))
             {
-                Sql = Sql + " where " + Where; ;
+                Sql = Sql + " where " + Where;
             }
             DataTable Datos = new DataTable("TBL_PROMOCIONES");
             ComandoSelect = CrearComando(Sql);
@@ -28,7 +28,7 @@ namespace LogicaDatos_PV
             String Sql = "select * from CONVENIO_PROMOCION (nolock) ";
             if (!Where.Equals(""))
             {
-                Sql = Sql + " where " + Where; ;
+                Sql = Sql + " where " + Where;
             }
             DataTable Datos = new DataTable("CONVENIO_PROMOCION");
             ComandoSelect = CrearComando(Sql);
@@ -40,7 +40,7 @@ namespace LogicaDatos_PV
             String Sql = "select * from CONVENIO_FORMAPAGO (nolock) ";
             if (!Where.Equals(""))
             {
-                Sql = Sql + " where " + Where; ;
+                Sql = Sql + " where " + Where;
             }
             DataTable Datos = new DataTable("CONVENIO_FORMAPAGO");
             ComandoSelect = CrearComando(Sql);
@@ -52,7 +52,7 @@ namespace LogicaDatos_PV
             String Sql = "select * from CONVENIO_OFICINA (nolock) ";
             if (!Where.Equals(""))
             {
-                Sql = Sql + " where " + Where; ;
+                Sql = Sql + " where " + Where;
             }
             DataTable Datos = new DataTable("CONVENIO_OFICINA");
             ComandoSelect = CrearComando(Sql);
@@ -64,7 +64,7 @@ namespace LogicaDatos_PV
             String Sql = "select * from CONVENIO_MF (nolock) ";
             if (!Where.Equals(""))
             {
-                Sql = Sql + " where " + Where; ;
+                Sql = Sql + " where " + Where;
             }
             DataTable Datos = new DataTable("CONVENIO_MF");
             ComandoSelect = CrearComando(Sql);
@@ -76,7 +76,7 @@ namespace LogicaDatos_PV
             String Sql = "select * from CONVENIO_ARTICULOS (nolock) ";
             if (!Where.Equals(""))
             {
-                Sql = Sql + " where " + Where; ;
+                Sql = Sql + " where " + Where;
             }
             DataTable Datos = new DataTable("CONVENIO_ARTICULOS");
             ComandoSelect = CrearComando(Sql);
@@ -88,7 +88,7 @@ namespace LogicaDatos_PV
             String Sql = "select " + TOP + "* from CONVENIO_FAC (nolock) ";
             if (!Where.Equals(""))
             {
-                Sql = Sql + " where " + Where; ;
+                Sql = Sql + " where " + Where;
             }
             DataTable Datos = new DataTable("CONVENIO_FAC");
             ComandoSelect = CrearComando(Sql);

@@ -239,7 +239,8 @@ namespace LogicaDatos_PV
             {
                 throw new Exception(ex.Message);
             }
-        }        private void ingresarjardex(string serie_factura, DataTable dtdet, ref DataTable dtCabMovInv, ref DataTable dtDetMovInv, string compania, string sucursal,
+        }
+        private void ingresarjardex(string serie_factura, DataTable dtdet, ref DataTable dtCabMovInv, ref DataTable dtDetMovInv, string compania, string sucursal,
                                                 string oficina, string idbodega, string numMovimiento, decimal TOTALFACT, DateTime fech, int codCajaRegistrador,
                                                 string moneda, string centro_costo, string usuario, string numero_idcliente, string tipo_idcliente, string nombre_razon,
                                                 string tipo_mov, string tipoDocumento, string TipoCausa, string textoReferencia, string numDocOficina, String observaciones, String idbodegadestino)
@@ -1082,7 +1083,7 @@ namespace LogicaDatos_PV
                     string tipoDocumento = "";
                     string TipoCausa = "";
                     string textoReferencia = "";
-                    string nombreTransporte = dtFacturaCabXML.Rows[0]["serie_factura"].ToString().Substring(0, 3); ;
+                    string nombreTransporte = dtFacturaCabXML.Rows[0]["serie_factura"].ToString().Substring(0, 3);
 
                     Log.WriteEntry("Despues numDocOficina", System.Diagnostics.EventLogEntryType.Warning);
 
@@ -1994,7 +1995,7 @@ namespace LogicaDatos_PV
                 string numero_idcliente_factura = dtCabMovInv.Rows[0]["numero_idcliente"].ToString().Trim();
                 string tipo_idcliente_factura = dtCabMovInv.Rows[0]["tipo_idcliente"].ToString().Trim();
                 string nombrerazon_factura = dtCabMovInv.Rows[0]["nombrerazon"].ToString().Trim();
-                DateTime fecha_factura = DateTime.Now;;
+                DateTime fecha_factura = DateTime.Now;
 
                 
                 string tipo_movInv = "A";

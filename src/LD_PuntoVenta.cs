@@ -2,7 +2,6 @@
 using System;
 using System.Data;
 using EasySoft.LogicaDatos;
-using LogicaDatos_PV;
 #endregion
 namespace LogicaDatos_PV
 {
