@@ -29,7 +29,7 @@ namespace LogicaDatos_PV
         {
             // The table name is set before filling and is how callers or report bindings can tell
             // the tables apart.
-            DataTable dtAbonosInformes = new DataTable("PV_REIMPR_MEDFRECUENTE");
+            DataTable dtReimpresion = new DataTable("PV_REIMPR_MEDFRECUENTE");
 
             try
             {
@@ -38,8 +38,8 @@ namespace LogicaDatos_PV
                 strSQL = "SELECT * FROM dbo.PV_REIMPR_MEDFRECUENTE WITH (NOLOCK) WHERE SERIE_FACTURA='" + EscaparTexto(serieFactura) + "'";
 
                 this.ComandoSelect = CrearComando(strSQL, CommandType.Text);
-                Recuperar(dtAbonosInformes);
-                return dtAbonosInformes;
+                Recuperar(dtReimpresion);
+                return dtReimpresion;
             }
             catch (Exception ex)
             {
@@ -50,7 +50,7 @@ namespace LogicaDatos_PV
         public DataTable ObtenerEstrCabeceraFact(string serieFactura)
         {
          
-            DataTable dtAbonosInformes = new DataTable("PV_REIMPR_CABECERA");
+            DataTable dtReimpresion = new DataTable("PV_REIMPR_CABECERA");
 
             try
             {
@@ -61,8 +61,8 @@ namespace LogicaDatos_PV
                 strSQL = "SELECT * FROM dbo.PV_REIMPR_CABECERA AS RC WITH (NOLOCK)  INNER JOIN dbo.tbl_maestrofact AS MF WITH (nolock)   ON RC.SERIE_FACTURA=MF.Serie_Factura  WHERE MF.estatus='A' AND RC.SERIE_FACTURA='" + EscaparTexto(serieFactura) + "'";
 
                 this.ComandoSelect = CrearComando(strSQL, CommandType.Text);
-                Recuperar(dtAbonosInformes);
-                return dtAbonosInformes;
+                Recuperar(dtReimpresion);
+                return dtReimpresion;
             }
             catch (Exception ex)
             {
@@ -72,7 +72,7 @@ namespace LogicaDatos_PV
         }
         public DataTable ObtenerEstrPorFechas(string fechaDesde,string fechaHasta)
         {
-            DataTable dtAbonosInformes = new DataTable("PV_REIMPR_CABECERA");
+            DataTable dtReimpresion = new DataTable("PV_REIMPR_CABECERA");
 
             try
             {
@@ -83,8 +83,8 @@ namespace LogicaDatos_PV
                 strSQL = "select * from pv_reimpr_cabecera AS RC with (nolock) INNER JOIN dbo.tbl_maestrofact AS MF WITH (nolock) on  RC.SERIE_FACTURA=MF.Serie_Factura where  CONVERT(varchar,CONVERT(DATETIME, RC.fecha_Factura),111)+' '+CONVERT(varchar,CONVERT(DATETIME,RC.fecha_Factura),108) >= '" + EscaparTexto(fechaDesde) + "' AND   CONVERT(varchar,CONVERT(DATETIME, RC.fecha_Factura),111)+' '+CONVERT(varchar,CONVERT(DATETIME,RC.fecha_Factura),108) <= '" + EscaparTexto(fechaHasta) + "'";
 
                 this.ComandoSelect = CrearComando(strSQL, CommandType.Text);
-                Recuperar(dtAbonosInformes);
-                return dtAbonosInformes;
+                Recuperar(dtReimpresion);
+                return dtReimpresion;
             }
             catch (Exception ex)
             {
@@ -94,7 +94,7 @@ namespace LogicaDatos_PV
         }
         public DataTable ObtenerEstrDetallesFact(string serieFactura)
         {
-            DataTable dtAbonosInformes = new DataTable("PV_REIMPR_DETALLES");
+            DataTable dtReimpresion = new DataTable("PV_REIMPR_DETALLES");
 
             try
             {
@@ -103,8 +103,8 @@ namespace LogicaDatos_PV
                 strSQL = "SELECT * FROM dbo.PV_REIMPR_DETALLES WITH (NOLOCK) WHERE SERIE_FACTURA='"+EscaparTexto(serieFactura)+"'";
 
                 this.ComandoSelect = CrearComando(strSQL, CommandType.Text);
-                Recuperar(dtAbonosInformes);
-                return dtAbonosInformes;
+                Recuperar(dtReimpresion);
+                return dtReimpresion;
             }
             catch (Exception ex)
             {
@@ -114,7 +114,7 @@ namespace LogicaDatos_PV
         }
         public DataTable ObtenerEstrFormaPago(string serieFactura)
         {
-            DataTable dtAbonosInformes = new DataTable("PV_REIMPR_FORMAPAGO");
+            DataTable dtReimpresion = new DataTable("PV_REIMPR_FORMAPAGO");
 
             try
             {
@@ -123,8 +123,8 @@ namespace LogicaDatos_PV
                 strSQL = "SELECT * FROM dbo.PV_REIMPR_FORMAPAGO WITH (NOLOCK) WHERE SERIE_FACTURA='" + EscaparTexto(serieFactura) + "'";
 
                 this.ComandoSelect = CrearComando(strSQL, CommandType.Text);
-                Recuperar(dtAbonosInformes);
-                return dtAbonosInformes;
+                Recuperar(dtReimpresion);
+                return dtReimpresion;
             }
             catch (Exception ex)
             {
@@ -134,7 +134,7 @@ namespace LogicaDatos_PV
         }
         public DataTable ObtenerEstrDescuentos(string serieFactura)
         {
-            DataTable dtAbonosInformes = new DataTable("PV_REIMPR_DSCTOS");
+            DataTable dtReimpresion = new DataTable("PV_REIMPR_DSCTOS");
 
             try
             {
@@ -143,8 +143,8 @@ namespace LogicaDatos_PV
                 strSQL = "SELECT * FROM dbo.PV_REIMPR_DSCTOS WITH (NOLOCK) WHERE SERIE_FACTURA='" + EscaparTexto(serieFactura) + "'";
 
                 this.ComandoSelect = CrearComando(strSQL, CommandType.Text);
-                Recuperar(dtAbonosInformes);
-                return dtAbonosInformes;
+                Recuperar(dtReimpresion);
+                return dtReimpresion;
             }
             catch (Exception ex)
             {
